@@ -1,0 +1,28 @@
+using System;
+using Android.Content;
+using Com.Awesomedialog.Drarelio.Awesomedialoglibrary.Interfaces;
+using Weather.Interfaces;
+
+namespace Weather.Listeners
+{
+    /// <summary>
+    /// Dialog button callback that forwards the action id it was built with to the listener.
+    /// </summary>
+    public class OKClosure : Java.Lang.Object, IClosure
+    {
+        private DialogActionListener callback;
+        private int action;
+
+        public OKClosure(DialogActionListener list, int action)
+        {
+            this.callback = list;
+            this.action = action;
+        }
+
+        public void Exec()
+        {
+            // Throws when the listener is null.
+            callback.FireAction(action);
+        }
+    }
+}
