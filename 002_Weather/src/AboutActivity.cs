@@ -7,14 +7,11 @@ using Android.Content;
 using Android.Views;
 using Android.Support.V7.Widget;
 using System.Collections.Generic;
-using Weather.Services;
 using Android.Support.V4.App;
 using Weather.General;
-using Weather.Receivers;
 using System;
 using Android.Support.V4.View;
 using Android.Content.PM;
-using Weather.Transforms;
 using Com.Wang.Avi;
 using WeatherPortableLibrary.Data;
 using System.Linq;
@@ -34,7 +31,6 @@ using Com.Awesomedialog.Drarelio.Awesomedialoglibrary;
 using Weather.Listeners;
 using Android.Net;
 using WeatherPortableLibrary.General;
-using Weather.Keys;
 using Bumptech.Glide;
 
 

@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using Weather.Graphs;
 using Weather.General;
 using WeatherPortableLibrary.Data;
-using WeatherPortableLibrary.Net;
 
 namespace Weather
 {

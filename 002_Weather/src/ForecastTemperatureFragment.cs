@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using Weather.General;
 using Weather.Graphs;
 using WeatherPortableLibrary.Data;
-using WeatherPortableLibrary.Net;
 
 namespace Weather
 {

@@ -20,7 +20,6 @@ using Weather.Adapter;
 using Weather.General;
 using Weather.Listeners;
 using WeatherPortableLibrary.Data;
-using WeatherPortableLibrary.ModelResult;
 using static Android.Support.V4.View.ViewPager;
 using static Android.Support.V4.Widget.SwipeRefreshLayout;
 using static Weather.General.WeatherUtils;

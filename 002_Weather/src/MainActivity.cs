@@ -794,8 +794,8 @@ namespace Weather
                         snackbar.SetNegativeButtonbackgroundColor(Resource.Color.progressBackSecond);
                         snackbar.SetPositiveButtonbackgroundColor(Resource.Color.progressback);
                         // setting click actions to the buttons
-                        snackbar.SetNegativeButtonClick(new CancelClosure());
-                        snackbar.SetPositiveButtonClick(new BuyClosure(this));
+                        snackbar.SetNegativeButtonClick(new BuyClosure(this));
+                        snackbar.SetPositiveButtonClick(new CancelClosure());
                         snackbar.SetNegativeButtonTextColor(Resource.Color.gray_200);
                         snackbar.Show();
                     }
@@ -1449,8 +1449,8 @@ namespace Weather
                 snackbar.SetNegativeButtonbackgroundColor(Resource.Color.progressBackSecond);
                 snackbar.SetPositiveButtonbackgroundColor(Resource.Color.progressback);
                 // setting click actions to the buttons
-                snackbar.SetNegativeButtonClick(new CancelClosure());
-                snackbar.SetPositiveButtonClick(new BuyClosure(this));
+                snackbar.SetNegativeButtonClick(new BuyClosure(this));
+                snackbar.SetPositiveButtonClick(new CancelClosure());
                 snackbar.SetNegativeButtonTextColor(Resource.Color.gray_200);
                 snackbar.Show();
             }

@@ -19,7 +19,7 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AwesomeDialog;
+using Com.Awesomedialog.Drarelio.Awesomedialoglibrary;
 using Com.Mapbox.Geojson;
 using Com.Mapbox.Mapboxsdk;
 using Com.Mapbox.Mapboxsdk.Annotations;
@@ -241,7 +241,7 @@ namespace Weather
             {
                 var client = new HttpClient();
 
-                var url = "https://api.rainviewer.com/public/maps.json";
+                var url = (System.Environment.GetEnvironmentVariable("RAINVIEWER_SERVER") ?? "https://api.rainviewer.com/") + "public/maps.json";
                 var response = await client.GetAsync(url);
 
                 var responsestring = await response.Content.ReadAsStringAsync();

@@ -20,6 +20,7 @@ using Android.Widget;
 using WeatherPortableLibrary.Services;
 using Newtonsoft.Json;
 using Weather.Adapter;
+using Weather.Data;
 using Com.Wang.Avi;
 using Android.Support.Design.Widget;
 using Android.Text;

@@ -191,7 +191,7 @@ namespace Weather
 
 
 
-            int[] ids = work.GetIntArrayExtra(global::Android.Appwidget.AppWidgetManager.ExtraAppwidgetIds);
+            int[] ids = work.GetIntArrayExtra("AppWidgetManager.ExtraAppwidgetIds");
 
             Intent updateintent = new Intent("nl.norrenex.weather.UpdateWidget", null, this, prClass);
 
@@ -275,7 +275,7 @@ namespace Weather
                 // Clock ids can also appear in the updated list; Distinct removes the duplicates
                 // before the broadcast.
                 updatedwidgets = updatedwidgets.Distinct().ToList();
-                updateintent.PutExtra(global::Android.Appwidget.AppWidgetManager.ExtraAppwidgetIds, updatedwidgets.ToArray());
+                updateintent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", updatedwidgets.ToArray());
                 SendBroadcast(updateintent);
             }
         }

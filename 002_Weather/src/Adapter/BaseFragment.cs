@@ -8,13 +8,9 @@ using Android.Views.Animations;
 using Android.Widget;
 using Weather.Adapter;
 using Weather.Data;
-using Weather.Fragments;
 using Weather.General;
-using Weather.Services;
 using WeatherPortableLibrary;
 using WeatherPortableLibrary.Data;
-using WeatherPortableLibrary.Databases;
-using WeatherPortableLibrary.Engine;
 using Xamarin.Essentials;
 using static Android.Views.View;
 

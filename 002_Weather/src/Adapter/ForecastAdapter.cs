@@ -7,7 +7,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Java.Lang;
-using Weather.Fragments;
 using Weather.General;
 using Weather.Interfaces;
 using WeatherPortableLibrary.Data;

@@ -9,7 +9,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Bumptech.Glide;
-using Weather.Fragments;
 using Weather.General;
 using WeatherPortableLibrary.Data;
 using Java.Lang;

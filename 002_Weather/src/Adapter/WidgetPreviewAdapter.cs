@@ -8,7 +8,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Bumptech.Glide;
-using Weather.Data.BaseWidget;
+using static Weather.Data.BaseWidget;
 
 namespace Weather.Adapter
 {

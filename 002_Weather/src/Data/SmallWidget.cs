@@ -12,14 +12,12 @@ using Color = Android.Graphics.Color;
 using Android.Support.V4.Content;
 using Weather.General;
 using WeatherPortableLibrary.Data;
-using Weather.Views;
 using Bumptech.Glide.Request.Target;
 using static Weather.General.WeatherUtils;
 using Android.Text;
 using Android.Text.Style;
 using Android.Views;
 using System.IO;
-using WeatherPortableLibrary.Weather;
 using Android.Util;
 
 namespace Weather.Data
@@ -269,9 +267,6 @@ namespace Weather.Data
                 widgetContainer.SetImageViewResource(Resource.Id.widget_forecasting_day_image, res);
                 SetTemperature(widgetContainer, Resource.Id.widget_forecasting_daycity_temp, false, 1);
                 SetCity(widgetContainer, Resource.Id.widget_forecasting_daycity_city);
-
-                widgetContainer.SetViewVisibility(Resource.Id.widget_rain_imageview, Android.Views.ViewStates.Visible);
-                widgetContainer.SetViewVisibility(Resource.Id.widget_imagelayout_infotext, Android.Views.ViewStates.Invisible);
 
                 // As in the forecast widget, a true result here replaces the radar image with the
                 // NoForecast message after all earlier visibility changes.

@@ -116,7 +116,7 @@ namespace Weather.General
         /// notification server in the background. A null info is replaced by defaults with six
         /// alarms, whose order must match the indices used by isNotifyEnabled and isVibrateEnabled.
         /// </summary>
-        public void SaveNotificationInfo(NotificationInfo info,bool updatefirebase)
+        public void SaveNotificationInfo(NotificationInfo info,bool updatefirebase = false)
         {
             try
             {

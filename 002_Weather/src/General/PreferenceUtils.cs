@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Weather.EventHandle;
-using Weather.View;
 using WeatherPortableLibrary.Data;
 using Xamarin.Essentials;
 using Plugin.InAppBilling;
@@ -222,7 +220,7 @@ namespace Weather.General
         }
 
 
-        public WeatherUtils.RainUnits CurrentRainUnit(string unit)
+        public WeatherUtils.RainUnits CurrentRainUnit(string unit = "")
         {
             if (string.IsNullOrEmpty(unit))
                 unit = Preferences.Get("rain_key", rain_mm);
@@ -248,7 +246,7 @@ namespace Weather.General
             }
         }
 
-        public WeatherUtils.TempUnits CurrentTempUnit(string unit)
+        public WeatherUtils.TempUnits CurrentTempUnit(string unit = "")
         {
             if (string.IsNullOrEmpty(unit))
                 unit = Preferences.Get("temperature_key", temp_celcius);
@@ -274,7 +272,7 @@ namespace Weather.General
         }
 
 
-        public WeatherUtils.TimeUnits CurrentTimeUnit(string unit)
+        public WeatherUtils.TimeUnits CurrentTimeUnit(string unit = "")
         {
             if (string.IsNullOrEmpty(unit))
                 unit = Preferences.Get("time_key", time_24);
@@ -371,7 +369,7 @@ namespace Weather.General
         }
 
 
-        public WeatherUtils.WindUnits CurrentWindUnit(string unit)
+        public WeatherUtils.WindUnits CurrentWindUnit(string unit = "")
         {
             if (string.IsNullOrEmpty(unit))
                 unit = Preferences.Get("wind_key", wind_ms);
@@ -415,7 +413,7 @@ namespace Weather.General
         }
 
 
-        public WeatherUtils.PressureUnits CurrentPressureUnit(string unit)
+        public WeatherUtils.PressureUnits CurrentPressureUnit(string unit = "")
         {
             if (string.IsNullOrEmpty(unit))
                 unit = Preferences.Get("pressure_key", pressure_hpa);
@@ -528,7 +526,7 @@ namespace Weather.General
                 }
 
                 if (!Preferences.ContainsKey("mapstyle_key")) Preferences.Set("mapstyle_key", 1);
-                if (!Preferences.ContainsKey("iconstyle")) Preferences.Set("iconstyle", 1);
+                if (!Preferences.ContainsKey(iconstyle)) Preferences.Set(iconstyle, 1);
                 if (!Preferences.ContainsKey("theme_key")) Preferences.Set("theme_key", 3);
                 if (!Preferences.ContainsKey("pressure_key")) Preferences.Set("pressure_key", pressure_hpa);
                 if (!Preferences.ContainsKey("wind_key")) Preferences.Set("wind_key", wind_ms);
@@ -927,7 +925,7 @@ namespace Weather.General
                     else if (key == "nl.norrenex.weather.12months")
                         secvalue3 = bstr;
 
-                      await SecureStorage.SetAsync("nl.norrenex.weather.12months", bstr);
+                      await SecureStorage.SetAsync(key, bstr);
                 }
 
             }

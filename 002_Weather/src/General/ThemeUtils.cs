@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Preferences;
 using Android.Support.V4.Content;
-using static WeatherPortableLibrary.Data;
+using WeatherPortableLibrary.Data;
 
 namespace Weather.General
 {

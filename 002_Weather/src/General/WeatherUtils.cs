@@ -13,7 +13,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using Weather.Views;
 using WeatherPortableLibrary.Data;
 using WeatherPortableLibrary.General;
 using Console = System.Console;
@@ -3345,7 +3344,7 @@ namespace Weather.General
         /// The input is taken as Celsius. Example: 20 gives 68 in Fahrenheit. For decimals outside
         /// 0 to 2, the original string is returned without conversion.
         /// </summary>
-        public string GetDisplayTemperature(string temp, int decimals)
+        public string GetDisplayTemperature(string temp, int decimals = 0)
         {
             WeatherUtils.TempUnits currTempUnit = SingletonBase<PreferenceUtils>.Instance.CurrentTempUnit();
             double newTemp = 0;

@@ -28,6 +28,20 @@ namespace Weather.General
         /// </summary>
         public enum WidgetUpdateTime { MINUTES_10 = 10, MINUTES_15 = 15, MINUTES_30 = 30, MINUTES_60 = 60, MINUTES_120 = 120 }
 
+        /// <summary>
+        /// Broadcast actions the widget providers filter on; the app's own actions start with the
+        /// app id.
+        /// </summary>
+        public const string APPWIDGET_UPDATE = "android.appwidget.action.APPWIDGET_UPDATE";
+        public const string APPWIDGET_DELETED = "android.appwidget.action.APPWIDGET_DELETED";
+        public const string UPDATE_WIDGETACTION = "nl.norrenex.weather.UpdateWidget";
+        public const string UPDATE_WIDGET_CHECKSERVERACTION = "nl.norrenex.weather.UpdateAndCheckServer";
+        public const string CREATE_WIDGETACTION = "nl.norrenex.weather.CreateWidget";
+        public const string UPDATE_RAIN_IMAGE = "nl.norrenex.weather.UpdateRainImage";
+        public const string UPDATE_FORCE_RAIN_IMAGE = "nl.norrenex.weather.UpdateForceRainImage";
+        public const string UPDATE_FORECE_WIDGETACTION = "nl.norrenex.weather.UpdateForceWidget";
+        public const string UPDATE_CLOCK_WIDGETACTION = "nl.norrenex.weather.UpdateClock";
+
         public WidgetInfo GetWidgetByID(int widgetId)
         {
             try

@@ -54,7 +54,7 @@ namespace Weather.Widgets
                         {
                             // Throttle: a widget is only refreshed once updateMinutes have passed
                             // since its last successful rain download.
-                            if ((DateTime.Now - widgetInfo.updateRainTime).TotalMinutes >= widgetInfo.updateMinutes)
+                            if ((DateTime.Now - widgetInfo.updateRainTime).TotalMinutes >= (int)widgetInfo.updateMinutes)
                             {
                                 // update widget
                                 string filename = WeatherUtils.Instance.DownloadLatestRainImage(ApplicationContext, widgetInfo.favorite.city, widgetInfo.favorite.currentWeather.timezone, widgetInfo.bkStyle);
