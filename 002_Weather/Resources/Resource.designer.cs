@@ -914,6 +914,8 @@ namespace Weather
             public const int y_image = 0x7f08010c;
             public const int yearcard = 0x7f08010d;
             public const int yesbutton = 0x7f08010e;
+            public const int wizard_container = 0x7f08010f;
+            public const int wizard_next = 0x7f080110;
         }
 
         public partial class Layout
@@ -977,6 +979,8 @@ namespace Weather
             public const int widget_rain_layout = 0x7f0b0038;
             public const int widget_simpletime_view = 0x7f0b0039;
             public const int widgetpreviewlayout = 0x7f0b003a;
+            public const int widgetsettings = 0x7f0b003b;
+            public const int StartWizard = 0x7f0b003c;
         }
 
         public partial class Menu
@@ -1262,6 +1266,8 @@ namespace Weather
             public const int would_you_make_a_purchase = 0x7f0f0110;
             public const int your_current_location = 0x7f0f0111;
             public const int ziplist_favtoggle_remove = 0x7f0f0112;
+            public const int transparency = 0x7f0f0113;
+            public const int wizard_next = 0x7f0f0114;
         }
 
         public partial class Style

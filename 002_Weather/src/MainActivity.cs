@@ -980,7 +980,7 @@ namespace Weather
                             // weather notification.
                             service.PutExtra("alarmtype", 1);
 
-                            NotificationService.EnqueueWork(this.ApplicationContext, service);
+                            Notifications.NotificationService.EnqueueWork(this.ApplicationContext, service);
                         }
                         else
                         {

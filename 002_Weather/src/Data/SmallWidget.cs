@@ -1071,7 +1071,7 @@ namespace Weather.Data
         {
             try
             {
-                string filename = Path.GetFileNameWithoutExtension(path);
+                string filename = System.IO.Path.GetFileNameWithoutExtension(path);
                 string[] filenamesplit = filename.Split("_");
                 if(filenamesplit.Length == 3)
                 {

@@ -2502,7 +2502,7 @@ namespace Weather.General
         /// Renders the view with its title bands to a JPEG in the pictures folder and returns the
         /// path, or "" on any error. Because it is a .jpg, the next removeImages call deletes it.
         /// </summary>
-        public string GenerateImageToShare(View view, string title)
+        public string GenerateImageToShare(View view, string title = "")
         {
             try
             {

@@ -81,6 +81,23 @@ namespace Weather.Wizzard
         }
 
 
+        public WizardSelectType SelectType => wizardselectype;
+
+        /// <summary>
+        /// Keeps the selected theme or icon set the way the settings dialogs keep them.
+        /// </summary>
+        public void SaveSelection()
+        {
+            if (wizardselectype == WizardSelectType.COLOR_SELECT)
+            {
+                Xamarin.Essentials.Preferences.Set("theme_key", themeadapter.GetSelectedPosition());
+            }
+            else
+            {
+                Xamarin.Essentials.Preferences.Set("iconstyle_key", (int)iconadapter.GetSelectedIconStyle());
+            }
+        }
+
         public enum WizardSelectType
         {
             COLOR_SELECT,
