@@ -10,6 +10,17 @@ namespace Weather
     [Android.App.Activity(Label = "SettingsFragment")]
     public class SettingsFragment : PreferenceFragmentCompat,ISharedPreferencesOnSharedPreferenceChangeListener
     {
+        public override void OnCreatePreferences(Bundle savedInstanceState, string rootKey)
+        {
+            SetPreferencesFromResource(Resource.Xml.preferences, rootKey);
+            FindPreference("terms").PreferenceClick += Terms_PreferenceClick;
+            FindPreference("privacy").PreferenceClick += Privacy_PreferenceClick;
+            FindPreference("suggestions").PreferenceClick += Suggestions_PreferenceClick;
+            FindPreference("about").PreferenceClick += About_PreferenceClick;
+            FindPreference("opensource").PreferenceClick += Opensource_PreferenceClick;
+            FindPreference("buyapp").PreferenceClick += Buyapp_PreferenceClick;
+        }
+
         private void Terms_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
         {
             Intent intent = new Intent(Activity, typeof(LicenseActivity));
