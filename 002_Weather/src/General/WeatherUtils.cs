@@ -2710,6 +2710,10 @@ namespace Weather.General
             {
                 unitString =  activity.GetString(Resource.String.settings_unit_mph);
             }
+            else if (currWindUnit == WeatherUtils.WindUnits.METER_SEC)
+            {
+                unitString = activity.GetString(Resource.String.measure_unit_wind_ms);
+            }
             return unitString;
         }
 
