@@ -158,7 +158,7 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        public static NetworkAccess NetworkAccess => NetworkAccess.Internet;
+        public static NetworkAccess NetworkAccess => Host.NetworkAccess;
     }
 
     public static class MainThread

@@ -40,6 +40,7 @@ namespace Android.App
         public static string ResourcesDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
         public static string AssetsDir { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
         public static Xamarin.Essentials.Location DeviceLocation { get; set; }
+        public static Xamarin.Essentials.NetworkAccess NetworkAccess { get; set; } = Xamarin.Essentials.NetworkAccess.Internet;
         public static Application App { get; private set; }
         public static string PackageName { get; private set; } = "app";
         public static string VersionName { get; private set; } = "1.0";
@@ -126,6 +127,7 @@ namespace Android.App
             App = null;
             Application.Context = null;
             DeviceLocation = null;
+            NetworkAccess = Xamarin.Essentials.NetworkAccess.Internet;
             SharedPreferences.Reset();
             Android.Content.Res.Resources.Reset();
         }

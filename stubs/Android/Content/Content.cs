@@ -251,7 +251,9 @@ namespace Android.Content
             var inv = System.Globalization.CultureInfo.InvariantCulture;
             var data = values.ToDictionary(kv => kv.Key, kv => new[] { kv.Value switch { int _ => "int", bool _ => "bool", long _ => "long", float _ => "float", _ => "string" }, Convert.ToString(kv.Value, inv) });
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            System.IO.File.WriteAllText(file, System.Text.Json.JsonSerializer.Serialize(data));
+            var tmp = file + "." + System.Environment.CurrentManagedThreadId;
+            System.IO.File.WriteAllText(tmp, System.Text.Json.JsonSerializer.Serialize(data));
+            System.IO.File.Move(tmp, file, true);
         }
 
         T Read<T>(string key, T defValue)
