@@ -125,7 +125,7 @@ namespace Weather
                 var gridLayoutManager = new GridLayoutManager(this, 2);
                 recycler.SetLayoutManager(gridLayoutManager);
                 var temes = SingletonBase<ThemeUtils>.Instance.GetAvailableThemes();
-                themeadapter = new ThemePrefAdapter(this, temes, true, false);
+                themeadapter = new ThemePrefAdapter(this, temes, true, true);
                 themeadapter.ItemClick += Adapter_ItemClick;
                 recycler.SetAdapter(themeadapter);
             }

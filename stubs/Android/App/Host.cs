@@ -300,8 +300,10 @@ namespace Android.App
             activity.AttachBaseContext(App);
             lock (Activities) Activities.Add(activity);
             activity.State = 1;
-            activity.DispatchFragments(2);
+            // Fragments committed in OnCreate get their views when it returns, as Android runs them at start.
+            activity.DispatchFragments(1);
             activity.OnCreate(null);
+            activity.DispatchFragments(2);
             if (!activity.IsFinishing)
             {
                 Resume(activity);

@@ -1,0 +1,164 @@
+using System;
+using System.Linq;
+using Android.App;
+using Weather.Widgets;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace Weather.Tests
+{
+    public class WidgetTests : AppTest
+    {
+        static Type Provider(string name) => typeof(AppWidget).Assembly.GetType("Weather.Widgets." + name) ?? typeof(AppWidget);
+
+        static string Shows(int id) => Host.Widgets.TryGetValue(id, out var w) && w.Views != null ? Host.Dump(w.Views.Apply(Host.App)) : "";
+
+        static int Place(string provider)
+        {
+            int id = Host.PlaceWidget(Provider(provider));
+            Assert.True(Host.Tap("okbutton"));
+            return id;
+        }
+
+        // Placed while the weather service fails: the widget has no weather yet.
+        static int PlaceOffline(string provider)
+        {
+            Service.FailWith("weather/current", 500);
+            try
+            {
+                return Place(provider);
+            }
+            finally
+            {
+                Service.FailWith("weather/current", 0);
+            }
+        }
+
+        [Theory]
+        [InlineData("AppWidget", "topLayout")]
+        [InlineData("AppWidget4x1", "topLayout")]
+        [InlineData("AppWidget4x1Forecast24", "topLayout")]
+        [InlineData("AppWidget4x1ForecastDays", "topLayout")]
+        [InlineData("AppWidget4x1ForecastHours", "topLayout")]
+        [InlineData("AppWidget2x2Rain", "rainlayout")]
+        [InlineData("AppWidget4x3Clock", "refreshlayout")]
+        public void WidgetPlacedOfflineGetsItsWeatherAtItsAlarmAndOpensItsCity(string provider, string openArea)
+        {
+            FirstRun("Berlin");
+            int id = PlaceOffline(provider);
+            Assert.DoesNotContain("°C", Shows(id));
+
+            Host.FireAlarms(true);
+            Assert.True(WaitFor(() => Shows(id).Contains("°C")), Shows(id));
+            Assert.Contains(Service.Requests, r => r.Contains("?id=2950159&widget=1"));
+
+            NotificationTests.Search("Tokyo");
+            Assert.True(Host.Tap(Host.Widgets[id].Views.Apply(Host.App), openArea));
+            Assert.True(WaitFor(() => NotificationTests.City() == "Berlin"));
+        }
+
+        [Fact]
+        public void WidgetTakesTheWeatherTheAppLoadsForItsCity()
+        {
+            FirstRun("Berlin");
+            int id = PlaceOffline("AppWidget4x1ForecastDays");
+            int before = Service.Requests.Count;
+            ((Android.Support.V4.Widget.SwipeRefreshLayout)Host.Find("pullToRefresh")).Pull();
+            Assert.True(WaitFor(() => Shows(id).Contains("°C")), Shows(id));
+            Assert.DoesNotContain(Service.Requests.Skip(before), r => r.Contains("widget=1"));
+        }
+
+        [Fact]
+        public void TrackingWidgetFollowsTheDeviceWhenItsRefreshAreaIsTapped()
+        {
+            Host.DeviceLocation = new Location(52.40, 13.06);
+            FirstRun("Berlin");
+            int id = Host.PlaceWidget(typeof(AppWidget4x3Clock));
+            Assert.True(Host.Tap("Location"));
+            Assert.True(Host.Tap("My location (GPS)"));
+            Assert.True(Host.Tap("okbutton"));
+            Assert.True(WaitFor(() => Shows(id).Contains("Potsdam [widget_4x3clock_city]")), Shows(id));
+
+            Host.DeviceLocation = new Location(52.68, 13.59);
+            Host.FireAlarms(true);
+            Assert.Contains("Potsdam [widget_4x3clock_city]", Shows(id));
+            Assert.True(Host.Tap(Host.Widgets[id].Views.Apply(Host.App), "refresharea"));
+            Assert.True(WaitFor(() => Shows(id).Contains("Bernau bei Berlin [widget_4x3clock_city]")), Shows(id));
+        }
+
+        [Fact]
+        public void RainWidgetSaysNoRainUntilItsRefreshAreaFetchesTheRadarImage()
+        {
+            FirstRun("Berlin");
+            int id = Place("AppWidget2x2Rain");
+            Assert.True(WaitFor(() => Shows(id).Contains("°C")), Shows(id));
+            Assert.Contains("No rain expected [widget_imagelayout_infotext]", Shows(id));
+
+            Assert.True(Host.Tap(Host.Widgets[id].Views.Apply(Host.App), "refresharea"));
+            Assert.Contains(Service.Requests, r => r.Contains("map/radarlatestimage/2950159"));
+            Assert.True(WaitFor(() => !Shows(id).Contains("No rain expected")), Shows(id));
+            Assert.Contains("2950159_", Shows(id));
+            Assert.Matches(@"_radar.png \[widget_rain_imageview\]\s+\[refresharea\]\s+\d\d:\d\d \[widget_rain_time\]", Shows(id));
+        }
+
+        [Fact]
+        public void UnpaidWidgetsHideTheForecastAfterFourDaysAway()
+        {
+            FirstRun("Berlin");
+            Host.Back();
+            Preferences.Set("LAST_STARTED", DateTime.Now.AddHours(-97));
+            int days = Place("AppWidget4x1ForecastDays"), clock = Place("AppWidget4x3Clock"), rain = Place("AppWidget2x2Rain");
+            foreach (int id in new[] { days, clock, rain })
+            {
+                Assert.True(WaitFor(() => Shows(id).Contains("°C")));
+                Assert.Contains("Tap to see the forecast [widget_imagelayout_infotext]", Shows(id));
+                Assert.DoesNotContain("[widget_forecast_day1_text]", Shows(id));
+                Assert.DoesNotContain("[widget_rain_imageview]", Shows(id));
+            }
+            Plugin.InAppBilling.CrossInAppBilling.AddPurchaseForTest("nl.norrenex.weather.unlimited", DateTime.UtcNow);
+            try
+            {
+                Restart();
+                WaitForScreen("°");
+                Host.Back();
+                Preferences.Set("LAST_STARTED", DateTime.Now.AddHours(-97));
+                days = Place("AppWidget4x1ForecastDays");
+                Assert.True(WaitFor(() => Shows(days).Contains("[widget_forecast_day1_text]")));
+                Assert.DoesNotContain("Tap to see the forecast", Shows(days));
+            }
+            finally
+            {
+                Plugin.InAppBilling.CrossInAppBilling.ClearPurchasesForTest();
+            }
+        }
+
+        [Fact]
+        public void ConfigurationStoresTheChosenPlaceStyleThemeAndInterval()
+        {
+            FirstRun("Berlin");
+            int cancelled = Host.PlaceWidget(typeof(AppWidget));
+            Host.Back();
+            Assert.False(Host.Widgets.ContainsKey(cancelled));
+
+            int id = Host.PlaceWidget(typeof(AppWidget));
+            Assert.True(Host.Tap("Location"));
+            Assert.True(Host.Tap("Berlin"));
+            Assert.True(Host.Tap("Widget style"));
+            Assert.True(Host.TapItem("recyclerview", 5));
+            Assert.True(Host.Tap("Themes"));
+            Assert.True(Host.Tap("Black"));
+            Assert.IsType<WidgetSelectActivity>(Host.CurrentActivity);
+            Assert.Contains(Host.Shown, s => s.Showing && s.ScreenText.Contains("This option is only available in the paid version"));
+            Assert.True(Host.Tap("Sea Blue"));
+            Assert.True(Host.Tap("Update interval"));
+            Assert.True(Host.Tap("30 minutes"));
+            var screen = Host.Screen();
+            Assert.Contains("Widget_1x1_TempImageCity [subtitleTextView]", screen);
+            Assert.Contains("Sea Blue [subtitleTextView]", screen);
+            Assert.Contains("30 min [subtitleTextView]", screen);
+
+            Assert.True(Host.Tap("okbutton"));
+            Assert.Matches(@"°C \[widget_imagetextlayout_textview\]\s+drawable/\S+ \[image\]\s+Berlin \[widget_imagetextlayout_textview\]", Shows(id));
+        }
+    }
+}
