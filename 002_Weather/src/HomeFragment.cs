@@ -371,12 +371,12 @@ namespace Weather
         }
 
         /// <summary>
-        /// Completion of the radar download. An empty downloadpath means the download path was not
-        /// obtained, so a failure message is shown instead of the share sheet.
+        /// Completion of the radar download. A failed download, or an empty downloadpath (no path
+        /// obtained), shows a failure message instead of the share sheet.
         /// </summary>
         public async void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            if (downloadpath.Length > 0)
+            if (e.Error == null && downloadpath.Length > 0)
             {
                 // File sharing in Xamarin.Essentials has to be enabled as an experimental feature
                 // before ShareFileRequest is used.

@@ -1,4 +1,4 @@
-// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives, draws nothing.
+// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives, draws nothing; a drag on the MapView pans the camera.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -188,6 +188,19 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             waiting.Clear();
             foreach (var c in callbacks)
                 Map.Post(() => c.OnMapReady(Map));
+        }
+
+        PointF down;
+
+        public override bool OnTouchEvent(Android.Views.MotionEvent e)
+        {
+            if (e.Action != Android.Views.MotionEventActions.Down && down != null)
+            {
+                var target = Map.Projection.FromScreenLocation(new PointF(Map.ViewWidth / 2f - (e.X - down.X), Map.ViewHeight / 2f - (e.Y - down.Y)));
+                Map.MoveCamera(CameraUpdateFactory.NewLatLngZoom(target, Map.CameraPosition.Zoom));
+            }
+            down = e.Action == Android.Views.MotionEventActions.Up ? null : new PointF(e.X, e.Y);
+            return true;
         }
 
         public void OnCreate(Bundle savedInstanceState) { State = "created"; }

@@ -31,7 +31,7 @@ namespace Com.Viewpagerindicator
         }
     }
 
-    public class TabPageIndicator : FrameLayout
+    public class TabPageIndicator : LinearLayout
     {
         public TabPageIndicator(Context context) : base(context) { }
         public TabPageIndicator(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -39,7 +39,24 @@ namespace Com.Viewpagerindicator
         public ViewPager ViewPager { get; private set; }
         public int CurrentItem { get; private set; }
 
-        public void SetViewPager(ViewPager view) { ViewPager = view; }
+        public void SetViewPager(ViewPager view)
+        {
+            ViewPager = view;
+            view.PageChanged += Build;
+            Build();
+        }
+
+        void Build()
+        {
+            RemoveAllViews();
+            for (int i = 0; ViewPager.Adapter != null && i < ViewPager.Adapter.Count; i++)
+            {
+                int position = i;
+                var tab = new TextView(Context) { Text = (i == ViewPager.CurrentItem ? "* " : "  ") + ViewPager.Adapter.GetPageTitle(i) };
+                tab.Click += (s, e) => ViewPager.SetCurrentItem(position, true);
+                AddView(tab);
+            }
+        }
 
         public void SetCurrentItem(int item)
         {

@@ -250,7 +250,7 @@ namespace WeatherServer
                 partofday = daily || s[s.Count / 2].Elev > -0.833 ? "d" : "n",
                 rain = F1(s.Sum(x => x.Rain)),
                 snow = F1(s.Sum(x => x.Snow)),
-                rainprobability = F0(s.Max(x => x.Pop)) + "%",
+                rainprobability = F0(s.Max(x => x.Pop)),
                 uv = s.Max(x => x.Uv).ToString(Inv),
                 windspeed = F1(s.Max(x => x.Wind)),
                 windgust = F1(s.Max(x => x.Gust)),
