@@ -106,12 +106,6 @@ namespace Android.Support.Design.Widget
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class CoordinatorLayout : ViewGroup
-    {
-        public CoordinatorLayout(Context context) : base(context) { }
-        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class TabLayout : HorizontalScrollView
     {
         Android.Support.V4.View.ViewPager pager;

@@ -41,10 +41,7 @@ namespace Android.Support.V7.Preferences
         public bool Enabled { get; set; } = true;
         public bool Persistent { get; set; } = true;
         public ISharedPreferences SharedPreferences => Android.Content.SharedPreferences.Default;
-        public IOnPreferenceClickListener OnPreferenceClickListener { get; set; }
-        public IOnPreferenceChangeListener OnPreferenceChangeListener { get; set; }
         public event EventHandler<PreferenceClickEventArgs> PreferenceClick;
-        public event EventHandler<PreferenceChangeEventArgs> PreferenceChange;
 
         public string Title
         {
@@ -71,7 +68,7 @@ namespace Android.Support.V7.Preferences
                 return;
             }
             OnClick();
-            bool handled = OnPreferenceClickListener?.OnPreferenceClick(this) == true;
+            bool handled = false;
             if (PreferenceClick != null)
             {
                 var args = new PreferenceClickEventArgs(true, this);
@@ -85,18 +82,6 @@ namespace Android.Support.V7.Preferences
         }
 
         protected virtual void OnClick() { }
-
-        public bool CallChangeListener(Java.Lang.Object newValue)
-        {
-            bool ok = OnPreferenceChangeListener?.OnPreferenceChange(this, newValue) ?? true;
-            if (ok && PreferenceChange != null)
-            {
-                var args = new PreferenceChangeEventArgs(true, this, newValue);
-                PreferenceChange(this, args);
-                ok = args.Handled;
-            }
-            return ok;
-        }
 
         protected bool PersistString(string value) { SharedPreferences.Edit().PutString(Key, value).Commit(); return true; }
         protected bool PersistBoolean(bool value) { SharedPreferences.Edit().PutBoolean(Key, value).Commit(); return true; }
@@ -136,29 +121,11 @@ namespace Android.Support.V7.Preferences
             }
         }
 
-        public interface IOnPreferenceClickListener : Android.Runtime.IJavaObject
-        {
-            bool OnPreferenceClick(Preference preference);
-        }
-
-        public interface IOnPreferenceChangeListener : Android.Runtime.IJavaObject
-        {
-            bool OnPreferenceChange(Preference preference, Java.Lang.Object newValue);
-        }
-
         public class PreferenceClickEventArgs : EventArgs
         {
             public PreferenceClickEventArgs(bool handled, Preference preference) { Handled = handled; Preference = preference; }
             public bool Handled { get; set; }
             public Preference Preference { get; }
-        }
-
-        public class PreferenceChangeEventArgs : EventArgs
-        {
-            public PreferenceChangeEventArgs(bool handled, Preference preference, Java.Lang.Object newValue) { Handled = handled; Preference = preference; NewValue = newValue; }
-            public bool Handled { get; set; }
-            public Preference Preference { get; }
-            public Java.Lang.Object NewValue { get; }
         }
     }
 
@@ -205,21 +172,13 @@ namespace Android.Support.V7.Preferences
 
         protected override void OnClick()
         {
-            if (CallChangeListener(!Checked))
-            {
-                Checked = !Checked;
-            }
+            Checked = !Checked;
         }
     }
 
     public class SwitchPreferenceCompat : TwoStatePreference
     {
         public SwitchPreferenceCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class CheckBoxPreference : TwoStatePreference
-    {
-        public CheckBoxPreference(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public abstract class DialogPreference : Preference
@@ -367,11 +326,7 @@ namespace Android.Support.V7.Preferences
                 .SetTitle(list.DialogTitle ?? list.Title)
                 .SetItems(list.Entries, (s, e) =>
                 {
-                    var value = list.EntryValues[e.Which];
-                    if (list.CallChangeListener(value))
-                    {
-                        list.Value = value;
-                    }
+                    list.Value = list.EntryValues[e.Which];
                 })
                 .SetNegativeButton(list.NegativeButtonText, null)
                 .Show();

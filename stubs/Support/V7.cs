@@ -129,33 +129,12 @@ namespace Android.Support.V7.Widget
     {
         public SearchView(Context context) : base(context) { }
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public string Query { get; private set; } = "";
-        public event EventHandler<QueryTextChangeEventArgs> QueryTextChange;
-        public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
-        internal override string ScreenLine() => "\u00ab" + Query + "\u00bb";
-
-        public void SetQuery(string query, bool submit)
-        {
-            Query = query ?? "";
-            QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(true, Query));
-            if (submit)
-            {
-                QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(true, Query));
-            }
-        }
 
         public class QueryTextChangeEventArgs : EventArgs
         {
             public QueryTextChangeEventArgs(bool handled, string newText) { Handled = handled; NewText = newText; }
             public bool Handled { get; set; }
             public string NewText { get; }
-        }
-
-        public class QueryTextSubmitEventArgs : EventArgs
-        {
-            public QueryTextSubmitEventArgs(bool handled, string query) { Handled = handled; Query = query; }
-            public bool Handled { get; set; }
-            public string Query { get; }
         }
     }
 

@@ -637,8 +637,6 @@ namespace Android.App
                 {
                     case TextView t: t.Text = text; break;
                     case SeekBar seek: seek.Slide(int.Parse(text)); break;
-                    case Spinner spinner: spinner.SetSelection(spinner.Children.ToList().FindIndex(c => Find(c, text) != null)); break;
-                    case Android.Support.V7.Widget.SearchView search: search.SetQuery(text, false); break;
                     default: view = null; break;
                 }
             });

@@ -71,41 +71,6 @@ namespace Android.Widget
         internal override string ScreenLine() => "<" + Text + ">";
     }
 
-    public class CompoundButton : Button
-    {
-        public CompoundButton(Context context) : base(context) { }
-        public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public bool Checked { get; set; }
-        internal override bool Tappable => true;
-        internal override string ScreenLine() => (Checked ? "[x] " : "[ ] ") + Text;
-
-        public override bool PerformClick()
-        {
-            Checked = !Checked;
-            base.PerformClick();
-            return true;
-        }
-    }
-
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class TextClock : TextView
-    {
-        public TextClock(Context context) : base(context) { }
-        public TextClock(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        internal override string ScreenLine() => DateTime.Now.ToString("HH:mm");
-    }
-
     public class ImageView : View
     {
         public enum ScaleType
@@ -188,12 +153,6 @@ namespace Android.Widget
     {
         public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class GridLayout : ViewGroup
-    {
-        public GridLayout(Context context) : base(context) { }
-        public GridLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ScrollView : FrameLayout
@@ -338,38 +297,12 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
-
-        public class ItemSelectedEventArgs : ItemClickEventArgs
-        {
-            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { }
-        }
     }
 
     public class ListView : AdapterView
     {
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class Spinner : AdapterView
-    {
-        public Spinner(Context context) : base(context) { }
-        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public int SelectedItemPosition { get; private set; }
-        internal override IEnumerable<View> ScreenChildren => Children.Skip(SelectedItemPosition).Take(1);
-
-        public void SetSelection(int position)
-        {
-            SelectedItemPosition = position;
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, Adapter?.GetItemId(position) ?? position));
-        }
-
-        public override bool PerformItemClick(View view, int position, long id)
-        {
-            SetSelection(position);
-            return base.PerformItemClick(view, position, id);
-        }
     }
 
     public abstract class BaseExpandableListAdapter : Java.Lang.Object
