@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Xunit;
 
@@ -61,12 +62,17 @@ namespace Weather.Tests
             HomeTests.See(@"Tokyo \[favcityname\]\s+" + tokyo + @"\d\d \[currentlocaltime\][\s\S]+ \[favweathertext\]\s+-?\d+ \[favtemp\]");
             Assert.True(Host.TapItem("recyclerView", 0));
             WaitForScreen("Berlin [weathertext]");
+            loads = Service.Requests.Count(r => r.Contains("weather/current/"));
             Assert.True(Host.Tap("navigation_favorites"));
+            // Back within 10 seconds, the tab loads the favourites' weather again; the star is tapped
+            // once that list is shown.
+            Assert.True(WaitFor(() => Service.Requests.Count(r => r.Contains("weather/current/")) == loads + 2));
+            Thread.Sleep(500);
             Assert.True(Host.Tap(Host.Find("recyclerView"), "favimage"));
             WaitForScreen("Remove this location from your favourites?");
             Assert.True(Host.Tap("OK"));
-            Assert.DoesNotContain("Berlin [favcityname]", Host.Screen());
-            Assert.Contains("Tokyo [favcityname]", Host.Screen());
+            // The removal reloads the list in the background.
+            Assert.True(WaitFor(() => !Host.Screen().Contains("Berlin [favcityname]") && Host.Screen().Contains("Tokyo [favcityname]")), Host.Screen());
         }
     }
 }
