@@ -1,9 +1,9 @@
 #!/usr/bin/env bash
-# Starts the weather service stand-in with its sample data, then the host example pointed at it.
+# Starts the weather service stand-in with its sample data (its request log in example/server.log), then the host example pointed at it.
 set -e
 cd "$(dirname "$0")/.."
 dotnet build Weather.sln -v q -nologo
-dotnet stubs/WeatherServer/bin/Debug/net10.0/WeatherServer.dll 5080 > /dev/null &
+dotnet stubs/WeatherServer/bin/Debug/net10.0/WeatherServer.dll 5080 > example/server.log &
 server=$!
 trap 'kill $server' EXIT
 sleep 1

@@ -89,11 +89,12 @@ namespace Firebase.Messaging
     {
         public virtual void OnMessageReceived(RemoteMessage message) { }
         public virtual void OnNewToken(string token) { }
+        internal override void HandleWork(Intent work) { OnMessageReceived(new RemoteMessage(null, work.Extras.KeySet().ToDictionary(k => k, k => work.GetStringExtra(k)))); }
     }
 
     public class RemoteMessage : Java.Lang.Object
     {
-        RemoteMessage(string to, IDictionary<string, string> data) { To = to; Data = data; }
+        internal RemoteMessage(string to, IDictionary<string, string> data) { To = to; Data = data; }
         public IDictionary<string, string> Data { get; }
         public string To { get; }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Android.App;
-using Firebase.Messaging;
 using Weather.Firebase;
 using Xamarin.Essentials;
 using Xunit;
@@ -14,12 +13,13 @@ namespace Weather.Tests
 
         static void Push(params string[] data)
         {
-            var message = new RemoteMessage.Builder("to");
+            // Delivered as the messaging library does: to the service that takes MESSAGING_EVENT.
+            var message = new Android.Content.Intent("com.google.firebase.MESSAGING_EVENT");
             for (int i = 0; i < data.Length; i += 2)
             {
-                message.AddData(data[i], data[i + 1]);
+                message.PutExtra(data[i], data[i + 1]);
             }
-            new FCMService().OnMessageReceived(message.Build());
+            Host.StartService(message);
         }
 
         static string Shows(int id) => Host.Notifications.TryGetValue(id, out var n) ? Host.Dump(n.ContentView.Apply(Host.App)) : "";

@@ -445,9 +445,10 @@ namespace Android.App
             }
         }
 
-        internal static void StartService(Intent intent)
+        public static void StartService(Intent intent)
         {
-            RunService(intent.ComponentType, intent);
+            RunService(intent.ComponentType ?? Types(AppAssembly).First(t => typeof(Service).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))), intent);
         }
 
         internal static void RunService(Type type, Intent work)
