@@ -932,6 +932,7 @@ namespace Weather
                             if (info.alarms[i].alarmType == Alarm.AlarmType.RAIN_ALARM)
                             {
                                 info.alarms[i].enabled = rainnotification;
+                                info.alarms[i].vibrate = Xamarin.Essentials.Preferences.Get("rain_notification_vibrate", true);
                             }
                             if (info.alarms[i].alarmType == Alarm.AlarmType.GPSUPATE_ALARM)
                             {
@@ -942,6 +943,7 @@ namespace Weather
                             if (info.alarms[i].alarmType == Alarm.AlarmType.SEVEREWEATHER_ALARM)
                             {
                                 info.alarms[i].enabled = severeweathernotification;
+                                info.alarms[i].vibrate = Xamarin.Essentials.Preferences.Get("severeweather_notification_vibrate", true);
                             }
                         }
                         // update the city in info

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Support.V7.Preferences;
@@ -19,6 +20,23 @@ namespace Weather
             FindPreference("about").PreferenceClick += About_PreferenceClick;
             FindPreference("opensource").PreferenceClick += Opensource_PreferenceClick;
             FindPreference("buyapp").PreferenceClick += Buyapp_PreferenceClick;
+
+            // The notification follows the device ("-1"), the current city or a favourite.
+            var names = new List<string> { GetString(Resource.String.Trackbyuser) };
+            var ids = new List<string> { "-1" };
+            var cities = FavoUtils.Instance.GetFavoCityIDList().ConvertAll(obj => obj.city);
+            cities.Insert(0, PreferenceUtils.Instance.GetCurrentCity());
+            foreach (var city in cities)
+            {
+                if (city != null && !ids.Contains(city.Id))
+                {
+                    names.Add(city.name);
+                    ids.Add(city.Id);
+                }
+            }
+            var locations = (ListPreference)FindPreference("locations_key");
+            locations.SetEntries(names.ToArray());
+            locations.SetEntryValues(ids.ToArray());
         }
 
         private void Terms_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)

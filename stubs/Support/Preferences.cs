@@ -204,6 +204,8 @@ namespace Android.Support.V7.Preferences
 
         public string[] Entries { get; set; }
         public string[] EntryValues { get; set; }
+        public void SetEntries(string[] entries) { Entries = entries; }
+        public void SetEntryValues(string[] entryValues) { EntryValues = entryValues; }
         public int FindIndexOfValue(string value) => EntryValues == null ? -1 : Array.IndexOf(EntryValues, value);
         public string Entry => FindIndexOfValue(Value) is int i && i >= 0 && Entries != null && i < Entries.Length ? Entries[i] : null;
         public void SetValueIndex(int index) { Value = EntryValues[index]; }

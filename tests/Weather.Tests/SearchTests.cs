@@ -68,6 +68,7 @@ namespace Weather.Tests
         {
             OpenSearch();
             Assert.True(Host.Tap("map"));
+            WaitForScreen("Touch and hold the map to choose a location");
             var map = ((MapView)Host.Find("mapview")).Map;
             var point = new LatLng(52.45, 13.3);
             map.LongClick(point);

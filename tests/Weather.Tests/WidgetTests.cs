@@ -139,6 +139,8 @@ namespace Weather.Tests
             int cancelled = Host.PlaceWidget(typeof(AppWidget));
             Host.Back();
             Assert.False(Host.Widgets.ContainsKey(cancelled));
+            // OK alone gives the widget the app's theme as its background.
+            Assert.StartsWith("bitmap [widget_background_image]", Shows(Place("AppWidget")));
 
             int id = Host.PlaceWidget(typeof(AppWidget));
             Assert.True(Host.Tap("Location"));
@@ -153,9 +155,10 @@ namespace Weather.Tests
             Assert.True(Host.Tap("Update interval"));
             Assert.True(Host.Tap("30 minutes"));
             var screen = Host.Screen();
-            Assert.Contains("Widget_1x1_TempImageCity [subtitleTextView]", screen);
+            Assert.DoesNotContain("Widget_1x1_", screen);
             Assert.Contains("Sea Blue [subtitleTextView]", screen);
             Assert.Contains("30 min [subtitleTextView]", screen);
+            Assert.Contains("seek 165/255 [seekbarTransBackground]", screen);
 
             Assert.True(Host.Tap("okbutton"));
             Assert.Matches(@"°C \[widget_imagetextlayout_textview\]\s+drawable/\S+ \[image\]\s+Berlin \[widget_imagetextlayout_textview\]", Shows(id));

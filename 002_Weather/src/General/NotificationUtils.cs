@@ -405,9 +405,7 @@ namespace Weather.General
 
                 Intent resultIntent = new Intent(context,typeof(MainActivity));
                 resultIntent.PutExtra("SEVEREWEATHERACTION_ID",notinfo.city.Id);
-                // Request code 0 with UpdateCurrent shares one PendingIntent with the other
-                // notifications, so the extras from the most recent one replace earlier ones.
-                PendingIntent resultPendingIntent = PendingIntent.GetActivity(context, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent resultPendingIntent = PendingIntent.GetActivity(context, severenotificationid, resultIntent, PendingIntentFlags.UpdateCurrent);
                 builder.SetContentIntent(resultPendingIntent);
 
                

@@ -40,6 +40,7 @@ namespace Weather.Widgets
             int id = Intent.GetIntExtra(AppWidgetManager.ExtraAppwidgetId, AppWidgetManager.InvalidAppwidgetId);
             provider = AppWidgetManager.GetInstance(this).GetAppWidgetInfo(id).Provider.ClassName;
             info = new WidgetInfo(id, GetDefaultWidgetStyle());
+            info.theme = PreferenceUtils.Instance.CurrentTheme();
             City city = PreferenceUtils.Instance.GetCurrentCity();
             if (city != null)
             {
@@ -52,7 +53,7 @@ namespace Weather.Widgets
             items.Add(new BaseItem(WIDGETLOCATION, GetString(Resource.String.locatie)) { SubTitle = city == null ? "" : city.name });
             if (info.widgetStyle < BaseWidget.WidgetStyle.Widget_4x1_SimpleTime || provider == typeof(AppWidget4x3Clock).FullName)
             {
-                items.Add(new BaseItem(WIDGETSTYLE, GetString(Resource.String.widget_style)) { SubTitle = info.widgetStyle.ToString() });
+                items.Add(new BaseItem(WIDGETSTYLE, GetString(Resource.String.widget_style)));
             }
             items.Add(new BaseItem(WIDGETTHEME, GetString(Resource.String.themes)) { SubTitle = PreferenceUtils.Instance.CurrentThemePrefString() });
             if (info.widgetStyle == BaseWidget.WidgetStyle.Widget_2x2_Rain)
@@ -118,7 +119,6 @@ namespace Weather.Widgets
             else if (requestCode == WIDGETSTYLE)
             {
                 info.widgetStyle = (BaseWidget.WidgetStyle)data.GetIntExtra(WidgetSelectActivity.widgetstyle, (int)info.widgetStyle);
-                adapter.SetSubTitle(requestCode, info.widgetStyle.ToString());
             }
             else if (requestCode == WIDGETTHEME)
             {

@@ -408,6 +408,10 @@ namespace Android.Views
             {
                 image.ImageSource = "drawable/" + Host.RefName(src);
             }
+            if (view is Android.Widget.SeekBar seek && attrs["max"] != null)
+            {
+                seek.Max = int.Parse(attrs["max"]);
+            }
             if (view is Android.Widget.LinearLayout linear && attrs["orientation"] != null)
             {
                 linear.Orientation = attrs["orientation"] == "vertical" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
