@@ -1,4 +1,4 @@
-// Stand-in for MPAndroidChart (MikePhil.Charting): LineChart/BarChart keep data, axes, formatters, legend and marker; nothing is drawn.
+// Stand-in for MPAndroidChart (MikePhil.Charting): LineChart/BarChart keep data, axes, formatters, legend and marker; nothing is drawn, the screen shows each data set's values and the x labels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,6 +52,10 @@ namespace MikePhil.Charting.Charts
             var xs = Data == null ? new List<float>() : Data.DataSets.SelectMany(s => s.Entries).Select(e => e.GetX()).Distinct().OrderBy(x => x).ToList();
             return xs.Select(x => XAxis.ValueFormatter == null ? x.ToString() : XAxis.ValueFormatter.GetAxisLabel(x, XAxis)).ToList();
         }
+
+        // Each data set's label and its values as drawn (a blank label as "-"), then the x labels.
+        internal override string ScreenLine() => Data == null ? null : string.Join("\n", Data.DataSets.Select(s => s.Label + ": " + string.Join(", ", s.ValueLabels().Select(v => v == "" ? "-" : v)))
+            .Append("x: " + string.Join(", ", XLabels())));
     }
 
     public abstract class BarLineChartBase : Chart

@@ -199,8 +199,9 @@ namespace Xamarin.Essentials
         public class BasePlatformPermission : BasePermission
         {
             public virtual (string androidPermission, bool isRuntime)[] RequiredPermissions => new (string, bool)[0];
-            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(PermissionStatus.Granted);
-            public override Task<PermissionStatus> RequestAsync() => Task.FromResult(PermissionStatus.Granted);
+            IEnumerable<string> Runtime => RequiredPermissions.Where(p => p.isRuntime).Select(p => p.androidPermission);
+            public override Task<PermissionStatus> CheckStatusAsync() => Task.FromResult(Runtime.All(Host.PermissionGranted) ? PermissionStatus.Granted : PermissionStatus.Denied);
+            public override Task<PermissionStatus> RequestAsync() { Host.Grant(Runtime); return Task.FromResult(PermissionStatus.Granted); }
             public override void EnsureDeclared() { }
             public override bool ShouldShowRationale() => false;
         }

@@ -1,8 +1,9 @@
-// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives, draws nothing; a drag on the MapView pans the camera.
+// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives and prints it, draws nothing; a drag on the MapView pans the camera, a long press or a marker tap reaches the map's listeners.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -201,6 +202,62 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             }
             down = e.Action == Android.Views.MotionEventActions.Up ? null : new PointF(e.X, e.Y);
             return true;
+        }
+
+        // The screen shows the style, the camera, the markers, the sources and layers, and the points of the shown symbol layers with their text.
+        internal override string ScreenLine()
+        {
+            var style = Map.Style;
+            var lines = new List<string> { "map " + (style?.Url ?? "(loading " + Map.LoadingStyleUri + ")") + " at " + Format(Map.CameraPosition.Target) + " zoom " + Map.CameraPosition.Zoom.ToString("0.##", CultureInfo.InvariantCulture) };
+            lines.AddRange(Map.Markers.ToList().Select(m => "marker " + (m.Title ?? Format(m.Position))));
+            if (style != null)
+            {
+                lines.Add("sources: " + string.Join(", ", style.Sources.Select(s => s.Id)));
+                lines.Add("layers: " + string.Join(", ", style.Layers.Select(l => l.Id + (Hidden(l) ? " (hidden)" : ""))));
+                lines.AddRange(Points(style).GroupBy(p => p.Layer).Select(g => g.Key + ": " + string.Join(" | ", g.Select(p => p.Title + (p.Text == null ? "" : " " + p.Text)))));
+            }
+            return string.Join("\n", lines);
+        }
+
+        // A long press at "lat,lon", as the screen prints places.
+        public bool LongPress(string latLon)
+        {
+            var p = latLon.Split(',');
+            if (p.Length != 2 || !double.TryParse(p[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat) || !double.TryParse(p[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+                return false;
+            Map.LongClick(new LatLng(lat, lon));
+            return true;
+        }
+
+        // A tap on the marker or symbol shown with that title (its "name", else its "lat,lon").
+        public bool TapMarker(string title)
+        {
+            var at = Map.Markers.ToList().Where(m => (m.Title ?? Format(m.Position)) == title).Select(m => m.Position)
+                .Concat(Points(Map.Style).Where(p => p.Title == title).Select(p => p.Position)).FirstOrDefault();
+            if (at != null)
+                Map.Click(at);
+            return at != null;
+        }
+
+        static string Format(LatLng p) => p == null ? "-" : p.Latitude.ToString("0.#####", CultureInfo.InvariantCulture) + "," + p.Longitude.ToString("0.#####", CultureInfo.InvariantCulture);
+        static bool Hidden(Layer layer) => Equals(layer.GetProperty("visibility")?.Value, Property.None);
+
+        static IEnumerable<(string Layer, string Title, string Text, LatLng Position)> Points(Style style)
+        {
+            foreach (var layer in style?.Layers.OfType<SymbolLayer>() ?? Enumerable.Empty<SymbolLayer>())
+            {
+                if (Hidden(layer) || !(style.GetSource(layer.SourceId) is GeoJsonSource source))
+                    continue;
+                var field = layer.GetProperty("text-field")?.Value as string;
+                foreach (var f in source.Features.Features())
+                {
+                    if (f.Geometry() is Point p)
+                    {
+                        var at = new LatLng(p.Latitude(), p.Longitude());
+                        yield return (layer.Id, f.GetStringProperty("name") ?? Format(at), field == null ? null : Regex.Replace(field, @"\{(\w+)\}", m => f.GetStringProperty(m.Groups[1].Value) ?? ""), at);
+                    }
+                }
+            }
         }
 
         public void OnCreate(Bundle savedInstanceState) { State = "created"; }

@@ -1,4 +1,4 @@
-// Stand-in for BoomMenu (Com.Nightonke.Boommenu): a menu button whose builders keep their texts; ClickButton(i) reaches the app's listeners.
+// Stand-in for BoomMenu (Com.Nightonke.Boommenu): a menu button whose builders keep their texts; a tap booms it, then its buttons take taps by text (or ClickButton) and reach the app's listeners.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,9 +46,10 @@ namespace Com.Nightonke.Boommenu
         }
     }
 
-    public class BoomMenuButton : FrameLayout
+    public class BoomMenuButton : FrameLayout, Android.App.IHostShown, Android.App.IHostOwned
     {
         readonly List<BoomButtonBuilder> builders = new List<BoomButtonBuilder>();
+        Context Android.App.IHostOwned.Owner => Context;
 
         public BoomMenuButton(Context context) : base(context) { }
 
@@ -71,12 +72,28 @@ namespace Com.Nightonke.Boommenu
 
         public void AddBuilder(BoomButtonBuilder builder) { builders.Add(builder); }
 
+        // A tap on the button booms the menu; its buttons then show and take taps by their text.
+        internal override bool Tappable => true;
+        internal override string ScreenLine() => "(menu)";
+        public override bool PerformClick() { Boom(); return true; }
+        public bool Showing => IsBoomed && IsShown;
+        public string ScreenText => string.Join(" ", builders.Select(b => "<" + b.Text + ">"));
+
+        public bool Press(string label)
+        {
+            if (!builders.Any(b => b.Text == label))
+                return false;
+            ClickButton(label);
+            return true;
+        }
+
         public void Boom()
         {
             if (IsBoomed)
                 return;
             OnBoomListener?.OnBoomWillShow();
             IsBoomed = true;
+            Android.App.Host.Show(this);
             OnBoomListener?.OnBoomDidShow();
         }
 

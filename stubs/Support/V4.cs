@@ -462,7 +462,7 @@ namespace Android.Support.V4.Content
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id).ToArgb();
         public static Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
-        public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
+        public static Permission CheckSelfPermission(Context context, string permission) => Host.PermissionGranted(permission) ? Permission.Granted : Permission.Denied;
     }
 }
 

@@ -61,6 +61,8 @@ namespace Weather.Tests
             Assert.True(Host.Tap("wizard_next"));
             Assert.True(Host.Tap("wizard_next"));
             Assert.True(Host.Type("sv", city.Substring(0, 4)));
+            // The search's answer replaces the default list (which the location not yet granted shows).
+            Assert.True(WaitFor(() => !Host.Screen().Contains("Random city")));
             WaitForScreen(city);
             Assert.True(Host.Tap(city));
             var main = Assert.IsType<MainActivity>(Host.CurrentActivity);

@@ -7,7 +7,6 @@ using Android.Widget;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Layers;
 using Com.Mapbox.Mapboxsdk.Style.Sources;
-using Com.Nightonke.Boommenu;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -28,7 +27,11 @@ namespace Weather.Tests
             return map;
         }
 
-        void Menu(string item) => ((BoomMenuButton)Host.Find("bmb")).ClickButton(item);
+        static void Menu(string item)
+        {
+            Assert.True(Host.Tap("bmb"));
+            Assert.True(Host.Tap(item));
+        }
 
         List<Layer> Frames() => map.Style?.Layers.Where(l => l.Id.StartsWith("layer")).ToList() ?? new List<Layer>();
 

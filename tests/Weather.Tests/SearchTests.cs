@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Android.App;
-using Com.Mapbox.Mapboxsdk.Geometry;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Xamarin.Essentials;
 using Xunit;
@@ -68,17 +67,16 @@ namespace Weather.Tests
         {
             OpenSearch();
             Assert.True(Host.Tap("map"));
-            var map = ((MapView)Host.Find("mapview")).Map;
-            var point = new LatLng(52.45, 13.3);
-            map.LongClick(point);
+            var map = (MapView)Host.Find("mapview");
+            Assert.True(map.LongPress("52.45,13.3"));
             Host.Tap("search city");
             WaitForScreen("Coordinates [cityName]");
             HomeTests.See(Rows("Coordinates", "Berlin", "Potsdam"));
             Host.Tap("map");
-            map.Click(point);
+            Assert.True(map.TapMarker("Coordinates"));
             WaitForScreen("Coordinates [name]");
             Assert.True(Host.Tap("btn_use"));
-            Assert.True(Host.Type("", "Steglitz"));   // the dialog's empty name field
+            Assert.True(Host.Type("-", "Steglitz"));   // the dialog's name field
             Assert.True(Host.Tap("OK"));
             WaitForScreen("Steglitz [weathertext]");
             Assert.True(WaitFor(() => Service.Requests.Any(r => Regex.IsMatch(r, @"current/52\.45/13\.3\?id=[0-9a-f-]{36}&"))));

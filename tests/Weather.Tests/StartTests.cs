@@ -19,6 +19,7 @@ namespace Weather.Tests
             Assert.Equal(3, Xamarin.Essentials.Preferences.Get("iconstyle_key", 0));
 
             Assert.IsType<SearchCityActivty>(Host.CurrentActivity);
+            WaitForScreen("Random city [cityName]");   // location not asked for yet: the default list
             Assert.True(Host.Type("sv", "Madr"));
             WaitForScreen("Madrid");
             Assert.True(Host.Tap("Madrid"));

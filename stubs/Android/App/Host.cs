@@ -420,8 +420,27 @@ namespace Android.App
             return handled;
         }
 
+        // Runtime permissions the app asked for, remembered in the settings folder across starts.
+        static string PermissionsFile => Path.Combine(DataDir, "permissions.txt");
+        static readonly object permissionsGate = new object();
+
+        public static bool PermissionGranted(string permission)
+        {
+            lock (permissionsGate) return File.Exists(PermissionsFile) && File.ReadAllLines(PermissionsFile).Contains(permission);
+        }
+
+        internal static void Grant(IEnumerable<string> permissions)
+        {
+            lock (permissionsGate)
+            {
+                Directory.CreateDirectory(DataDir);
+                File.WriteAllLines(PermissionsFile, (File.Exists(PermissionsFile) ? File.ReadAllLines(PermissionsFile) : new string[0]).Union(permissions));
+            }
+        }
+
         internal static void GrantPermissions(Activity activity, string[] permissions, int requestCode)
         {
+            Grant(permissions);
             Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray()));
         }
 
@@ -568,6 +587,7 @@ namespace Android.App
         }
 
         public static View Find(string label) => Roots().Select(r => Find(r, label)).FirstOrDefault(v => v != null);
+        public static T Find<T>() where T : View => Roots().SelectMany(Walk).OfType<T>().FirstOrDefault();
 
         public static View Find(View root, string label)
         {
@@ -628,9 +648,33 @@ namespace Android.App
             return done;
         }
 
+        // A swipe across the pager to page n, as far as the pager lets itself be scrolled.
+        public static bool Swipe(string pagerLabel, int page)
+        {
+            bool done = false;
+            Run(() =>
+            {
+                if (Find(pagerLabel) is Android.Support.V4.View.ViewPager pager && page >= 0 && page < (pager.Adapter?.Count ?? 0) && page != pager.CurrentItem
+                    && pager.CanScrollHorizontally(page - pager.CurrentItem))
+                {
+                    pager.SetCurrentItem(page, true);
+                    done = true;
+                }
+            });
+            return done;
+        }
+
+        public static bool Pull(string label)
+        {
+            var layout = Find(label) as Android.Support.V4.Widget.SwipeRefreshLayout;
+            Run(() => layout?.Pull());
+            return layout != null;
+        }
+
+        // label "-": the text field of the dialog on top (one without an id).
         public static bool Type(string label, string text)
         {
-            var view = Find(label);
+            var view = label != "-" ? Find(label) : Walk(VisibleShown().OfType<Dialog>().LastOrDefault()?.ContentView).OfType<EditText>().FirstOrDefault();
             Run(() =>
             {
                 switch (view)
@@ -689,7 +733,10 @@ namespace Android.App
             var line = view.ScreenLine();
             if (line != null)
             {
-                sb.Append(' ', level * 2).AppendLine(line + (id == null ? "" : " [" + id + "]"));
+                var tag = id == null ? "" : " [" + id + "]";
+                // A text shows as it is; a view that prints several lines (a map, a chart) has them indented under its first.
+                line = !(view is TextView) && line.Contains('\n') ? line.Insert(line.IndexOf('\n'), tag).Replace("\n", "\n" + new string(' ', level * 2 + 2)) : line + tag;
+                sb.Append(' ', level * 2).AppendLine(line);
             }
             if (!(view is ViewGroup group))
             {
