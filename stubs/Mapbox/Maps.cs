@@ -470,8 +470,8 @@ namespace Com.Mapbox.Mapboxsdk.Maps
 
         public string Url { get; }
         public bool IsFullyLoaded => true;
-        public IList<Layer> Layers => layers.ToList();
-        public IList<Source> Sources => sources.ToList();
+        public IList<Layer> Layers { get { lock (layers) return layers.ToList(); } }
+        public IList<Source> Sources { get { lock (sources) return sources.ToList(); } }
         public IDictionary<string, Bitmap> Images { get; } = new Dictionary<string, Bitmap>();
 
         public void AddImage(string name, Bitmap image) { Images[name] = image; }
