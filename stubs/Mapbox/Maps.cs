@@ -209,7 +209,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
         {
             var style = Map.Style;
             var lines = new List<string> { "map " + (style?.Url ?? "(loading " + Map.LoadingStyleUri + ")") + " at " + Format(Map.CameraPosition.Target) + " zoom " + Map.CameraPosition.Zoom.ToString("0.##", CultureInfo.InvariantCulture) };
-            lines.AddRange(Map.Markers.ToList().Select(m => "marker " + (m.Title ?? Format(m.Position))));
+            lines.AddRange(Map.Markers.ToList().Select(m => "marker " + Title(m)));
             if (style != null)
             {
                 lines.Add("sources: " + string.Join(", ", style.Sources.Select(s => s.Id)));
@@ -234,7 +234,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
         // A tap on the marker or symbol shown with that title (its "name", else its "lat,lon").
         public bool TapMarker(string title)
         {
-            var at = Map.Markers.ToList().Where(m => (m.Title ?? Format(m.Position)) == title).Select(m => m.Position)
+            var at = Map.Markers.ToList().Where(m => Title(m) == title).Select(m => m.Position)
                 .Concat(Points(Map.Style).Where(p => p.Title == title).Select(p => p.Position)).FirstOrDefault();
             if (at != null)
             {
@@ -243,6 +243,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             return at != null;
         }
 
+        static string Title(Marker m) => m.Title ?? Format(m.Position);
         static string Format(LatLng p) => p == null ? "-" : p.Latitude.ToString("0.#####", CultureInfo.InvariantCulture) + "," + p.Longitude.ToString("0.#####", CultureInfo.InvariantCulture);
         static bool Hidden(Layer layer) => Equals(layer.GetProperty("visibility")?.Value, Property.None);
 
