@@ -148,6 +148,7 @@ namespace Weather
                 // by GPS instead of showing the picker.
                 if (ContextCompat.CheckSelfPermission(Context, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
                 {
+                    SetDefaultCities();
                     updateData(new List<City>());
                     callback.OnSearchByGPS();
                 }
@@ -213,8 +214,6 @@ namespace Weather
                 
             }
             var random = new Random();
-            // Throws when no bundled cities were loaded, because Next(0) returns 0 and the list is
-            // empty.
             return defaultcities[random.Next(defaultcities.Count)];
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for BoomMenu (Com.Nightonke.Boommenu): a menu button whose builders keep their texts; a tap booms it, then its buttons take taps by text (or ClickButton) and reach the app's listeners.
+// Stand-in for BoomMenu (Com.Nightonke.Boommenu): a menu button whose builders keep their texts; a tap booms it, then its buttons take taps by text (or ClickButton) and reach the app's listeners; the back key hides a boomed menu.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -65,6 +65,14 @@ namespace Weather.Tests
             Assert.True(WaitFor(() => Shown() != first, 3000));
             Assert.Matches(@"^\d\d:\d\d$", ((TextView)Host.Find("timeTextView")).Text);
 
+            // Back while the menu is shown closes the menu (the rain loop resumes); the next back is the activity's.
+            Assert.True(Host.Tap("bmb"));
+            Host.Back();
+            Assert.DoesNotContain("BoomMenuButton", Host.Screen());
+            Assert.NotNull(Host.Find("mapView"));
+            first = Shown();
+            Assert.True(WaitFor(() => Shown() != first, 3000));
+
             Menu("Satellite");
             Assert.Equal("mapbox://styles/mapbox/satellite-streets-v11", map.Style.Url);
             Assert.True(WaitFor(() => Frames().Count == 10));
@@ -82,6 +90,8 @@ namespace Weather.Tests
             Menu("Streets");
             Assert.Equal("mapbox://styles/mapbox/streets-v11", map.Style.Url);
             Assert.NotNull(map.Style.GetLayer("cloudlayername"));
+            Host.Back();
+            Assert.Null(Host.CurrentActivity);
         }
 
         [Fact]

@@ -30,6 +30,24 @@ namespace Weather.Tests
         }
 
         [Fact]
+        public void BackOnTheFirstRunSearchGivesABundledCityAlsoWhenLocationWasGrantedWithoutAFix()
+        {
+            StartApp();
+            Assert.True(Host.Tap("wizard_next"));
+            Assert.True(Host.Tap("wizard_next"));
+            Assert.True(Host.Tap("gps"));
+            WaitForScreen("Could not get a location fix");
+            Restart();
+            Assert.True(Host.Tap("wizard_next"));
+            Assert.True(Host.Tap("wizard_next"));
+            Host.Back();
+
+            Assert.IsType<MainActivity>(Host.CurrentActivity);
+            WaitForScreen("°");
+            Assert.Matches("Berlin|London|New York|Tokyo|Sydney|Paris|Madrid|Rome", ((Android.Widget.TextView)Host.Find("weathertext")).Text);
+        }
+
+        [Fact]
         public void NextStartShowsTheSavedCityStraightAway()
         {
             FirstRun("Tokyo");

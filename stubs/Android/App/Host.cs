@@ -394,7 +394,7 @@ namespace Android.App
         {
             Run(() =>
             {
-                var top = VisibleShown().LastOrDefault(s => s is Dialog || s is Android.Support.V7.Widget.PopupMenu);
+                var top = VisibleShown().LastOrDefault(s => s is Dialog || s is Android.Support.V7.Widget.PopupMenu || s is Com.Nightonke.Boommenu.BoomMenuButton);
                 if (top is Dialog d)
                 {
                     if (d.Cancelable)
@@ -405,6 +405,10 @@ namespace Android.App
                 else if (top is Android.Support.V7.Widget.PopupMenu menu)
                 {
                     menu.Dismiss();
+                }
+                else if (top is Com.Nightonke.Boommenu.BoomMenuButton boomMenu)
+                {
+                    boomMenu.Reboom();   // a boomed menu takes the back key and hides
                 }
                 else
                 {
