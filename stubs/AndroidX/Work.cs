@@ -1,4 +1,4 @@
-// Stand-in for AndroidX.Work (Xamarin.AndroidX.Work.Runtime): Worker and WorkerParameters; WorkManager.Enqueue runs the worker's DoWork
+// Stand-in for AndroidX.Work (Xamarin.AndroidX.Work.Runtime): Worker and WorkerParameters; WorkManager.Enqueue runs the worker's DoWork off the UI thread
 using System;
 using Android.Content;
 
@@ -46,7 +46,7 @@ namespace AndroidX.Work
         public void Enqueue(OneTimeWorkRequest request)
         {
             var worker = (Worker)Activator.CreateInstance(request.WorkerType, Android.App.Application.Context, new WorkerParameters());
-            LastResult = worker.DoWork();
+            LastResult = Android.App.Host.OffUiThread(worker.DoWork);
         }
     }
 }

@@ -67,6 +67,8 @@ namespace Weather.Tests
             Assert.True(Host.Tap(city));
             var main = Assert.IsType<MainActivity>(Host.CurrentActivity);
             WaitForScreen("°");
+            // The weather load ends by updating the widgets, then the notification: it is done.
+            Assert.True(WaitFor(() => Host.Notifications.Count > 0));
             return main;
         }
 

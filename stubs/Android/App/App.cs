@@ -128,8 +128,8 @@ namespace Android.App
         public void StartActivityForResult(Intent intent, int requestCode) { Host.StartActivity(intent, this, requestCode); }
         public void StartActivityForResult(Type activityType, int requestCode) { StartActivityForResult(new Intent(this, activityType), requestCode); }
         public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
-        public void RunOnUiThread(Action action) { action(); }
-        public void RunOnUiThread(Java.Lang.IRunnable action) { action.Run(); }
+        public void RunOnUiThread(Action action) { Host.Run(action); }
+        public void RunOnUiThread(Java.Lang.IRunnable action) { Host.Run(action.Run); }
         public void RequestPermissions(string[] permissions, int requestCode) { Host.GrantPermissions(this, permissions, requestCode); }
     }
 
