@@ -46,7 +46,7 @@ namespace AndroidX.Work
         public void Enqueue(OneTimeWorkRequest request)
         {
             var worker = (Worker)Activator.CreateInstance(request.WorkerType, Android.App.Application.Context, new WorkerParameters());
-            LastResult = Android.App.Host.OffUiThread(worker.DoWork);
+            Android.App.Host.OffUiThread(() => LastResult = worker.DoWork());
         }
     }
 }
