@@ -78,6 +78,7 @@ namespace Weather.Tests
             Assert.True(WaitFor(() => Frames().Count == 10));
             Menu("Terrain");
             Assert.Equal("mapbox://styles/mapbox/outdoors-v9", map.Style.Url);
+            Assert.True(WaitFor(() => Frames().Count == 10));
 
             Menu("Clouds");
             Assert.Equal("mapbox://styles/mapbox/outdoors-v9", map.Style.Url);
