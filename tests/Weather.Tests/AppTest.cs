@@ -48,7 +48,10 @@ namespace Weather.Tests
         protected static Activity StartApp()
         {
             Host.Start(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
-            return Host.Launch();
+            var activity = Host.Launch();
+            // As on a phone, the push token comes before the first tap: it stores the notification settings the first city goes into.
+            Assert.True(Android.Gms.Tasks.Task.WhenListenersDone().Wait(15000));
+            return activity;
         }
 
         /// <summary>

@@ -7,11 +7,16 @@ namespace Weather.Tests
 {
     public class FavouriteTests : AppTest
     {
+        static int Loads() => Service.Requests.Count(r => r.Contains("weather/current/"));
+
+        // The city's weather is asked for after its name shows: the count waits for that ask.
         static void Show(string city)
         {
+            int loads = Loads();
             Assert.True(Host.Tap("weathertext"));
             Assert.True(Host.Tap(city));
             WaitForScreen(city + " [weathertext]");
+            Assert.True(WaitFor(() => Loads() > loads));
         }
 
         [Fact]
@@ -53,20 +58,20 @@ namespace Weather.Tests
             Host.Tap("image_favoclick");
             Show("Tokyo");
             Host.Tap("image_favoclick");
-            int loads = Service.Requests.Count(r => r.Contains("weather/current/"));
+            int loads = Loads();
             Assert.True(Host.Tap("navigation_favorites"));
-            Assert.True(WaitFor(() => Service.Requests.Count(r => r.Contains("weather/current/")) == loads + 2));
+            Assert.True(WaitFor(() => Loads() == loads + 2));
             WaitForScreen("Tokyo [favcityname]");
             string tokyo = System.TimeZoneInfo.ConvertTime(System.DateTime.Now, System.TimeZoneInfo.FindSystemTimeZoneById("Asia/Tokyo")).ToString("ddd HH:");
             HomeTests.See(@"flags/de.png \[favitemimg\]\s+Berlin \[favcityname\]\s+\w+ \d\d:\d\d \[currentlocaltime\]\s+drawable/\w+ \[favweatherimg\]\s+\w.* \[favweathertext\]\s+-?\d+ \[favtemp\]");
             HomeTests.See(@"Tokyo \[favcityname\]\s+" + tokyo + @"\d\d \[currentlocaltime\][\s\S]+ \[favweathertext\]\s+-?\d+ \[favtemp\]");
             Assert.True(Host.TapItem("recyclerView", 0));
             WaitForScreen("Berlin [weathertext]");
-            loads = Service.Requests.Count(r => r.Contains("weather/current/"));
+            loads = Loads();
             Assert.True(Host.Tap("navigation_favorites"));
             // Back within 10 seconds, the tab loads the favourites' weather again; the star is tapped
             // once that list is shown.
-            Assert.True(WaitFor(() => Service.Requests.Count(r => r.Contains("weather/current/")) == loads + 2));
+            Assert.True(WaitFor(() => Loads() == loads + 2));
             Thread.Sleep(500);
             Assert.True(Host.Tap(Host.Find("recyclerView"), "favimage"));
             WaitForScreen("Remove this location from your favourites?");
