@@ -1,4 +1,4 @@
-// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives and prints it, draws nothing; a drag on the MapView pans the camera, a long press or a marker tap reaches the map's listeners.
+// Stand-in for the Mapbox Maps SDK (Com.Mapbox.Mapboxsdk.*): MapView, MapboxMap, Style, camera, geometry, markers; keeps what the app gives and prints it, draws nothing; a drag on the MapView pans the camera, a long press or a marker tap reaches the map's listeners on the host's UI thread.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -227,7 +227,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
             {
                 return false;
             }
-            Map.LongClick(new LatLng(lat, lon));
+            Android.App.Host.Run(() => Map.LongClick(new LatLng(lat, lon)));
             return true;
         }
 
@@ -238,7 +238,7 @@ namespace Com.Mapbox.Mapboxsdk.Maps
                 .Concat(Points(Map.Style).Where(p => p.Title == title).Select(p => p.Position)).FirstOrDefault();
             if (at != null)
             {
-                Map.Click(at);
+                Android.App.Host.Run(() => Map.Click(at));
             }
             return at != null;
         }
