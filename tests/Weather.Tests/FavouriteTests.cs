@@ -7,7 +7,7 @@ namespace Weather.Tests
 {
     public class FavouriteTests : AppTest
     {
-        static int Loads() => Service.Requests.Count(r => r.Contains("weather/current/"));
+        static int Loads() => HomeTests.Asked("weather/current/");
 
         // The city's weather is asked for after its name shows: the count waits for that ask.
         static void Show(string city)

@@ -83,7 +83,7 @@ namespace Weather.Tests
             var times = live.XLabels().Select(t => DateTime.ParseExact(t, "HH:mm", CultureInfo.InvariantCulture)).ToList();
             Assert.Equal(13, times.Count);
             Assert.Contains(times[0].ToString("HH:mm"), new[] { from, Step() });
-            Assert.All(times.Skip(1).Zip(times), p => Assert.Equal(5, ((p.First - p.Second).TotalMinutes % 1440 + 1440) % 1440));
+            Assert.All(times.Skip(1).Zip(times), p => Assert.Equal(5, ((p.First - p.Second).TotalMinutes + 1440) % 1440));
             Assert.Contains(Values(live), v => v > 0);
 
             ((ViewPager)Host.Find("viewpager2")).SetCurrentItem(1, false);

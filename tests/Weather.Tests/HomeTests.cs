@@ -10,7 +10,7 @@ namespace Weather.Tests
 {
     public class HomeTests : AppTest
     {
-        static int Asked(string part) => Service.Requests.Count(r => r.Contains(part));
+        internal static int Asked(string part) => Service.Requests.Count(r => r.Contains(part));
 
         static void Pull() => ((SwipeRefreshLayout)Host.Find("pullToRefresh")).Pull();
 
