@@ -22,7 +22,7 @@ namespace Weather.Tests
 
         static Chart HomeChart(int page)
         {
-            ((ViewPager)Host.Find("viewpager")).SetCurrentItem(page, false);
+            Host.Swipe("viewpager", page);
             return (Chart)Host.Find("chart");
         }
 
@@ -86,7 +86,7 @@ namespace Weather.Tests
             Assert.All(times.Skip(1).Zip(times), p => Assert.Equal(5, ((p.First - p.Second).TotalMinutes + 1440) % 1440));
             Assert.Contains(Values(live), v => v > 0);
 
-            ((ViewPager)Host.Find("viewpager2")).SetCurrentItem(1, false);
+            Assert.True(Host.Swipe("viewpager2", 1));
             Assert.Contains("map/radarforecast/2643743", Image("rainradar"));
             Assert.Null(Host.Find("rainchart1"));
         }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.App;
-using Android.Support.V4.Widget;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -12,7 +11,7 @@ namespace Weather.Tests
     {
         internal static int Asked(string part) => Service.Requests.Count(r => r.Contains(part));
 
-        static void Pull() => ((SwipeRefreshLayout)Host.Find("pullToRefresh")).Pull();
+        static void Pull() => Assert.True(Host.Pull("pullToRefresh"));
 
         static double Temp() => double.Parse(Regex.Match(Host.Screen(), @"(-?\d+\.\d) \[temp\]").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 

@@ -39,12 +39,9 @@ namespace Weather.Tests
 
         List<string> Temperatures() => ((GeoJsonSource)map.Style.GetSource("temperature")).Features.Features().Select(f => f.GetStringProperty("name") + " " + f.GetStringProperty("temperature")).ToList();
 
-        void Drag(float fromX, float toX)
+        static void Drag(float fromX, float toX)
         {
-            var view = Host.Find("mapView");
-            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, fromX, 960));
-            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, toX, 960));
-            view.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, toX, 960));
+            Assert.True(Host.Touch("mapView", new MotionEvent(MotionEventActions.Down, fromX, 960), new MotionEvent(MotionEventActions.Move, toX, 960), new MotionEvent(MotionEventActions.Up, toX, 960)));
         }
 
         [Fact]
@@ -112,7 +109,8 @@ namespace Weather.Tests
             Assert.Equal("visible", map.Style.GetLayer("templayer").GetProperty("visibility").Value.ToString());
 
             Drag(500, 700);
-            Assert.True(WaitFor(() => Asked("map/weatherinfobybox/").Count == 2));
+            // Its answer comes (the progress bar goes) before the next drags ask again, as at a person's speed.
+            Assert.True(WaitFor(() => Asked("map/weatherinfobybox/").Count == 2 && Host.Find("progress_bar") == null));
             Drag(500, 700);
             Drag(40, 1040);
             Assert.True(WaitFor(() => Asked("map/weatherinfobybox/").Count == 3 && Temperatures().Any(t => t.StartsWith("Paris"))));

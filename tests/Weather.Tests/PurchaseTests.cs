@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Android.App;
-using Android.Support.V4.Widget;
 using Android.Views;
 using Com.Awesomedialog.Drarelio.Awesomedialoglibrary;
 using Plugin.InAppBilling;
@@ -69,7 +68,7 @@ namespace Weather.Tests
             SettingsTests.Choose("mapstyle_key", "Satellite", "OK");
             Assert.Contains("Satellite", Host.Screen());
             Host.Up();
-            ((SwipeRefreshLayout)Host.Find("pullToRefresh")).Pull();
+            Assert.True(Host.Pull("pullToRefresh"));
             Assert.True(WaitFor(() => Service.Requests.Any(r => r.EndsWith("&payed=true&style=satellite"))));
         }
 

@@ -63,7 +63,7 @@ namespace Weather.Tests
             FirstRun("Berlin");
             int id = PlaceOffline("AppWidget4x1ForecastDays");
             int before = Service.Requests.Count;
-            ((Android.Support.V4.Widget.SwipeRefreshLayout)Host.Find("pullToRefresh")).Pull();
+            Assert.True(Host.Pull("pullToRefresh"));
             Assert.True(WaitFor(() => Shows(id).Contains("°C")), Shows(id));
             Assert.DoesNotContain(Service.Requests.Skip(before), r => r.Contains("widget=1"));
         }

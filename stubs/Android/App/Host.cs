@@ -665,26 +665,26 @@ namespace Android.App
             return done;
         }
 
+        // The view is looked up on the UI thread too, so that the app can't rebind it in between.
         public static bool Tap(View root, string label)
         {
-            for (var v = Find(root, label); v != null; v = v.Parent)
+            bool done = false;
+            Run(() =>
             {
-                if (v.Tappable)
+                var v = Find(root, label);
+                while (v != null && !v.Tappable)
                 {
-                    bool done = false;
-                    Run(() => done = v.PerformClick());
-                    return done;
+                    v = v.Parent;
                 }
-            }
-            return false;
+                done = v?.PerformClick() == true;
+            });
+            return done;
         }
 
         public static bool TapItem(string listLabel, int position)
         {
-            var item = (Find(listLabel) as ViewGroup)?.ScreenChildren.ElementAtOrDefault(position);
-            var target = Walk(item).FirstOrDefault(v => v.Tappable);
             bool done = false;
-            Run(() => done = target?.PerformClick() == true);
+            Run(() => done = Walk((Find(listLabel) as ViewGroup)?.ScreenChildren.ElementAtOrDefault(position)).FirstOrDefault(v => v.Tappable)?.PerformClick() == true);
             return done;
         }
 
@@ -706,17 +706,33 @@ namespace Android.App
 
         public static bool Pull(string label)
         {
-            var layout = Find(label) as Android.Support.V4.Widget.SwipeRefreshLayout;
-            Run(() => layout?.Pull());
+            Android.Support.V4.Widget.SwipeRefreshLayout layout = null;
+            Run(() => (layout = Find(label) as Android.Support.V4.Widget.SwipeRefreshLayout)?.Pull());
             return layout != null;
+        }
+
+        // A finger on the view: its touches (down, moves, up) one after another.
+        public static bool Touch(string label, params MotionEvent[] events)
+        {
+            View view = null;
+            Run(() =>
+            {
+                view = Find(label);
+                foreach (var e in view == null ? new MotionEvent[0] : events)
+                {
+                    view.DispatchTouchEvent(e);
+                }
+            });
+            return view != null;
         }
 
         // label "-": the text field of the dialog on top (one without an id).
         public static bool Type(string label, string text)
         {
-            var view = label != "-" ? Find(label) : Walk(VisibleShown().OfType<Dialog>().LastOrDefault()?.ContentView).OfType<EditText>().FirstOrDefault();
+            View view = null;
             Run(() =>
             {
+                view = label != "-" ? Find(label) : Walk(VisibleShown().OfType<Dialog>().LastOrDefault()?.ContentView).OfType<EditText>().FirstOrDefault();
                 switch (view)
                 {
                     case TextView t: t.Text = text; break;
