@@ -230,6 +230,10 @@ namespace Android.App
     {
         void Add(AlarmType type, long at, long interval, PendingIntent operation)
         {
+            if (Host.Stale)
+            {
+                return;
+            }
             lock (Host.Alarms)
             {
                 Host.Alarms.RemoveAll(a => a.Operation == operation);
@@ -243,7 +247,7 @@ namespace Android.App
         public void SetAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) { Add(type, triggerAtMillis, 0, operation); }
         public void SetRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) { Add(type, triggerAtMillis, intervalMillis, operation); }
         public void SetInexactRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) { Add(type, triggerAtMillis, intervalMillis, operation); }
-        public void Cancel(PendingIntent operation) { lock (Host.Alarms) Host.Alarms.RemoveAll(a => a.Operation == operation); }
+        public void Cancel(PendingIntent operation) { if (!Host.Stale) lock (Host.Alarms) Host.Alarms.RemoveAll(a => a.Operation == operation); }
     }
 
     public enum NotificationImportance
@@ -296,9 +300,9 @@ namespace Android.App
     {
         public void CreateNotificationChannel(NotificationChannel channel) { lock (Host.NotificationChannels) Host.NotificationChannels[channel.Id] = channel; }
         public NotificationChannel GetNotificationChannel(string channelId) { lock (Host.NotificationChannels) return Host.NotificationChannels.TryGetValue(channelId, out var c) ? c : null; }
-        public void Notify(int id, Notification notification) { lock (Host.Notifications) Host.Notifications[id] = notification; }
-        public void Cancel(int id) { lock (Host.Notifications) Host.Notifications.Remove(id); }
-        public void CancelAll() { lock (Host.Notifications) Host.Notifications.Clear(); }
+        public void Notify(int id, Notification notification) { if (!Host.Stale) lock (Host.Notifications) Host.Notifications[id] = notification; }
+        public void Cancel(int id) { if (!Host.Stale) lock (Host.Notifications) Host.Notifications.Remove(id); }
+        public void CancelAll() { if (!Host.Stale) lock (Host.Notifications) Host.Notifications.Clear(); }
     }
 
     public class Dialog : Java.Lang.Object, IHostShown, IDialogInterface, IHostOwned

@@ -285,6 +285,10 @@ namespace Android.Content
 
         void Apply(Dictionary<string, object> changes, bool clear)
         {
+            if (Host.Stale)
+            {
+                return;
+            }
             var changed = new List<string>();
             lock (values)
             {

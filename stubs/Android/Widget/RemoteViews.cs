@@ -119,6 +119,10 @@ namespace Android.Appwidget
 
         public void UpdateAppWidget(int appWidgetId, RemoteViews views)
         {
+            if (Host.Stale)
+            {
+                return;
+            }
             lock (Host.Widgets)
             {
                 if (Host.Widgets.TryGetValue(appWidgetId, out var w))
