@@ -10,7 +10,6 @@ using Android.App;
 using Android.Appwidget;
 using Android.Content;
 using Android.Runtime;
-using Android.Views;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Weather;
 
@@ -180,11 +179,11 @@ class Program
         return view != null && Host.Tap(w.Views.Apply(Host.App), view);
     }
 
-    // A finger put down on the view at the first point, moved to the second and lifted.
+    // "x,y x,y": where the finger goes down and where it is lifted.
     static bool Drag(string view, string points)
     {
         float[] p = points.Split(' ', ',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-        return p.Length == 4 && Host.Touch(view, new MotionEvent(MotionEventActions.Down, p[0], p[1]), new MotionEvent(MotionEventActions.Move, p[2], p[3]), new MotionEvent(MotionEventActions.Up, p[2], p[3]));
+        return p.Length == 4 && Host.Drag(view, p[0], p[1], p[2], p[3]);
     }
 
     // The messaging library: hands a data message to the service that takes MESSAGING_EVENT.

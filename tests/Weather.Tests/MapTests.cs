@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
-using Android.Views;
 using Android.Widget;
 using Com.Mapbox.Mapboxsdk.Maps;
 using Com.Mapbox.Mapboxsdk.Style.Layers;
@@ -39,10 +38,7 @@ namespace Weather.Tests
 
         List<string> Temperatures() => ((GeoJsonSource)map.Style.GetSource("temperature")).Features.Features().Select(f => f.GetStringProperty("name") + " " + f.GetStringProperty("temperature")).ToList();
 
-        static void Drag(float fromX, float toX)
-        {
-            Assert.True(Host.Touch("mapView", new MotionEvent(MotionEventActions.Down, fromX, 960), new MotionEvent(MotionEventActions.Move, toX, 960), new MotionEvent(MotionEventActions.Up, toX, 960)));
-        }
+        static void Drag(float fromX, float toX) => Assert.True(Host.Drag("mapView", fromX, 960, toX, 960));
 
         [Fact]
         public void MapShowsTheCityWithTheAnimatedRainRadarAndTheMenusMapsAndClouds()

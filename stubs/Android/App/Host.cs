@@ -734,17 +734,16 @@ namespace Android.App
             return layout != null;
         }
 
-        // A finger on the view: its touches (down, moves, up) one after another.
-        public static bool Touch(string label, params MotionEvent[] events)
+        // A finger put down on the view at (fromX, fromY), moved to (toX, toY) and lifted.
+        public static bool Drag(string label, float fromX, float fromY, float toX, float toY)
         {
             View view = null;
             Run(() =>
             {
                 view = Find(label);
-                foreach (var e in view == null ? new MotionEvent[0] : events)
-                {
-                    view.DispatchTouchEvent(e);
-                }
+                view?.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, fromX, fromY));
+                view?.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, toX, toY));
+                view?.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, toX, toY));
             });
             return view != null;
         }
