@@ -140,8 +140,8 @@ namespace Weather
                 RunOnUiThread(() =>
                 {
                     progressBar.Hide();
-                    // Throws if no current weather is stored; the exception is swallowed and the
-                    // spinner stays hidden with an empty list.
+                    // With no current weather stored, GetCurrentWeather gives an empty one, so the
+                    // list stays empty.
                     adapter.updateData(currweeather.severeAlerts, currweeather.timezone);
                 });
 

@@ -72,10 +72,10 @@ namespace Weather
 
             // Called when this page becomes the selected one, so the list is refreshed each time
             // it comes into view; callback is only set by the one-argument constructor, so a
-            // fragment built with the empty constructor throws here.
+            // fragment the system rebuilt with the empty constructor tells no one.
             if (menuVisible == true)
             {
-                callback.OnForecastVisible(FragmentsType.HOURS);
+                callback?.OnForecastVisible(FragmentsType.HOURS);
                 UpdateForecastHour();
             }
         }

@@ -108,9 +108,9 @@ namespace Weather
                     HH = "hh:mm tt";
                 }
 
-                // Exactly the first ten slots are charted, and only when more than ten exist; with
-                // ten or fewer the chart gets an empty data set.
-                if (currWeather.forecast.Count() > 10)
+                // Exactly the first ten slots are charted, and only when at least ten exist; with
+                // fewer the chart gets an empty data set.
+                if (currWeather.forecast.Count() >= 10)
                 {
                     for (int i = 0; i < 10; i++)
                     {

@@ -109,7 +109,7 @@ namespace Weather
                     HH = "hh:mm tt";
                 }
 
-                if (currWeather.forecast.Count() > 10)
+                if (currWeather.forecast.Count() >= 10)
                 {
                     for (int i = 0; i < 10; i++)
                     {

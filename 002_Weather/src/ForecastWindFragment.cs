@@ -122,7 +122,7 @@ namespace Weather
                     dateCompoent = "hh:mm tt";
 
                 // collect wind speed and wind gust data
-                if (currWeather.forecast.Count() > 10)
+                if (currWeather.forecast.Count() >= 10)
                 {
                     for (int i = 0; i < 10; i++)
                     {

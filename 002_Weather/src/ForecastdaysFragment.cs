@@ -125,11 +125,11 @@ namespace Weather
                 // fragment is visible with this specific fragment page
                 if (nrOfDays == 5)
                 {
-                    callback.OnForecastVisible(FragmentsType.DAYS5);
+                    callback?.OnForecastVisible(FragmentsType.DAYS5);
                 }
                 else
                 {
-                    callback.OnForecastVisible(FragmentsType.DAYS16);
+                    callback?.OnForecastVisible(FragmentsType.DAYS16);
                 }
 
                 // The previous source is dropped rather than cancelled; a fetch still running from

@@ -131,19 +131,20 @@ namespace Weather
                     }
 
                     City c = PreferenceUtils.Instance.GetCurrentCity();
-                    String querystring = "?lat=" + c.latitude.ToString() + "&lon=" + c.longitude.ToString() + "&style=" + mapstyle;
+                    String querystring = "?lat=" + c.latitude.ToString().Replace(",", ".") + "&lon=" + c.longitude.ToString().Replace(",", ".") + "&style=" + mapstyle;
                     imageurl = Globals.Instance.RadarURL() + cityid + querystring;
                     downloadpath = WeatherUtils.Instance.DownloadLatestAnimation(imageurl, weathertext, this);
                 }
             }
             catch (Exception z)
             {
+                Utils.Instance.ShowSnackbarText(root, GetString(Resource.String.failed_to_save));
             }
         }
     
         /// <summary>
         /// Cycles the charts 0, 1, 2 and back to 0. This must agree with the number of pages in the
-        /// chart adapter. It runs on a timer thread.
+        /// chart adapter. It runs on a timer thread, so the page change is posted to the UI thread.
         /// </summary>
         private void Graphswitchertimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -152,7 +153,7 @@ namespace Weather
             {
                 selectedChartIndex = 0;
             }
-            graphPager.SetCurrentItem(selectedChartIndex, true);
+            Activity.RunOnUiThread(() => graphPager.SetCurrentItem(selectedChartIndex, true));
         }
 
         /// <summary>

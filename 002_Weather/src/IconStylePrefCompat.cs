@@ -69,7 +69,8 @@ namespace Weather
 
         private void Adapter_ItemClick(object sender, int e)
         {
-            // Tapping a style closes the dialog immediately.
+            // Tapping a style keeps it and closes the dialog immediately.
+            OnDialogClosed(true);
             Dismiss();
         }
     }

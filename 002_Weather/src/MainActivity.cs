@@ -338,8 +338,8 @@ namespace Weather
         /// </summary>
         private async void Updatetimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            //find current gps location
-            if (currentCity.tracklocation)
+            //find current gps location; with no city yet LoadWeatherData does nothing
+            if (currentCity?.tracklocation == true)
             {
                 // find this on a thread because its to slow
                 Task.Run(() => FindNearbyCity());
@@ -516,15 +516,14 @@ namespace Weather
         {
             try
             {
-                if (await Utils.Instance.RequestWritePermissions().ConfigureAwait(false))
+                // Continues on the UI thread, where RunOnUiThread runs the image at once.
+                if (await Utils.Instance.RequestWritePermissions())
                 {
 
                     string sharetext = currentCity.name+", "+currentCity.countryCode + " " + this.GetString(Resource.String.displayimage_current_conditions);
 
                     //generate the correct image based on the state of the fragment
                     string path = "";
-                    // RunOnUiThread queues the work and returns, so path may still be empty when
-                    // it is checked below. In that case the failure snackbar is shown.
                     RunOnUiThread(() => {
 
                         path = forecastFragment.GenerateForecastImage();
@@ -757,6 +756,11 @@ namespace Weather
 
         private void Favoclick_Click(object sender, EventArgs e)
         {
+            // No city chosen yet, for example after leaving the start wizard: nothing to add.
+            if (currentCity == null)
+            {
+                return;
+            }
             if (FavoUtils.Instance.isFavorite(currentCity))
             {
                 //remove from favorites
@@ -766,8 +770,6 @@ namespace Weather
             }
             else
             {
-                string msg = currentCity.name + " " + this.GetString(Resource.String.favocreen_favorite);
-                Utils.Instance.ShowSnackbarText(mainLayout, msg);
                 //need to add, check if we can and if payed
                 if (FavoUtils.Instance.AddFavo(currentCity) == -1)
                 {
@@ -799,6 +801,11 @@ namespace Weather
                         snackbar.SetNegativeButtonTextColor(Resource.Color.gray_200);
                         snackbar.Show();
                     }
+                }
+                else
+                {
+                    string msg = currentCity.name + " " + this.GetString(Resource.String.favocreen_favorite);
+                    Utils.Instance.ShowSnackbarText(mainLayout, msg);
                 }
                 // need to update my own stuff
                 FavoUtils.Instance.UpdateWeather(currentCity, currentWeather);

@@ -239,10 +239,10 @@ namespace Weather
 
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
                 var url = (System.Environment.GetEnvironmentVariable("RAINVIEWER_SERVER") ?? "https://api.rainviewer.com/") + "public/maps.json";
-                var response = await client.GetAsync(url);
+                using var response = await client.GetAsync(url);
 
                 var responsestring = await response.Content.ReadAsStringAsync();
 
@@ -914,6 +914,9 @@ namespace Weather
                 }
                 catch (Exception)
                 {
+                    // An answer that does not parse, or a point without a numeric temperature,
+                    // leaves the source as it was.
+                    geojson = "";
                 }
 
 #pragma warning disable RECS0165 // Asynchronous methods should return a Task instead of void

@@ -320,7 +320,7 @@ namespace Weather
                 DateTime dt = DateTime.UtcNow;
                 string checkurl = "";
                 string rainurl="";
-                string param = "?lat=" + currCity.latitude.ToString() + "&lon=" + currCity.longitude.ToString()+"&style="+style;
+                string param = "?lat=" + currCity.latitude.ToString().Replace(",", ".") + "&lon=" + currCity.longitude.ToString().Replace(",", ".") + "&style="+style;
                 if (rainradartype == RainRadarType.LIVE)
                 {
                     checkurl = Weather.General.SingletonBase<Weather.General.Globals>.Instance.RadarAvailableURL() + cityid + param;

@@ -223,7 +223,16 @@ namespace Weather
 
 
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                // A failed search hides the progress and says why: the request limit or a server
+                // or network error.
+                RunOnUiThread(() =>
+                {
+                    progress.Hide();
+                    Utils.Instance.ShowSnackbarText(root, GetString(ex is ApiException ae && ae.StatusCode == 429 ? Resource.String.api_limit : Resource.String.server_error));
+                });
+            }
         }
         private void SearchImage_Click(object sender, EventArgs e)
         {
@@ -321,7 +330,11 @@ namespace Weather
 
                 await searchCityLocation(location, false);
             }
-            catch (Exception ex) { }
+            catch (Exception ex)
+            {
+                // Location off, refused or timed out: the same message as no fix.
+                Utils.Instance.ShowSnackbarText(root, GetString(Resource.String.permission_location_fix));
+            }
         }
         public async Task searchCityLocation(Location location, bool mapclick)
         {

@@ -137,7 +137,7 @@ namespace Weather
             catch (Exception)
             {
                 Activity.RunOnUiThread(() =>{ progress.Hide(); });
-               
+                SingletonBase<Utils>.Instance.ShowSnackbarText(root, GetString(Resource.String.there_was_an_erro));
             }
         }
 

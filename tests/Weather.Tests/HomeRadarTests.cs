@@ -66,6 +66,41 @@ namespace Weather.Tests
         }
 
         [Fact]
+        public void ChartsPlotAStoredForecastOfExactlyTenHours()
+        {
+            FirstRun("London");
+            var weather = Newtonsoft.Json.JsonConvert.DeserializeObject<WeatherPortableLibrary.Data.WeatherInfo>(Preferences.Get("CURRENT_WEATHER", ""));
+            weather.forecast = weather.forecast.Take(10).ToList();
+            Preferences.Set("CURRENT_WEATHER", Newtonsoft.Json.JsonConvert.SerializeObject(weather));
+            Restart();
+            foreach (int page in new[] { 0, 1, 2 })
+            {
+                Assert.True(WaitFor(() => Values(HomeChart(page)).Count == 10), "chart " + page);
+            }
+        }
+
+        [Fact]
+        public void RadarAddressesKeepDotDecimalsWhereTheDeviceWritesCommas()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                FirstRun("London");
+                Assert.True(WaitFor(() => Asked("map/radaravailable/2643743?lat=51.50853&lon=-0.12574&").Count == 1));
+                int loaded = Asked("map/radar/2643743?lat=51.50853&lon=-0.12574&").Count;
+                Assert.True(Host.Tap("rainradarshare"));
+                Assert.True(WaitFor(() => Host.External.Count == 1));
+                Assert.True(Asked("map/radar/2643743?lat=51.50853&lon=-0.12574&").Count > loaded);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void RainRadarLoadsTheAnimationWithTheBearerKeyAndAddsTheForecastPage()
         {
             var london = TimeZoneInfo.FindSystemTimeZoneById("Europe/London");
@@ -176,14 +211,15 @@ namespace Weather.Tests
         }
 
         [Fact]
-        public void FiveDayPageHasNoImageToShare()
+        public void FiveDayPageIsSharedAsAnImageToo()
         {
             FirstRun("London");
             Assert.True(Host.Tap("Forecast"));
             Assert.True(Host.Tap("5 days"));
             Assert.True(Host.Tap("image_share"));
-            WaitForScreen("Could not create the image");
-            Assert.Empty(Host.External);
+            Assert.True(WaitFor(() => Host.External.Count == 1));
+            Assert.EndsWith(".jpg", Host.External[0].GetStringExtra(Intent.ExtraStream));
+            Assert.DoesNotContain("Could not create the image", Host.Screen());
         }
     }
 }

@@ -33,8 +33,10 @@ namespace Weather.Tests
             int loads = Asked("weather/current/");
             double celsius = Temp();
             Preferences.Set("temperature_key", "f");
+            Preferences.Set("wind_key", "ms");
             Pull();
             WaitForScreen("°F [tempunit]");
+            See(@"[NESW]+ \d+\.\d m/s \[windV\]");
             Assert.InRange(Temp(), celsius * 1.8 + 31.7, celsius * 1.8 + 32.3);
             Assert.Equal(loads + 1, Asked("weather/current/"));
         }

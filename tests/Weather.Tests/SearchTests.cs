@@ -38,6 +38,19 @@ namespace Weather.Tests
         }
 
         [Fact]
+        public void AFailedNameSearchHidesItsProgressAndSaysWhy()
+        {
+            OpenSearch();
+            Service.FailWith("city/list/", 429);
+            Host.Type("sv", "Lon");
+            WaitForScreen("Search limit reached");
+            Assert.Null(Host.Find("progress"));   // hidden
+            Service.FailWith("city/list/", 500);
+            Host.Type("sv", "Lond");
+            WaitForScreen("Server error");
+        }
+
+        [Fact]
         public void GpsIconListsTheCitiesNearTheDevice()
         {
             OpenSearch();

@@ -48,6 +48,16 @@ namespace Weather.Tests
         }
 
         [Fact]
+        public void LeavingTheWizardLeavesTheHomeScreenWithoutACityWhoseStarDoesNothing()
+        {
+            StartApp();
+            Host.Back();
+            Assert.IsType<MainActivity>(Host.CurrentActivity);
+            Assert.True(Host.Tap("image_favoclick"));
+            Assert.DoesNotContain("favourites", Host.Screen());
+        }
+
+        [Fact]
         public void NextStartShowsTheSavedCityStraightAway()
         {
             FirstRun("Tokyo");

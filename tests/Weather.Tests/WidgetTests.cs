@@ -87,6 +87,39 @@ namespace Weather.Tests
         }
 
         [Fact]
+        public void RefreshAreaForcesTheTappedOneOfTwoClockWidgets()
+        {
+            Host.DeviceLocation = new Location(52.40, 13.06);
+            FirstRun("Berlin");
+            int tracking = Host.PlaceWidget(typeof(AppWidget4x3Clock));
+            Assert.True(Host.Tap("Location"));
+            Assert.True(Host.Tap("My location (GPS)"));
+            Assert.True(Host.Tap("okbutton"));
+            int berlin = Place("AppWidget4x3Clock");
+            Assert.True(WaitFor(() => Shows(tracking).Contains("Potsdam") && Shows(berlin).Contains("Berlin [widget_4x3clock_city]")));
+
+            Host.DeviceLocation = new Location(52.68, 13.59);
+            int asked = HomeTests.Asked("?id=2950159&widget=1");
+            Assert.True(Host.Tap(Host.Widgets[berlin].Views.Apply(Host.App), "refresharea"));
+            Assert.True(WaitFor(() => HomeTests.Asked("?id=2950159&widget=1") == asked + 1));
+            Assert.Contains("Potsdam [widget_4x3clock_city]", Shows(tracking));
+        }
+
+        [Fact]
+        public void SimpleTimeWidgetShowsTheTimeOnATwelveHourClock()
+        {
+            // A place where it is afternoon or evening now, which a 24-hour clock shows as 13 to 23.
+            var place = new[] { ("Berlin", "Europe/Berlin"), ("Tokyo", "Asia/Tokyo"), ("New York", "America/New_York") }
+                .First(p => TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, p.Item2).Hour >= 13);
+            FirstRun(place.Item1);
+            Preferences.Set("time_key", "12");
+            int id = Place("AppWidget4x1");
+            Assert.True(WaitFor(() => Shows(id).Contains("°C")), Shows(id));
+            var now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, place.Item2);
+            Assert.Matches("(" + now.ToString("hh:mm") + "|" + now.AddMinutes(1).ToString("hh:mm") + @") \[widget_simpletimelayout_time\]\s+PM \[widget_simpletimelayout_am\]", Shows(id));
+        }
+
+        [Fact]
         public void RainWidgetSaysNoRainUntilItsRefreshAreaFetchesTheRadarImage()
         {
             FirstRun("Berlin");

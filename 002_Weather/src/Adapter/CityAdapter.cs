@@ -24,8 +24,7 @@ namespace Weather.Adapter
 
         private List<City> cities;
         /// <summary>
-        /// -1 means nothing is selected; while it stays -1, cards keep whatever background they
-        /// already have.
+        /// -1 means nothing is selected, and every card has its default background.
         /// </summary>
         private int selected = -1;
 
@@ -52,7 +51,9 @@ namespace Weather.Adapter
             vh.departmentName.Text = tmpCity.department;
 
             // An id containing "-" gets the around-me icon, but a flag URL or the tracking flag
-            // below loads later and wins, so the last matching rule decides.
+            // below loads later and wins, so the last matching rule decides. With none the
+            // recycled row's old flag is cleared.
+            vh.flagImage.SetImageDrawable(null);
             if (tmpCity.Id.Contains("-"))
             {
                 var options = new RequestOptions();
@@ -69,16 +70,13 @@ namespace Weather.Adapter
                 glide.Load(Resource.Drawable.tracklocation).Into(vh.flagImage);
             }
 
-            if (selected != -1)
+            if (selected == position)
             {
-                if (selected == position)
-                {
-                    vh.cardView.SetBackgroundResource(Resource.Drawable.selectcity_card_bg);
-                }
-                else
-                {
-                    vh.cardView.Background = vh.carddefaultdrawable;
-                }
+                vh.cardView.SetBackgroundResource(Resource.Drawable.selectcity_card_bg);
+            }
+            else
+            {
+                vh.cardView.Background = vh.carddefaultdrawable;
             }
         }
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
@@ -120,9 +118,10 @@ namespace Weather.Adapter
         public void updateData(List<City> newData)
         {
             // Clearing and refilling keeps the same list instance the caller may hold; if newData
-            // is that same list it ends up empty.
+            // is that same list it ends up empty. New cities start with none selected.
             cities.Clear();
             cities.AddRange(newData);
+            selected = -1;
             NotifyDataSetChanged();
         }
 

@@ -66,6 +66,10 @@ namespace Weather.Adapter
             {
                 glide.Load(tmpCity.city.flagUrl).Into(vh.flagImage);
             }
+            else
+            {
+                vh.flagImage.SetImageDrawable(null);
+            }
 
             // The icon is hidden first so recycled rows don't keep the tracking icon.
             vh.tracklocationImage.Visibility = ViewStates.Invisible;
@@ -140,7 +144,7 @@ namespace Weather.Adapter
             }
             else
             {
-
+                vh.weatherImage.SetImageDrawable(null);
                 vh.temperature.Text = "---";
                 vh.weatherText.Text = "---";
                 vh.currentlocaltime.Text = "---";

@@ -113,9 +113,9 @@ namespace Weather.Adapter
             {
                 case FragmentsType.HOURS:
                     return WeatherUtils.Instance.GenerateImageToShare(forecasthourfragment.GetRecyclerView());
-                // The 5-day tab gives an empty string, the same as no image.
+                // The 5-day tab has no recycler view; its whole page is rendered.
                 case FragmentsType.DAYS5:
-                    return "";
+                    return WeatherUtils.Instance.GenerateImageToShare(forecast5days.View);
                 case FragmentsType.DAYS16:
                     return WeatherUtils.Instance.GenerateImageToShare(forecast16days.GetRecyclerView());
                 default:

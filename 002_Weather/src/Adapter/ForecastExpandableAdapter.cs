@@ -46,8 +46,8 @@ namespace Weather.Adapter
         public override int GroupCount => theForecasts.Count;
 
         /// <summary>
-        /// Group and child ids are plain positions, so they stay stable only while the list is
-        /// unchanged.
+        /// A group's id is its day, so expanded days stay the same days when the list changes;
+        /// child ids are positions within their day.
         /// </summary>
         public override bool HasStableIds => true;
 
@@ -197,7 +197,7 @@ namespace Weather.Adapter
 
         public override long GetGroupId(int groupPosition)
         {
-            return groupPosition;
+            return theForecasts.ElementAt(groupPosition).localtime.Ticks;
         }
 
         public override View GetGroupView(int groupPosition, bool isExpanded, View convertView, ViewGroup parent)

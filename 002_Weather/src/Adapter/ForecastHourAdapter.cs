@@ -64,8 +64,9 @@ namespace Weather.Adapter
         {
             var item = forecastData.ElementAt(position);
 
-            // A forecast with no temperature leaves the recycled row unbound, so it keeps whatever
-            // the previous item drew.
+            // A forecast with no temperature is not shown: its recycled row is hidden until a
+            // complete item is bound to it again.
+            holder.ItemView.Visibility = item.temperature == null ? Android.Views.ViewStates.Gone : Android.Views.ViewStates.Visible;
             if (item.temperature == null)
                 return;
 

@@ -126,6 +126,7 @@ namespace Weather.Adapter
         {
             webcams.Clear();
             webcams.AddRange(newData);
+            selectedpos = -1;
             NotifyDataSetChanged();
         }
 

@@ -24,7 +24,7 @@ namespace Weather.Data
             if(index >= 0)
             {
                 // Shows this frame at 0.8 opacity, then hides the one before it. Frame 0 hides the
-                // last frame, so the loop stays seamless.
+                // last frame, so the loop stays seamless; a single frame stays shown.
                 this.ElementAt(index).Layer.SetProperties(RasterOpacity(Java.Lang.Float.ValueOf(0.8f)));
                 int previndex = 0;
                 if (index == 0)
@@ -35,7 +35,10 @@ namespace Weather.Data
                 {
                     previndex = index - 1;
                 }
-                this.ElementAt(previndex).Layer.SetProperties(RasterOpacity(Java.Lang.Float.ValueOf(0.0f)));
+                if (previndex != index)
+                {
+                    this.ElementAt(previndex).Layer.SetProperties(RasterOpacity(Java.Lang.Float.ValueOf(0.0f)));
+                }
             }
         }
     }

@@ -95,6 +95,7 @@ namespace Weather.Data
                     widgetContainer.SetViewVisibility(Resource.Id.widget_simpletimelayout_am, Android.Views.ViewStates.Visible);
                     // In 12-hour mode the designator ("AM"/"PM") is written into its own view,
                     // separate from the time text.
+                    timeformat = "hh:mm";
                     timesstring = "tt";
                 }
                 string timestring = "---";
@@ -608,8 +609,8 @@ namespace Weather.Data
 
         /// <summary>
         /// Renders the 4x3 clock widgets. Time is drawn as four digit images, with optional AM/PM
-        /// images, next to the forecast slots, feels-like, wind and high/low. Any exception is
-        /// swallowed, leaving partially filled views.
+        /// images, next to the forecast slots, feels-like, wind and high/low. On any exception the
+        /// forecast area is hidden and an error text is shown in its place.
         /// </summary>
         private void GenerateWidgetView4x3Clock()
         {
@@ -802,7 +803,9 @@ namespace Weather.Data
             }
             catch (Exception e)
             {
-
+                widgetContainer.SetViewVisibility(Resource.Id.widget_forecasting_day_container, Android.Views.ViewStates.Invisible);
+                widgetContainer.SetViewVisibility(Resource.Id.widget_imagelayout_infotext, Android.Views.ViewStates.Visible);
+                widgetContainer.SetTextViewText(Resource.Id.widget_imagelayout_infotext, "Problem retrieving weather information");
             }
         }
 
@@ -1273,7 +1276,7 @@ namespace Weather.Data
                 city_view.Text = city_name;
 
 
-                if (widget.favorite.city.tracklocation == true)
+                if (widget.favorite.city?.tracklocation == true)
                 {
                     
                 }
@@ -1341,6 +1344,7 @@ namespace Weather.Data
                 if (timeunit == TimeUnits.HOUR_12)
                 {
                     ampmview.Visibility = Android.Views.ViewStates.Visible;
+                    timeformat = "hh:mm";
                     timesstring = "tt";
                 }
                 string timestring = "---";

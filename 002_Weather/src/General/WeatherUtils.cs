@@ -2451,7 +2451,7 @@ namespace Weather.General
                 // The time zone is escaped because names like "America/New_York" contain "/".
                 timezone = URI.EscapeDataString(timezone);
 
-                var theUrl = SingletonBase<Globals>.Instance.RadarImageUrl() + theCity.Id + "?tz=" + timezone + "&style=" + styleString + "&lat=" + theCity.latitude + "&lon=" + theCity.longitude;
+                var theUrl = SingletonBase<Globals>.Instance.RadarImageUrl() + theCity.Id + "?tz=" + timezone + "&style=" + styleString + "&lat=" + theCity.latitude.ToString().Replace(",", ".") + "&lon=" + theCity.longitude.ToString().Replace(",", ".");
 
                 WebClient client = new WebClient();
                 client.Headers[HttpRequestHeader.Authorization] = "Bearer " + SingletonBase<ApiUtils>.Instance.ServerApiKey();

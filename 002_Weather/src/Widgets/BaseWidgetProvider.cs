@@ -80,7 +80,9 @@ namespace Weather.Widgets
                 // Class is the runtime subclass, so only the ids of that widget type are gathered.
                 var widgets = new ComponentName(context, Class);
 
-                var appWidgetIds = intent.GetIntArrayExtra("AppWidgetManager.ExtraAppwidgetIds");
+                // The app's own broadcasts carry the ids under its literal key, the system's
+                // under the platform key.
+                var appWidgetIds = intent.GetIntArrayExtra("AppWidgetManager.ExtraAppwidgetIds") ?? intent.GetIntArrayExtra(AppWidgetManager.ExtraAppwidgetIds);
 
                 if (appWidgetIds == null)
                 {
@@ -88,8 +90,8 @@ namespace Weather.Widgets
                 }
 
                 // If there are no instances of this type, nothing is done; the alarm has already
-                // been re-armed by the subclass.
-                if (appWidgetIds.Length == 0)
+                // been re-armed by the subclass. A deleted last instance still reaches OnDeleted.
+                if (appWidgetIds.Length == 0 && intent.Action != WidgetUtils.APPWIDGET_DELETED)
                 {
                     return;
                 }
@@ -133,8 +135,11 @@ namespace Weather.Widgets
                         // stored update time is moved back 120 minutes so the service treats the
                         // data as stale.
                         var widget = WidgetUtils.Instance.GetWidgetByID(appWidgetIds[0]);
-                        widget.updateTime = widget.updateTime.AddMinutes(-120);
-                        WidgetUtils.Instance.AddWidget(widget);
+                        if (widget != null)
+                        {
+                            widget.updateTime = widget.updateTime.AddMinutes(-120);
+                            WidgetUtils.Instance.AddWidget(widget);
+                        }
                     }
                     UpdateWidgetService.EnqueueWork(context.ApplicationContext, updateIntent);
 
@@ -227,9 +232,11 @@ namespace Weather.Widgets
                             {
                                 refreshimage = Resource.Id.refreshlayout;
                                 Intent intent = new Intent(WidgetUtils.UPDATE_FORECE_WIDGETACTION, null, context, typeof(AppWidget4x3Clock));
-                                // The widget id is used as the request code, so each instance gets
-                                // its own PendingIntent instead of overwriting the others through
+                                // The tapped widget's id goes along, so that one is forced. It is
+                                // also the request code, so each instance gets its own
+                                // PendingIntent instead of overwriting the others through
                                 // UpdateCurrent.
+                                intent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", new int[] { appWidgetIds[x] });
                                 pendingintent = PendingIntent.GetBroadcast(context, appWidgetIds[x], intent, PendingIntentFlags.UpdateCurrent);
                                 WidgetView.SetOnClickPendingIntent(Resource.Id.refresharea, pendingintent);
                             }
@@ -237,6 +244,7 @@ namespace Weather.Widgets
                             {
                                 refreshimage = Resource.Id.rainlayout;
                                 Intent intent = new Intent(WidgetUtils.UPDATE_FORCE_RAIN_IMAGE, null, context, typeof(AppWidget2x2Rain));
+                                intent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", new int[] { appWidgetIds[x] });
                                 pendingintent = PendingIntent.GetBroadcast(context, appWidgetIds[x], intent, PendingIntentFlags.UpdateCurrent);
                                 WidgetView.SetOnClickPendingIntent(Resource.Id.refresharea, pendingintent);
                             }

@@ -25,14 +25,26 @@ namespace Weather.Wizzard
         ThemePrefAdapter themeadapter;
         IconStyleThemePrefAdapter iconadapter;
 
+        /// <summary>
+        /// The system re-creates the page with this constructor; the select type comes back from
+        /// the arguments in OnCreate.
+        /// </summary>
+        public WizardSelectFragment() : base()
+        {
+        }
+
         public WizardSelectFragment(WizardSelectType selecttype) : base()
         {
             wizardselectype = selecttype;
+            Bundle bundle = new Bundle(1);
+            bundle.PutInt("selecttype", (int)selecttype);
+            Arguments = bundle;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            wizardselectype = (WizardSelectType)Arguments.GetInt("selecttype");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
