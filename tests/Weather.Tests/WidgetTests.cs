@@ -68,8 +68,8 @@ namespace Weather.Tests
             Assert.DoesNotContain(Service.Requests.Skip(before), r => r.Contains("widget=1"));
         }
 
-        [Fact]
-        public void TrackingWidgetFollowsTheDeviceWhenItsRefreshAreaIsTapped()
+        // Berlin's home screen, and a clock widget that follows the device, which is in Potsdam.
+        static int PlaceTrackingClock()
         {
             Host.DeviceLocation = new Location(52.40, 13.06);
             FirstRun("Berlin");
@@ -77,6 +77,13 @@ namespace Weather.Tests
             Assert.True(Host.Tap("Location"));
             Assert.True(Host.Tap("My location (GPS)"));
             Assert.True(Host.Tap("okbutton"));
+            return id;
+        }
+
+        [Fact]
+        public void TrackingWidgetFollowsTheDeviceWhenItsRefreshAreaIsTapped()
+        {
+            int id = PlaceTrackingClock();
             Assert.True(WaitFor(() => Shows(id).Contains("Potsdam [widget_4x3clock_city]")), Shows(id));
 
             Host.DeviceLocation = new Location(52.68, 13.59);
@@ -89,12 +96,7 @@ namespace Weather.Tests
         [Fact]
         public void RefreshAreaForcesTheTappedOneOfTwoClockWidgets()
         {
-            Host.DeviceLocation = new Location(52.40, 13.06);
-            FirstRun("Berlin");
-            int tracking = Host.PlaceWidget(typeof(AppWidget4x3Clock));
-            Assert.True(Host.Tap("Location"));
-            Assert.True(Host.Tap("My location (GPS)"));
-            Assert.True(Host.Tap("okbutton"));
+            int tracking = PlaceTrackingClock();
             int berlin = Place("AppWidget4x3Clock");
             Assert.True(WaitFor(() => Shows(tracking).Contains("Potsdam") && Shows(berlin).Contains("Berlin [widget_4x3clock_city]")));
 
