@@ -348,18 +348,18 @@ namespace Weather
         }
         public void SetTheme()
         {
-            boomMenu.NormalColor = ThemeUtils.Instance.GetTitleResourceColor();
-            boomMenu.HighlightedColor = ThemeUtils.Instance.GetTitleResourceColor();
+            boomMenu.NormalColor = ThemeUtils.Instance.GetTitleColor();
+            boomMenu.HighlightedColor = ThemeUtils.Instance.GetTitleColor();
 
             for (int i = 0; i < boomMenu.Builders.Count; i++)
             {
                 var builder = boomMenu.Builders.ElementAt(i);
-                builder.NormalColor(ThemeUtils.Instance.GetTitleResourceColor());
+                builder.NormalColor(ThemeUtils.Instance.GetTitleColor());
             }
         }
         private void AddMenuEnties()
         {
-            int enableColor = (int)ThemeUtils.Instance.GetTitleResourceColor();
+            int enableColor = (int)ThemeUtils.Instance.GetTitleColor();
 
             for (int i = 0; i < boomMenu.ButtonPlaceEnum.ButtonNumber(); i++)
             {

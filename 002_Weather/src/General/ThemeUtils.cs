@@ -53,10 +53,9 @@ namespace Weather.General
         }
 
         /// <summary>
-        /// Returns the start colour of the theme stored in preferences, not a resource id, despite
-        /// the name.
+        /// Returns the start colour of the theme stored in preferences, not a resource id.
         /// </summary>
-        public int GetTitleResourceColor()
+        public int GetTitleColor()
         {
             return SingletonBase<PreferenceUtils>.Instance.CurrentTheme().startColor;
         }

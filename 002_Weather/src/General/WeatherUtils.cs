@@ -2183,7 +2183,7 @@ namespace Weather.General
         {
             Bitmap bigBitmap = Bitmap.CreateBitmap(recyclerView.Width, recyclerView.MeasuredHeight, Bitmap.Config.Argb8888);
 
-            int rescolor = SingletonBase<ThemeUtils>.Instance.GetTitleResourceColor();
+            int rescolor = SingletonBase<ThemeUtils>.Instance.GetTitleColor();
 
             Canvas bigCanvas = new Canvas(bigBitmap);
             bigCanvas.DrawColor(new Android.Graphics.Color(rescolor));
@@ -2244,7 +2244,7 @@ namespace Weather.General
             
             canvas.DrawPaint(paint);
 
-            int rescolor = SingletonBase<ThemeUtils>.Instance.GetTitleResourceColor();
+            int rescolor = SingletonBase<ThemeUtils>.Instance.GetTitleColor();
 
             Paint paint2 = new Paint();
 
