@@ -529,7 +529,7 @@ namespace Weather.General
                 partOfDay = "n";
             }
 
-            NumberFormatInfo netCAinfo = new NumberFormatInfo { NumberGroupSeparator = "."};
+            NumberFormatInfo numberFormat = new NumberFormatInfo { NumberGroupSeparator = "."};
             // -99 stays as the temperature when no hour matches, so the result then reads "-99".
             float highTemp = -99;
 
@@ -545,7 +545,7 @@ namespace Weather.General
             List<string> _weathercodes = new List<string>();
             
             bool first = true;
-            bool first2 = true;
+            bool trackHighTemp = true;
 
             for (int i = 0; i < inForecast.Count; i++)
             {
@@ -595,8 +595,8 @@ namespace Weather.General
 
                     float.TryParse(_forecast.temperature, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                       NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out tempFloat);
-                    if (first2)
+                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out tempFloat);
+                    if (trackHighTemp)
                     {
 
                         if (tempFloat > highTemp)
@@ -605,23 +605,23 @@ namespace Weather.General
                         }
 
 
-                        // From the representative hour on, the temperature is fixed and first2
+                        // From the representative hour on, the temperature is fixed and trackHighTemp
                         // stops any more updates.
                         if (_hour >= daytimeHr)
                         {
                             highTemp = tempFloat;
-                            first2 = false;
+                            trackHighTemp = false;
                         }
                     }
                     float.TryParse(_forecast.rain, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                       NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out rainFloat);
+                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out rainFloat);
 
                     _totalrain += rainFloat;
 
                     float.TryParse(_forecast.snow, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                       NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out snowFloat);
+                                      NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out snowFloat);
 
                     _totalSnow += snowFloat;
                 }
@@ -657,40 +657,40 @@ namespace Weather.General
 
             // Weather codes are chosen by group in a fixed order: codes starting with 2 first,
             // then 6, then 5 or 3, then 7, then 8 or 9. The first group with any match wins.
-            var someSnow = _weathercodes.FindAll(item =>
+            var someThunderstorm = _weathercodes.FindAll(item =>
                 item.StartsWith("2")
                 );
-            if (someSnow.Count > 0)
+            if (someThunderstorm.Count > 0)
             {
                 // GroupBy keeps first-seen order, so ElementAt(0) is the first matching code in
                 // time order. Count does not affect the choice. This applies the same way to each
                 // group below.
-                var p = from s in someSnow
+                var groups = from s in someThunderstorm
                     group s by s
                     into g
                     select new { Symbol = g.Key, Count = g.Count() };
 
-                var xkk = p.ToList().ElementAt(0);
+                var firstGroup = groups.ToList().ElementAt(0);
 
-                nForecast.weathercode = xkk.Symbol;
+                nForecast.weathercode = firstGroup.Symbol;
 
                 return nForecast;
             }
 
-            var someDrizzle = _weathercodes.FindAll(item =>
+            var someSnow = _weathercodes.FindAll(item =>
                 item.StartsWith("6")
             );
 
-            if (someDrizzle.Count > 0)
+            if (someSnow.Count > 0)
             {
-                var p = from s in someDrizzle
+                var groups = from s in someSnow
                     group s by s
                     into g
                     select new { Symbol = g.Key, Count = g.Count() };
 
-                var xkk = p.ToList().ElementAt(0);
+                var firstGroup = groups.ToList().ElementAt(0);
 
-                nForecast.weathercode = xkk.Symbol;
+                nForecast.weathercode = firstGroup.Symbol;
 
                 return nForecast;
             }
@@ -701,14 +701,14 @@ namespace Weather.General
 
             if (someRain.Count > 0)
             {
-                var p = from s in someRain
+                var groups = from s in someRain
                     group s by s
                     into g
                     select new { Symbol = g.Key, Count = g.Count() };
 
-                var xkk = p.ToList().ElementAt(0);
+                var firstGroup = groups.ToList().ElementAt(0);
 
-                nForecast.weathercode = xkk.Symbol;
+                nForecast.weathercode = firstGroup.Symbol;
 
                 return nForecast;
             }
@@ -719,14 +719,14 @@ namespace Weather.General
 
             if (someAtmo.Count > 0)
             {
-                var p = from s in someAtmo
+                var groups = from s in someAtmo
                     group s by s
                     into g
                     select new { Symbol = g.Key, Count = g.Count() };
 
-                var xkk = p.ToList().ElementAt(0);
+                var firstGroup = groups.ToList().ElementAt(0);
 
-                nForecast.weathercode = xkk.Symbol;
+                nForecast.weathercode = firstGroup.Symbol;
 
                 return nForecast;
             }
@@ -738,14 +738,14 @@ namespace Weather.General
             
             if (someCloud.Count > 0)
             {
-                var p = from s in someCloud
+                var groups = from s in someCloud
                     group s by s
                     into g
                     select new { Symbol = g.Key, Count = g.Count() };
 
-                var xkk = p.ToList().ElementAt(0);
+                var firstGroup = groups.ToList().ElementAt(0);
 
-                nForecast.weathercode = xkk.Symbol;
+                nForecast.weathercode = firstGroup.Symbol;
 
                 return nForecast;
             }
@@ -770,8 +770,8 @@ namespace Weather.General
                 if (cardsinfo.Count > 0)
                 {
                     int cardcount  = 0;
-                    var ff = cardsinfo[0].Item1;
-                    switch (ff)
+                    var firstDayType = cardsinfo[0].Item1;
+                    switch (firstDayType)
                     {
                         case DayType.NIGHT:
                             cardcount = 4;
@@ -797,7 +797,7 @@ namespace Weather.General
                     float _totalrain  = 0;
                     float _totalSnow  = 0;
 
-                    NumberFormatInfo netCAinfo = new NumberFormatInfo { NumberGroupSeparator = "."};
+                    NumberFormatInfo numberFormat = new NumberFormatInfo { NumberGroupSeparator = "."};
 
                     string _weathercode = "";
                     string _partofday = "";
@@ -809,21 +809,21 @@ namespace Weather.General
                         float rainFloat = 0;
                         float.TryParse(_forecast.rain, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                                        NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out rainFloat);
+                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out rainFloat);
 
                         _totalrain += rainFloat;
 
                         float snowFloat = 0;
                         float.TryParse(_forecast.snow, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                                        NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out snowFloat);
+                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out snowFloat);
 
                         _totalSnow += snowFloat;
 
                         float tempFloat = 0;
                         float.TryParse(_forecast.temperature, NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite |
                                                        NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands |
-                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, netCAinfo, out tempFloat);
+                                                       NumberStyles.AllowExponent | NumberStyles.AllowLeadingSign, numberFormat, out tempFloat);
                         if (tempFloat > highTemp)
                         {
                             highTemp = tempFloat;
@@ -2202,12 +2202,12 @@ namespace Weather.General
 
             view.Measure(measureSpec, measureSpec);
 
-            int location_text_width = view.MeasuredWidth;
+            int width = view.MeasuredWidth;
             int height = view.MeasuredHeight;
 
-            view.Layout(0, 0, location_text_width, height);
+            view.Layout(0, 0, width, height);
 
-            Bitmap _temp_placeholder = Bitmap.CreateBitmap(location_text_width, height, Bitmap.Config.Argb8888);
+            Bitmap _temp_placeholder = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
 
             _temp_placeholder.EraseColor(Android.Graphics.Color.Transparent);
 
@@ -2227,38 +2227,38 @@ namespace Weather.General
         {
             float topHeight = 50f * 1f;
 
-            float center = 50f * 1f;
+            float bottomHeight = 50f * 1f;
 
             // Title text size is 70% of the band, so 35 px.
-            float _font_titlesize = (float)((float)center * 0.7);
+            float _font_titlesize = (float)(bottomHeight * 0.7);
 
-            Bitmap bitmap = Bitmap.CreateBitmap(totalWidth, (int)(totalHeight + topHeight + center), Bitmap.Config.Argb8888);
+            Bitmap bitmap = Bitmap.CreateBitmap(totalWidth, (int)(totalHeight + topHeight + bottomHeight), Bitmap.Config.Argb8888);
             Canvas canvas = new Canvas(bitmap);
 
             Paint paint = new Paint();
             var theme = SingletonBase<PreferenceUtils>.Instance.CurrentTheme();
             // The gradient spans the whole bitmap height, from the theme's start colour to its end
             // colour.
-            paint.SetShader(new Android.Graphics.LinearGradient(0, 0, 0, totalHeight + topHeight + center, new Android.Graphics.Color(theme.startColor), new Android.Graphics.Color(theme.endColor), Android.Graphics.Shader.TileMode.Mirror));
+            paint.SetShader(new Android.Graphics.LinearGradient(0, 0, 0, totalHeight + topHeight + bottomHeight, new Android.Graphics.Color(theme.startColor), new Android.Graphics.Color(theme.endColor), Android.Graphics.Shader.TileMode.Mirror));
             
             
             canvas.DrawPaint(paint);
 
             int rescolor = SingletonBase<ThemeUtils>.Instance.GetTitleColor();
 
-            Paint paint2 = new Paint();
+            Paint textPaint = new Paint();
 
-            paint2.Color = Android.Graphics.Color.White;
-            paint2.AntiAlias = true;
-            paint2.TextSize = _font_titlesize;
-            paint2.TextAlign = Android.Graphics.Paint.Align.Center;
+            textPaint.Color = Android.Graphics.Color.White;
+            textPaint.AntiAlias = true;
+            textPaint.TextSize = _font_titlesize;
+            textPaint.TextAlign = Android.Graphics.Paint.Align.Center;
             Android.Graphics.Rect rect = new Android.Graphics.Rect();
-            paint2.GetTextBounds(title, 0, title.Length, rect);
+            textPaint.GetTextBounds(title, 0, title.Length, rect);
             // The baseline is put half the text height below the band middle, so the title sits
             // vertically centred in the 50 px band.
-            canvas.DrawText(title, totalWidth / 2, center/2 + (rect.Bottom - rect.Top) / 2, paint2);
+            canvas.DrawText(title, totalWidth / 2, bottomHeight/2 + (rect.Bottom - rect.Top) / 2, textPaint);
 
-            canvas.DrawText("Powered by World Weather", totalWidth / 2, center / 2 + (totalHeight) + center, paint2);
+            canvas.DrawText("Powered by World Weather", totalWidth / 2, bottomHeight / 2 + (totalHeight) + bottomHeight, textPaint);
 
             canvas.Save();
             // Shifts the view down by the title band. This must match topHeight, or the content
@@ -2393,12 +2393,12 @@ namespace Weather.General
                 // because the pattern needs "_" right after the id.
                 FileInfo[] Files = dinfo.GetFiles(cityId+"_*");
                 
-                var ff = new List<FileInfo>(Files);
-                ff = ff.OrderByDescending(x => x.CreationTime).ToList();
+                var sortedFiles = new List<FileInfo>(Files);
+                sortedFiles = sortedFiles.OrderByDescending(x => x.CreationTime).ToList();
 
-                if (ff.Count > 0)
+                if (sortedFiles.Count > 0)
                 {
-                    return ff.ElementAt(0).FullName;
+                    return sortedFiles.ElementAt(0).FullName;
                 }
 
             } catch (Exception e)
@@ -2425,13 +2425,13 @@ namespace Weather.General
 
                 var fileName = System.Guid.NewGuid().ToString();
 
-                var files = context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures);
-                if (!files.Exists())
+                var picturesDir = context.GetExternalFilesDir(Android.OS.Environment.DirectoryPictures);
+                if (!picturesDir.Exists())
                 {
-                    files.Mkdir();
+                    picturesDir.Mkdir();
                 }
 
-                File file = new File( files, fileName);
+                File file = new File( picturesDir, fileName);
 
                 try
                 {
@@ -2465,11 +2465,11 @@ namespace Weather.General
                 // used.
                 var dispositionName = System.IO.Path.GetFileName(disposition.FileName);
 
-                File file2 = new File(files, theCity.Id + "_" + dispositionName);
+                File targetFile = new File(picturesDir, theCity.Id + "_" + dispositionName);
 
                 // The final path must resolve inside the pictures folder. If it does not, the
                 // temporary download is removed and "" is returned.
-                if (!file2.CanonicalPath.StartsWith(files.CanonicalPath + File.Separator, StringComparison.Ordinal))
+                if (!targetFile.CanonicalPath.StartsWith(picturesDir.CanonicalPath + File.Separator, StringComparison.Ordinal))
                 {
                     file.Delete();
                     return "";
@@ -2478,7 +2478,7 @@ namespace Weather.General
                 try
                 {
                     // Deletes an older file with the same name, so RenameTo can replace it.
-                    file2.Delete();
+                    targetFile.Delete();
                 }catch (Exception e)
                 {
                     System.Console.WriteLine(e.ToString());
@@ -2486,9 +2486,9 @@ namespace Weather.General
                 
                 // The RenameTo result is not checked, so the returned path may not exist if the
                 // rename fails.
-                file.RenameTo(file2);
+                file.RenameTo(targetFile);
 
-                return file2.AbsolutePath;
+                return targetFile.AbsolutePath;
             }
             catch (Exception e)
             {
@@ -2513,7 +2513,7 @@ namespace Weather.General
                 }
 
                 View screenshotView = view;
-                Bitmap xx;
+                Bitmap bitmap;
                 
                 if (view is RecyclerView)
                 {
@@ -2527,11 +2527,11 @@ namespace Weather.General
                     
                     // The bitmap is drawn from the view at its measured height. Items that are not
                     // laid out may still draw empty.
-                    xx = SingletonBase<WeatherUtils>.Instance.GetBitmapFromView(screenshotView, title, recView.MeasuredHeight, recView.Width);
+                    bitmap = SingletonBase<WeatherUtils>.Instance.GetBitmapFromView(screenshotView, title, recView.MeasuredHeight, recView.Width);
                 }
                 else
                 {
-                    xx = SingletonBase<WeatherUtils>.Instance.GetBitmapFromView(screenshotView, title, screenshotView.Height, screenshotView.Width);
+                    bitmap = SingletonBase<WeatherUtils>.Instance.GetBitmapFromView(screenshotView, title, screenshotView.Height, screenshotView.Width);
                 }
                 
                 var fileName = System.Guid.NewGuid().ToString();
@@ -2541,10 +2541,10 @@ namespace Weather.General
                 // CreateNew throws if the file already exists. The GUID name keeps that from
                 // happening in practice.
                 FileStream fOut = new FileStream(file.AbsolutePath, FileMode.CreateNew);
-                xx.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 75, fOut);
+                bitmap.Compress(global::Android.Graphics.Bitmap.CompressFormat.Jpeg, 75, fOut);
 
                 fOut.Close();
-                xx.Dispose();
+                bitmap.Dispose();
 
                 return file.AbsolutePath;
             }
@@ -2671,16 +2671,16 @@ namespace Weather.General
             }
 
             // Math.Round uses banker's rounding by default, so 2.5 rounds to 2 with 0 decimals.
-            double a = Math.Round((double)newWind, decimals);
+            double roundedWind = Math.Round(newWind, decimals);
 
             switch (decimals)
             {
                 case 0:
-                    return a.ToString("F0");
+                    return roundedWind.ToString("F0");
                 case 1:
-                    return a.ToString("F1").Replace(",", ".");
+                    return roundedWind.ToString("F1").Replace(",", ".");
                 case 2:
-                    return a.ToString("F2").Replace(",", ".");
+                    return roundedWind.ToString("F2").Replace(",", ".");
                 default:
                     break;
             }
@@ -2767,7 +2767,7 @@ namespace Weather.General
                 newPressure = ToPressureKPA(newPressure);
             }
 
-            return Math.Round((double)newPressure, 0).ToString("F0");
+            return Math.Round(newPressure, 0).ToString("F0");
         }
 
         public string GetDisplayHumidity(string humidity)
@@ -2778,7 +2778,7 @@ namespace Weather.General
                                                            NumberStyles.AllowThousands | NumberStyles.AllowExponent |
                                                            NumberStyles.AllowLeadingSign, nf, out newHumidity);
 
-            return Math.Round((double)newHumidity, 0).ToString("F0");
+            return Math.Round(newHumidity, 0).ToString("F0");
         }
 
         /// <summary>
@@ -2829,16 +2829,16 @@ namespace Weather.General
                 mmString = context.GetString(Resource.String.common_unit_snow_cm);
             }
 
-            double aa = Math.Round((double)newRain, (int)decimals);
+            double roundedRain = Math.Round(newRain, decimals);
 
             switch (decimals)
             {
                 case 0:
-                    return (aa.ToString("F0") + " " + mmString);
+                    return (roundedRain.ToString("F0") + " " + mmString);
                 case 1:
-                    return (aa.ToString("F1").Replace(",", ".") + " " + mmString);
+                    return (roundedRain.ToString("F1").Replace(",", ".") + " " + mmString);
                 case 2:
-                    return (aa.ToString("F2").Replace(",", ".") + " " + mmString);
+                    return (roundedRain.ToString("F2").Replace(",", ".") + " " + mmString);
                 default:
                     break;
             }
@@ -2870,11 +2870,11 @@ namespace Weather.General
                     newTemp = CelciusToFahrenheit(newTemp);
                 }
 
-                double a = Math.Round((double)newTemp, decimals);
+                double roundedTemp = Math.Round(newTemp, decimals);
 
           // The int case labels are compared as doubles, so only exact whole values match.
           // Example: 21.0 gives kk_21, while 21.5 gives kk_132.
-          switch(a)
+          switch(roundedTemp)
           {
             case -90:
             return Resource.Drawable.kk_neg_90;
@@ -3325,7 +3325,7 @@ namespace Weather.General
                     // Anything below -90 clamps to the lowest icon. Everything else that did not
                     // match, including values above 132, gives kk_132.
                     default:
-                    if(a < -90)
+                    if(roundedTemp < -90)
                     {
                         return Resource.Drawable.kk_neg_90;
                     }
@@ -3364,16 +3364,16 @@ namespace Weather.General
                 newTemp = CelciusToFahrenheit(newTemp);
             }
 
-            double a = Math.Round((double)newTemp, decimals);
+            double roundedTemp = Math.Round(newTemp, decimals);
 
             switch(decimals)
             {
                 case 0:
-                    return a.ToString("F0");
+                    return roundedTemp.ToString("F0");
                 case 1:
-                    return a.ToString("F1").Replace(",", ".");
+                    return roundedTemp.ToString("F1").Replace(",", ".");
                 case 2:
-                    return a.ToString("F2").Replace(",", ".");
+                    return roundedTemp.ToString("F2").Replace(",", ".");
                 default:
                     break;
             }
