@@ -359,14 +359,13 @@ namespace Weather
             {
                 var intent = new Intent(this, typeof(SettingsActivity));
 
-                // 2 and 3 match REQUEST_SETTINGS and REQUEST_BUY, which OnActivityResult checks.
-                StartActivityForResult(intent, 2);
+                StartActivityForResult(intent, REQUEST_SETTINGS);
             }
             else if(e.Item.ItemId == Resource.Id.action_buy)
             {
                 var intent = new Intent(this, typeof(BuyActivity));
 
-                StartActivityForResult(intent, 3);
+                StartActivityForResult(intent, REQUEST_BUY);
             }
             else if(e.Item.ItemId == Resource.Id.action_shareapp)
             {
@@ -399,74 +398,74 @@ namespace Weather
             {
                 stars = nrOfstar;
                 // find all the stars
-                var s11 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView1);
-                var s22 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView2);
-                var s33 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView3);
-                var s44 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView4);
-                var s55 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView5);
+                var s1 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView1);
+                var s2 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView2);
+                var s3 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView3);
+                var s4 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView4);
+                var s5 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView5);
 
-                s11.SetImageResource(Resource.Drawable.starbutton);
-                s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                s22.SetImageResource(Resource.Drawable.starbutton);
-                s22.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                s33.SetImageResource(Resource.Drawable.starbutton);
-                s33.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                s44.SetImageResource(Resource.Drawable.starbutton);
-                s44.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                s55.SetImageResource(Resource.Drawable.starbutton);
-                s55.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                s1.SetImageResource(Resource.Drawable.starbutton);
+                s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                s2.SetImageResource(Resource.Drawable.starbutton);
+                s2.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                s3.SetImageResource(Resource.Drawable.starbutton);
+                s3.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                s4.SetImageResource(Resource.Drawable.starbutton);
+                s4.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                s5.SetImageResource(Resource.Drawable.starbutton);
+                s5.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
 
                 // show the buttons
                 ratelayout.FindViewById<Button>(Resource.Id.rate_cancel).Visibility = ViewStates.Visible;
                 var rateok = ratelayout.FindViewById<Button>(Resource.Id.rate_ok);
                 rateok.Visibility = ViewStates.Visible;
 
-                var imageview = ratelayout.FindViewById<LinearLayout>(Resource.Id.starLayout);
+                var starLayout = ratelayout.FindViewById<LinearLayout>(Resource.Id.starLayout);
                 switch (nrOfstar)
                 {
                     case 1:
-                        s11.SetImageResource(Resource.Drawable.star);
-                        s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s1.SetImageResource(Resource.Drawable.star);
+                        s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                         rateok.Text = GetString(Resource.String.rateapp_ratingcta_lo);
                         break;
                     case 2:
-                        s11.SetImageResource(Resource.Drawable.star);
-                        s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s22.SetImageResource(Resource.Drawable.star);
-                        s22.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s1.SetImageResource(Resource.Drawable.star);
+                        s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s2.SetImageResource(Resource.Drawable.star);
+                        s2.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                         rateok.Text = GetString(Resource.String.rateapp_ratingcta_lo);
                         break;
                     case 3:
-                        s11.SetImageResource(Resource.Drawable.star);
-                        s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s22.SetImageResource(Resource.Drawable.star);
-                        s22.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s33.SetImageResource(Resource.Drawable.star);
-                        s33.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s1.SetImageResource(Resource.Drawable.star);
+                        s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s2.SetImageResource(Resource.Drawable.star);
+                        s2.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s3.SetImageResource(Resource.Drawable.star);
+                        s3.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                         rateok.Text = GetString(Resource.String.rateapp_ratingcta_lo);
                         break;
                     case 4:
-                        s11.SetImageResource(Resource.Drawable.star);
-                        s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s22.SetImageResource(Resource.Drawable.star);
-                        s22.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s33.SetImageResource(Resource.Drawable.star);
-                        s33.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s44.SetImageResource(Resource.Drawable.star);
-                        s44.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s1.SetImageResource(Resource.Drawable.star);
+                        s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s2.SetImageResource(Resource.Drawable.star);
+                        s2.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s3.SetImageResource(Resource.Drawable.star);
+                        s3.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s4.SetImageResource(Resource.Drawable.star);
+                        s4.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                         rateok.Text = GetString(Resource.String.rateapp_ratingcta);
                         break;
                     case 5:
-                        s11.SetImageResource(Resource.Drawable.star);
-                        s11.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s22.SetImageResource(Resource.Drawable.star);
-                        s22.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s33.SetImageResource(Resource.Drawable.star);
-                        s33.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s44.SetImageResource(Resource.Drawable.star);
-                        s44.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
-                        s55.SetImageResource(Resource.Drawable.star);
-                        s55.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s1.SetImageResource(Resource.Drawable.star);
+                        s1.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s2.SetImageResource(Resource.Drawable.star);
+                        s2.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s3.SetImageResource(Resource.Drawable.star);
+                        s3.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s4.SetImageResource(Resource.Drawable.star);
+                        s4.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
+                        s5.SetImageResource(Resource.Drawable.star);
+                        s5.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                         rateok.Text = GetString(Resource.String.rateapp_ratingcta);
                         break;
                 }
@@ -962,7 +961,7 @@ namespace Weather
                         {
                             // Another city for the notification must be a favourite; if it is not
                             // found, the city stored before stays.
-                            var fav = FavoUtils.Instance.GetFavoCityIDList().Find(obj => obj.city.Id == cityId);
+                            var fav = FavoUtils.Instance.GetFavoCityIDList().Find(favorite => favorite.city.Id == cityId);
                             if(fav != null)
                             {
                                 info.city = fav.city;
@@ -1019,7 +1018,7 @@ namespace Weather
             {
                 // Background location was introduced in API 29, so there is nothing to check below
                 // that.
-                if ((int)Build.VERSION.SdkInt < 29)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Q)
                 {
                     return;
                 }
@@ -1055,14 +1054,14 @@ namespace Weather
                 }
                 if(needtoshowinfo)
                 {
-                    AwesomeWarningDialog snackbar = new AwesomeWarningDialog(this);
-                    snackbar.SetTitle(GetString(Resource.String.permission_gps_title));
-                    snackbar.SetMessage(GetString(Resource.String.permission_gps_message));
-                    snackbar.SetCancelable(false);
-                    snackbar.SetButtonText(GetString(Resource.String.dialog_ok));
+                    AwesomeWarningDialog dialog = new AwesomeWarningDialog(this);
+                    dialog.SetTitle(GetString(Resource.String.permission_gps_title));
+                    dialog.SetMessage(GetString(Resource.String.permission_gps_message));
+                    dialog.SetCancelable(false);
+                    dialog.SetButtonText(GetString(Resource.String.dialog_ok));
                     
-                    snackbar.SetWarningButtonClick(new OKClosure(this, 1));
-                    snackbar.Show();
+                    dialog.SetWarningButtonClick(new OKClosure(this, 1));
+                    dialog.Show();
                 }
             }catch(Exception e)
             {
@@ -1289,7 +1288,7 @@ namespace Weather
 
                     // is map in settingsmode?
                     string style = "";
-                    if(Xamarin.Essentials.Preferences.Get("mapstyle_key", 1) == 2)
+                    if(Xamarin.Essentials.Preferences.Get("mapstyle_key", (int)PreferenceUtils.MapGIFBackgroundStyle.DEFAULT) == (int)PreferenceUtils.MapGIFBackgroundStyle.SATTELITE)
                     {
                         style = "satellite";
                     }
@@ -1370,14 +1369,14 @@ namespace Weather
                 {
                     RunOnUiThread(() =>
                     {
-                        AwesomeErrorDialog snackbar = new AwesomeErrorDialog(this);
-                        snackbar.SetTitle(GetString(Resource.String.messages_security_errormessage_title));
-                        snackbar.SetMessage(GetString(Resource.String.messages_security_errormessage));
-                        snackbar.SetCancelable(false);
-                        snackbar.SetButtonText(GetString(Resource.String.dialog_ok));
-                        snackbar.SetButtonBackgroundColor(Resource.Color.red);
-                        snackbar.SetErrorButtonClick(new CancelClosure());
-                        snackbar.Show();
+                        AwesomeErrorDialog dialog = new AwesomeErrorDialog(this);
+                        dialog.SetTitle(GetString(Resource.String.messages_security_errormessage_title));
+                        dialog.SetMessage(GetString(Resource.String.messages_security_errormessage));
+                        dialog.SetCancelable(false);
+                        dialog.SetButtonText(GetString(Resource.String.dialog_ok));
+                        dialog.SetButtonBackgroundColor(Resource.Color.red);
+                        dialog.SetErrorButtonClick(new CancelClosure());
+                        dialog.Show();
                     });
 
                 }
@@ -1745,8 +1744,7 @@ namespace Weather
             }                
             // The capped configuration is built from the application context, and all resources of
             // this activity then come from it.
-            Android.Content.Context ctx = Android.App.Application.Context.CreateConfigurationContext(conf); 
-            base.AttachBaseContext(ctx);
+            base.AttachBaseContext(Android.App.Application.Context.CreateConfigurationContext(conf));
             
         }
         public void ShowRateDialog()
@@ -1783,22 +1781,22 @@ namespace Weather
                     linear.Background = gd2;
                 }
 
-                var showlayout = builder.Show();
-                showlayout.SetCancelable(false);
+                var dialog = builder.Show();
+                dialog.SetCancelable(false);
 
                 var cancelb = ratelayout.FindViewById<ImageView>(Resource.Id.image_cancel);
                 cancelb.SetColorFilter(this.Resources.GetColor(Resource.Color.gray_500), PorterDuff.Mode.Multiply);
                 cancelb.Click += (object sender, EventArgs e) => {
                     int timeremove = 3; // 72 Hour
                     Xamarin.Essentials.Preferences.Set("LAST_RATE_APP_MESSAGE_DATE", DateTime.Now.AddDays(timeremove));
-                    showlayout.Dismiss();
+                    dialog.Dismiss();
                 };
                 ratelayout.FindViewById<Button>(Resource.Id.rate_cancel).Click += (object sender, EventArgs e) => {
-                    showlayout.Dismiss();
+                    dialog.Dismiss();
                 };
                 ratelayout.FindViewById<Button>(Resource.Id.rate_ok).Click += (object sender, EventArgs e) => {
                     rateApp();
-                    showlayout.Dismiss();
+                    dialog.Dismiss();
                 };
 
                 var s1 = ratelayout.FindViewById<ImageView>(Resource.Id.imageView1);
