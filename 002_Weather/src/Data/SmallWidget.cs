@@ -31,9 +31,9 @@ namespace Weather.Data
         int width;
         int height;
 
-        public SmallWidget(WidgetInfo info, RemoteViews WidgetContainer, Android.Appwidget.AppWidgetManager act, Context context) : base(info)
+        public SmallWidget(WidgetInfo info, RemoteViews WidgetContainer, Android.Appwidget.AppWidgetManager appWidgetManager, Context context) : base(info)
         {
-            widgetManger = act;
+            widgetManger = appWidgetManager;
             widgetContainer = WidgetContainer;
             this.context = context;
             height = -1;
@@ -89,14 +89,14 @@ namespace Weather.Data
 
                 TimeUnits timeunit = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit("");
                 string timeformat = "HH:mm";
-                string timesstring = "";
+                string ampmformat = "";
                 if(timeunit == TimeUnits.HOUR_12)
                 {
                     widgetContainer.SetViewVisibility(Resource.Id.widget_simpletimelayout_am, Android.Views.ViewStates.Visible);
                     // In 12-hour mode the designator ("AM"/"PM") is written into its own view,
                     // separate from the time text.
                     timeformat = "hh:mm";
-                    timesstring = "tt";
+                    ampmformat = "tt";
                 }
                 string timestring = "---";
                 string datestring = "---";
@@ -111,9 +111,9 @@ namespace Weather.Data
                         // city's local time, not the device's.
                         DateTime date = TimeZoneInfo.ConvertTime(System.DateTime.Now, timeZoneInfo);
                         timestring = date.ToString(timeformat);
-                        if(timesstring.Length > 0)
+                        if(ampmformat.Length > 0)
                         {
-                            widgetContainer.SetTextViewText(Resource.Id.widget_simpletimelayout_am, date.ToString(timesstring));
+                            widgetContainer.SetTextViewText(Resource.Id.widget_simpletimelayout_am, date.ToString(ampmformat));
                         }
 
                         // This is a culture-dependent long date, for example "Tue, 05 March".
@@ -504,7 +504,7 @@ namespace Weather.Data
                     int forecast_day_text_res = Resource.Id.widget_forecast_day1_text;
                     int forecast_weather_detail_res = Resource.Id.widget_forecast_day1_detail;
                     int forecast_weather_image_res = Resource.Id.widget_forecast_day1_image;
-                    int forecast_rain_snow_image_res = Resource.Id.widget_forecast_day1_rain;
+                    int forecast_rain_snow_text_res = Resource.Id.widget_forecast_day1_rain;
                     // Maps the loop index to that slot's view ids. The defaults above already
                     // equal slot 0, and indices never exceed 3 because of the loop bound.
                     switch (i)
@@ -513,25 +513,25 @@ namespace Weather.Data
                             forecast_day_text_res = Resource.Id.widget_forecast_day1_text;
                             forecast_weather_detail_res = Resource.Id.widget_forecast_day1_detail;
                             forecast_weather_image_res = Resource.Id.widget_forecast_day1_image;
-                            forecast_rain_snow_image_res = Resource.Id.widget_forecast_day1_rain;
+                            forecast_rain_snow_text_res = Resource.Id.widget_forecast_day1_rain;
                             break;
                         case 1:
                             forecast_day_text_res = Resource.Id.widget_forecast_day2_text;
                             forecast_weather_detail_res = Resource.Id.widget_forecast_day2_detail;
                             forecast_weather_image_res = Resource.Id.widget_forecast_day2_image;
-                            forecast_rain_snow_image_res = Resource.Id.widget_forecast_day2_rain;
+                            forecast_rain_snow_text_res = Resource.Id.widget_forecast_day2_rain;
                             break;
                         case 2:
                             forecast_day_text_res = Resource.Id.widget_forecast_day3_text;
                             forecast_weather_detail_res = Resource.Id.widget_forecast_day3_detail;
                             forecast_weather_image_res = Resource.Id.widget_forecast_day3_image;
-                            forecast_rain_snow_image_res = Resource.Id.widget_forecast_day3_rain;
+                            forecast_rain_snow_text_res = Resource.Id.widget_forecast_day3_rain;
                             break;
                         case 3:
                             forecast_day_text_res = Resource.Id.widget_forecast_day4_text;
                             forecast_weather_detail_res = Resource.Id.widget_forecast_day4_detail;
                             forecast_weather_image_res = Resource.Id.widget_forecast_day4_image;
-                            forecast_rain_snow_image_res = Resource.Id.widget_forecast_day4_rain;
+                            forecast_rain_snow_text_res = Resource.Id.widget_forecast_day4_rain;
                             break;
 
                     }
@@ -563,12 +563,12 @@ namespace Weather.Data
                             // Unit 2 is TypedValue.COMPLEX_UNIT_SP, so this sets 14sp for the
                             // larger 4x3 clock layouts.
                             widgetContainer.SetTextViewTextSize(forecast_weather_detail_res, 2, 14);
-                            widgetContainer.SetTextViewTextSize(forecast_rain_snow_image_res, 2, 14);
+                            widgetContainer.SetTextViewTextSize(forecast_rain_snow_text_res, 2, 14);
                         }
                         widgetContainer.SetTextViewText(forecast_weather_detail_res, detail);
 
-                        var res1 = SingletonBase<WeatherUtils>.Instance.GetDisplayRainSnow(forecast, context);
-                        widgetContainer.SetTextViewText(forecast_rain_snow_image_res, res1);
+                        var rain_snow = SingletonBase<WeatherUtils>.Instance.GetDisplayRainSnow(forecast, context);
+                        widgetContainer.SetTextViewText(forecast_rain_snow_text_res, rain_snow);
                        
                         
                     }
@@ -588,9 +588,9 @@ namespace Weather.Data
                         Glide.With(context.ApplicationContext).Load(res).Into(imageview);
                         var detail_view = view.FindViewById<TextView>(forecast_weather_detail_res);
                         detail_view.Text = detail;
-                        var res1 = SingletonBase<WeatherUtils>.Instance.GetDisplayRainSnow(forecast, context);
-                        var rain = view.FindViewById<TextView>(forecast_rain_snow_image_res);
-                        rain.Text = res1;
+                        var rain_snow = SingletonBase<WeatherUtils>.Instance.GetDisplayRainSnow(forecast, context);
+                        var rain = view.FindViewById<TextView>(forecast_rain_snow_text_res);
+                        rain.Text = rain_snow;
                     }
 
 
@@ -676,34 +676,34 @@ namespace Weather.Data
                         // Each sequence holds one or two digits, since hour is 0–23 (or 1–12) and
                         // minutes are 0–59. A single digit is left-padded with a drawable 0 below.
                         // For example, 7:05 shows as 0 7 : 0 5.
-                        var hours = GetDigits(hour);
-                        var minute = GetDigits(minutes);
+                        var hourdigits = GetDigits(hour);
+                        var minutedigits = GetDigits(minutes);
 
                         // In left-to-right layouts the hour digits fill the hhour/lhour slots and
                         // the minute digits fill hminute/lminute.
                         if(widget.isRtl == false)
                         {
-                            if(hours.Count() == 1)
+                            if(hourdigits.Count() == 1)
                             {
                                 widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, Resource.Drawable.digit_0);
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(hours.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(hourdigits.ElementAt(0)));
                             }
                             else
                             {
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(hours.ElementAt(0)));
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(hours.ElementAt(1)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(hourdigits.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(hourdigits.ElementAt(1)));
                             }
 
-                            if (minute.Count() == 1)
+                            if (minutedigits.Count() == 1)
                             {
                                 widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, Resource.Drawable.digit_0);
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(minute.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(minutedigits.ElementAt(0)));
 
                             }
                             else
                             {
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(minute.ElementAt(0)));
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(minute.ElementAt(1)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(minutedigits.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(minutedigits.ElementAt(1)));
 
                             }
 
@@ -732,29 +732,29 @@ namespace Weather.Data
                             
                         }else
                         {
-                            if (hours.Count() == 1)
+                            if (hourdigits.Count() == 1)
                             {
                                
                                 widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, Resource.Drawable.digit_0);
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(hours.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(hourdigits.ElementAt(0)));
                             }
                             else
                             {
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(hours.ElementAt(0)));
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(hours.ElementAt(1)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lminute, FindHourResByDigit(hourdigits.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hminute, FindHourResByDigit(hourdigits.ElementAt(1)));
                             }
 
 
-                            if (minute.Count() == 1)
+                            if (minutedigits.Count() == 1)
                             {
                                 widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, Resource.Drawable.digit_0);
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(minute.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(minutedigits.ElementAt(0)));
 
                             }
                             else
                             {
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(minute.ElementAt(0)));
-                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(minute.ElementAt(1)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_lhour, FindHourResByDigit(minutedigits.ElementAt(0)));
+                                widgetContainer.SetImageViewResource(Resource.Id.widget_4x3clock_hhour, FindHourResByDigit(minutedigits.ElementAt(1)));
 
                             }
                         }
@@ -849,18 +849,18 @@ namespace Weather.Data
                     height = 300;
                 }
 
-                Bitmap imagetest = Bitmap.CreateBitmap((int)Math.Round(width * density),  (int)Math.Round(height * density), Bitmap.Config.Argb8888);
-                Canvas canvastest = new Canvas(imagetest);
+                Bitmap bitmap = Bitmap.CreateBitmap((int)Math.Round(width * density),  (int)Math.Round(height * density), Bitmap.Config.Argb8888);
+                Canvas canvas = new Canvas(bitmap);
 
-                gd.SetBounds(0, 0, canvastest.Width, canvastest.Height);
+                gd.SetBounds(0, 0, canvas.Width, canvas.Height);
                 // The 7dp corner radius is scaled the same way, so at density 2.0 it is 14 px.
                 gd.SetCornerRadius(7 * density);
-                gd.Draw(canvastest);
+                gd.Draw(canvas);
 
                 // The view's own background color is cleared so that only the rounded,
                 // semi-transparent bitmap is visible behind the content.
-                widgetContainer.SetInt(Resource.Id.widget_background_image, "setBackgroundColor", (int)Color.Transparent);
-                widgetContainer.SetImageViewBitmap(Resource.Id.widget_background_image, imagetest);
+                widgetContainer.SetInt(Resource.Id.widget_background_image, "setBackgroundColor", Color.Transparent);
+                widgetContainer.SetImageViewBitmap(Resource.Id.widget_background_image, bitmap);
             }
         }
 
@@ -1109,16 +1109,16 @@ namespace Weather.Data
                 WidgetInfo widget = GetWigetInfo();
                 int res = SingletonBase<WeatherUtils>.Instance.WeatherCodeToImageResourceId(currentWeather.weathercode, currentWeather.partofday.Equals("d"));
 
-                LayoutInflater inflater1 = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
+                LayoutInflater inflater = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
                 linearContainer.RemoveAllViews();
-                View view1 = inflater1.Inflate(Resource.Layout.widget_rain_layout, null);
+                View view = inflater.Inflate(Resource.Layout.widget_rain_layout, null);
                 var rainLayout = linearContainer.FindViewById<LinearLayout>(Resource.Id.widget_rain_container);
 
-                view1.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
-                view1.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
                 if (widget.favorite.city.tracklocation == true)
                 {
-                    var locationview = view1.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
+                    var locationview = view.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
                     locationview.Visibility = Android.Views.ViewStates.Visible;
                     Glide.With(context.ApplicationContext).Load(Resource.Drawable.current_location).Into(locationview);
                 }
@@ -1131,14 +1131,14 @@ namespace Weather.Data
 
 
 
-                TextView timeview = view1.FindViewById<TextView>(Resource.Id.widget_rain_time);
-                ImageView imageview = view1.FindViewById<ImageView>(Resource.Id.widget_rain_imageview);
-                ImageView weatherview = view1.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
+                TextView timeview = view.FindViewById<TextView>(Resource.Id.widget_rain_time);
+                ImageView imageview = view.FindViewById<ImageView>(Resource.Id.widget_rain_imageview);
+                ImageView weatherview = view.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
 
                 
-                var temp_view = view1.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_temp);
+                var temp_view = view.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_temp);
                 SetTemperaturePreview(temp_view, currentWeather);
-                var city_view = view1.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_city);
+                var city_view = view.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_city);
 
                 string city_name = "";
                 if (widget.favorite.city != null)
@@ -1147,7 +1147,7 @@ namespace Weather.Data
                 }
                 city_view.Text = city_name;
 
-                linearContainer.AddView(view1);
+                linearContainer.AddView(view);
 
                 // The download runs via Task.Run so network and file work stays off the calling
                 // thread. The await then resumes on the captured context to touch the views.
@@ -1178,7 +1178,7 @@ namespace Weather.Data
         /// </summary>
         public void CreatePreviewWidget43ClockView(WeatherInfo currentWeather)
         {
-            LayoutInflater inflater1 = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
+            LayoutInflater inflater = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
             linearContainer.RemoveAllViews();
 
             try
@@ -1186,7 +1186,7 @@ namespace Weather.Data
 
 
 
-                View view1 = inflater1.Inflate(Resource.Layout.widget_forecasting_day_4x3, null);
+                View view = inflater.Inflate(Resource.Layout.widget_forecasting_day_4x3, null);
                 var forecastContainer = linearContainer.FindViewById<LinearLayout>(Resource.Id.widget_rain_container);
                 float density = context.Resources.DisplayMetrics.Density;
 
@@ -1196,8 +1196,8 @@ namespace Weather.Data
 
                 forecastContainer.LayoutParameters.Width = (int)(272 * density);
 
-                view1.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
-                view1.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
 
                 // A throwaway WidgetInfo with id -1 carries the style and the passed weather into
                 // GenerateForecastLayout. The preview slots then reflect currentWeather instead of
@@ -1206,65 +1206,65 @@ namespace Weather.Data
                 info.favorite = new FavoriteInfo();
                 info.favorite.currentWeather = currentWeather;
 
-                GenerateForecastLayout(info, view1);
+                GenerateForecastLayout(info, view);
 
                 
 
-                var day_weather_icon = view1.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
+                var day_weather_icon = view.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
                 int iconres = SingletonBase<WeatherUtils>.Instance.WeatherCodeToImageResourceId(currentWeather.weathercode, currentWeather.partofday.Equals("d"));
                 Glide.With(context.ApplicationContext).Load(iconres).Into(day_weather_icon);
 
-                TextView temp_view = view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_temp);
+                TextView temp_view = view.FindViewById<TextView>(Resource.Id.widget_4x3clock_temp);
                 SetTemperaturePreview(temp_view, currentWeather);
 
 
-                var hhourview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hhour);
+                var hhourview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hhour);
                 Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_1).Into(hhourview);
 
-                var lhourview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_lhour);
+                var lhourview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_lhour);
                 Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_2).Into(lhourview);
 
-                var hminuteview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hminute);
+                var hminuteview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hminute);
                 Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_0).Into(hminuteview);
 
-                var lminuteview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_lminute);
+                var lminuteview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_lminute);
                 Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_0).Into(lminuteview);
 
                 TimeUnits timeunit = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit("");
                 if (timeunit == TimeUnits.HOUR_12)
                 {
-                    var hourpamview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_pm_am);
+                    var hourpamview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_pm_am);
                     Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_pm).Into(hourpamview);
                     hourpamview.Visibility = Android.Views.ViewStates.Visible;
 
-                    var hourspamview = view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_spacer);
+                    var hourspamview = view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_spacer);
                     hourspamview.Visibility = Android.Views.ViewStates.Visible;
                     Glide.With(context.ApplicationContext).Load(Resource.Drawable.digit_pm_am_spacer).Into(hourspamview);
                 }
                 else
                 {
-                    view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_spacer).Visibility = Android.Views.ViewStates.Gone;
-                    view1.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_pm_am).Visibility = Android.Views.ViewStates.Gone;
+                    view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_spacer).Visibility = Android.Views.ViewStates.Gone;
+                    view.FindViewById<ImageView>(Resource.Id.widget_4x3clock_hour_pm_am).Visibility = Android.Views.ViewStates.Gone;
                 }
 
 
-                view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_day).Text = "";
+                view.FindViewById<TextView>(Resource.Id.widget_4x3clock_day).Text = "";
 
-                var text = SingletonBase<WeatherUtils>.Instance.WeatherCodeToDescription(context, currentWeather.weathercode);
+                var description = SingletonBase<WeatherUtils>.Instance.WeatherCodeToDescription(context, currentWeather.weathercode);
                 // In the preview, the feels-like line shows the weather description instead.
-                view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_temp_feel).Text = text;
+                view.FindViewById<TextView>(Resource.Id.widget_4x3clock_temp_feel).Text = description;
 
                 var windunit = SingletonBase<WeatherUtils>.Instance.GetWindUnitString(context);
 
                 var winddirection = SingletonBase<WeatherUtils>.Instance.TranslateWindDirection(currentWeather.winddirection, context);
-                view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_wind).Text= winddirection + " " + SingletonBase<WeatherUtils>.Instance.GetDisplayWind(currentWeather.windspeed, 1) + " " + windunit;
+                view.FindViewById<TextView>(Resource.Id.widget_4x3clock_wind).Text= winddirection + " " + SingletonBase<WeatherUtils>.Instance.GetDisplayWind(currentWeather.windspeed, 1) + " " + windunit;
 
                 var temp = SingletonBase<WeatherUtils>.Instance.GetDisplayTemperature(currentWeather.hightemp, 0) + "°/" +
                     SingletonBase<WeatherUtils>.Instance.GetDisplayTemperature(currentWeather.lowtemp, 0) + "°";
-                view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_hightlow).Text = temp;
+                view.FindViewById<TextView>(Resource.Id.widget_4x3clock_hightlow).Text = temp;
 
 
-                TextView city_view = view1.FindViewById<TextView>(Resource.Id.widget_4x3clock_city);
+                TextView city_view = view.FindViewById<TextView>(Resource.Id.widget_4x3clock_city);
 
                 WidgetInfo widget = GetWigetInfo();
 
@@ -1281,7 +1281,7 @@ namespace Weather.Data
                     
                 }
 
-                linearContainer.AddView(view1);
+                linearContainer.AddView(view);
 
             }
             catch
@@ -1300,12 +1300,12 @@ namespace Weather.Data
         public void CreatePreviewWidget41SimpleTimeView(WeatherInfo currentWeather)
         {
 
-            LayoutInflater inflater1 = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
+            LayoutInflater inflater = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
             linearContainer.RemoveAllViews();
 
             try
             {
-                View view1 = inflater1.Inflate(Resource.Layout.widget_simpletime_view, null);
+                View view = inflater.Inflate(Resource.Layout.widget_simpletime_view, null);
                 var forecastContainer = linearContainer.FindViewById<LinearLayout>(Resource.Id.widget_rain_container);
                 float density = context.Resources.DisplayMetrics.Density;
 
@@ -1313,18 +1313,18 @@ namespace Weather.Data
 
                 forecastContainer.LayoutParameters.Width = (int)(272 * density);
 
-                linearContainer.AddView(view1);
-                view1.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
-                view1.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
+                linearContainer.AddView(view);
+                view.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
 
-                ImageView imageview1 = view1.FindViewById<ImageView>(Resource.Id.widget_simpletimelayout_weather);
+                ImageView imageview = view.FindViewById<ImageView>(Resource.Id.widget_simpletimelayout_weather);
                 int res = SingletonBase<WeatherUtils>.Instance.WeatherCodeToImageResourceId(currentWeather.weathercode, currentWeather.partofday.Equals("d"));
                 
-                Glide.With(context.ApplicationContext).Load(res).Into(imageview1);
+                Glide.With(context.ApplicationContext).Load(res).Into(imageview);
 
-                TextView temp_view = view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_temp);
+                TextView temp_view = view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_temp);
                 SetTemperaturePreview(temp_view, currentWeather);
-                TextView city_view = view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_city);
+                TextView city_view = view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_city);
 
                 WidgetInfo widget = GetWigetInfo();
 
@@ -1336,16 +1336,16 @@ namespace Weather.Data
                 city_view.Text = city_name;
 
                 string feel_string = context.GetString(Resource.String.FeelsLike);
-                view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_feels).Text = feel_string + " " + SingletonBase<WeatherUtils>.Instance.GetDisplayTemperature(currentWeather.feelslike, 0) + "°";
+                view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_feels).Text = feel_string + " " + SingletonBase<WeatherUtils>.Instance.GetDisplayTemperature(currentWeather.feelslike, 0) + "°";
                 TimeUnits timeunit = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit("");
                 string timeformat = "HH:mm";
-                string timesstring = "";
-                var ampmview = view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_am);
+                string ampmformat = "";
+                var ampmview = view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_am);
                 if (timeunit == TimeUnits.HOUR_12)
                 {
                     ampmview.Visibility = Android.Views.ViewStates.Visible;
                     timeformat = "hh:mm";
-                    timesstring = "tt";
+                    ampmformat = "tt";
                 }
                 string timestring = "---";
                 string datestring = "---";
@@ -1356,9 +1356,9 @@ namespace Weather.Data
                         TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(currentWeather.timezone);
                         DateTime date = TimeZoneInfo.ConvertTime(System.DateTime.Now, timeZoneInfo);
                         timestring = date.ToString(timeformat);
-                        if (timesstring.Length > 0)
+                        if (ampmformat.Length > 0)
                         {
-                            ampmview.Text = date.ToString(timesstring);
+                            ampmview.Text = date.ToString(ampmformat);
                         }
 
                         datestring = date.ToString("ddd, dd MMMM");
@@ -1370,8 +1370,8 @@ namespace Weather.Data
 
                 }
 
-                view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_day).Text = datestring;
-                var timeview = view1.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_time);
+                view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_day).Text = datestring;
+                var timeview = view.FindViewById<TextView>(Resource.Id.widget_simpletimelayout_time);
                 timeview.Text = timestring;
 
                 // The preview time is set to 26sp directly on the TextView.
@@ -1379,7 +1379,7 @@ namespace Weather.Data
 
                 if (widget.favorite.city.tracklocation == true)
                 {
-                    var locationimageview = view1.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
+                    var locationimageview = view.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
                     locationimageview.Visibility = Android.Views.ViewStates.Visible;
                     Glide.With(context.ApplicationContext).Load(Resource.Drawable.current_location).Into(locationimageview);
                 }
@@ -1401,7 +1401,7 @@ namespace Weather.Data
         {
             try
             {
-                LayoutInflater inflater1 = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
+                LayoutInflater inflater = (LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService);
                 linearContainer.RemoveAllViews();
                 var forecastContainer = linearContainer.FindViewById<LinearLayout>(Resource.Id.widget_rain_container);
                 float density = context.Resources.DisplayMetrics.Density;
@@ -1410,25 +1410,25 @@ namespace Weather.Data
 
                 forecastContainer.LayoutParameters.Width = (int)(272 * density);
 
-                View view1 = inflater1.Inflate(Resource.Layout.widget_forecasting_day, null);
-                view1.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
-                view1.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
+                View view = inflater.Inflate(Resource.Layout.widget_forecasting_day, null);
+                view.FindViewById<TextView>(Resource.Id.widget_imagelayout_infotext).Visibility = Android.Views.ViewStates.Invisible;
+                view.FindViewById<ImageView>(Resource.Id.widget_background_image).Visibility = Android.Views.ViewStates.Invisible;
                 WidgetInfo info = new WidgetInfo(-1, GetWidgetStyle());
                 info.favorite = new FavoriteInfo();
                 info.favorite.currentWeather = currentweather;
 
-                GenerateForecastLayout(info, view1);
+                GenerateForecastLayout(info, view);
 
-                var day_weather_icon = view1.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
+                var day_weather_icon = view.FindViewById<ImageView>(Resource.Id.widget_forecasting_day_image);
                 int res = SingletonBase<WeatherUtils>.Instance.WeatherCodeToImageResourceId(currentweather.weathercode, currentweather.partofday.Equals("d"));
                 
                 Glide.With(context.ApplicationContext).Load(res).Into(day_weather_icon);
 
-                TextView temp_view = view1.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_temp);
+                TextView temp_view = view.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_temp);
                 SetTemperaturePreview(temp_view, currentweather);
 
 
-                TextView city_view = view1.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_city);
+                TextView city_view = view.FindViewById<TextView>(Resource.Id.widget_forecasting_daycity_city);
 
                 WidgetInfo widget = GetWigetInfo();
 
@@ -1441,12 +1441,12 @@ namespace Weather.Data
 
                 if (widget.favorite.city.tracklocation == true)
                 {
-                    var location = view1.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
+                    var location = view.FindViewById<ImageView>(Resource.Id.widget_imagelayout_location);
                     location.Visibility = Android.Views.ViewStates.Visible;
                     Glide.With(context.ApplicationContext).Load(Resource.Drawable.current_location).Into(location);
                 }
 
-                linearContainer.AddView(view1);
+                linearContainer.AddView(view);
             }
             catch (Exception e)
             {
@@ -1543,11 +1543,11 @@ namespace Weather.Data
 
             var background = uv.Background;
 
-            LinearLayout.LayoutParams lp11 = new LinearLayout.LayoutParams(
+            LinearLayout.LayoutParams uvlp = new LinearLayout.LayoutParams(
                 LinearLayout.LayoutParams.WrapContent, LinearLayout.LayoutParams.WrapContent
             );
 
-            uv.LayoutParameters = lp11;
+            uv.LayoutParameters = uvlp;
             SingletonBase<WeatherUtils>.Instance.SetUVColor(context, background, uvvalue);
 
             switch (GetWidgetStyle())

@@ -192,8 +192,7 @@ namespace Weather.General
                 var cityData = Preferences.Get(current_city, "");
                 if (cityData.Length > 0)
                 {
-                    var jsonObject = JsonConvert.DeserializeObject<City>(cityData);
-                    return jsonObject;
+                    return JsonConvert.DeserializeObject<City>(cityData);
                 }
             }
             catch (Exception ex)
@@ -209,8 +208,7 @@ namespace Weather.General
                 var currentWeatherData = Preferences.Get(current_weather, "");
                 if (currentWeatherData.Length > 0)
                 {
-                    var jsonObject = JsonConvert.DeserializeObject<WeatherInfo>(currentWeatherData);
-                    return jsonObject;
+                    return JsonConvert.DeserializeObject<WeatherInfo>(currentWeatherData);
                 }
             }
             catch (Exception ex)
@@ -290,8 +288,7 @@ namespace Weather.General
 
             if (selectedItem >= items.Count)
                 selectedItem = 0;
-            var res = items.ElementAt(selectedItem);
-            return res;
+            return items.ElementAt(selectedItem);
         }
 
        
@@ -302,8 +299,7 @@ namespace Weather.General
 
             if (selectedItem >= items.Count)
                 selectedItem = 0;
-            var res = items.ElementAt(selectedItem).name;
-            return res;
+            return items.ElementAt(selectedItem).name;
           
         }
 
@@ -334,8 +330,8 @@ namespace Weather.General
 
         public string CurrentIconStylePrefString()
         {
-            var backgroundstyle = SingletonBase<PreferenceUtils>.Instance.GetIconStyle();
-            switch (backgroundstyle)
+            var style = SingletonBase<PreferenceUtils>.Instance.GetIconStyle();
+            switch (style)
             {
                 case IconStyle.DEFAULT:
                     return "Default icons";
@@ -481,11 +477,11 @@ namespace Weather.General
             try
             {
                 var lastCities = GetLastUsedCities();
-                var favorites = lastCities.Find(obj =>
+                var existingCity = lastCities.Find(city =>
                 {
-                    return obj.Id == theCity.Id;
+                    return city.Id == theCity.Id;
                 });
-                if (favorites != null)
+                if (existingCity != null)
                     return;
                 if (lastCities.Count >= 10)
                     lastCities.RemoveAt(9);
@@ -525,8 +521,8 @@ namespace Weather.General
                     if (!Preferences.ContainsKey("wind_key")) Preferences.Set("wind_key", wind_miles);
                 }
 
-                if (!Preferences.ContainsKey("mapstyle_key")) Preferences.Set("mapstyle_key", 1);
-                if (!Preferences.ContainsKey(iconstyle)) Preferences.Set(iconstyle, 1);
+                if (!Preferences.ContainsKey("mapstyle_key")) Preferences.Set("mapstyle_key", (int)MapGIFBackgroundStyle.DEFAULT);
+                if (!Preferences.ContainsKey(iconstyle)) Preferences.Set(iconstyle, (int)IconStyle.DEFAULT);
                 if (!Preferences.ContainsKey("theme_key")) Preferences.Set("theme_key", 3);
                 if (!Preferences.ContainsKey("pressure_key")) Preferences.Set("pressure_key", pressure_hpa);
                 if (!Preferences.ContainsKey("wind_key")) Preferences.Set("wind_key", wind_ms);
@@ -636,14 +632,14 @@ namespace Weather.General
         }
         public int GetNextNotifyId()
         {
-            int lid = Preferences.Get(PREFERENCE_LAST_NOTIF_ID, 20000) + 1;
-            if (lid == Int32.MaxValue)
+            int nextId = Preferences.Get(PREFERENCE_LAST_NOTIF_ID, 20000) + 1;
+            if (nextId == Int32.MaxValue)
             {
-                lid = 20000;
+                nextId = 20000;
             }
-            Preferences.Set(PREFERENCE_LAST_NOTIF_ID, lid);
+            Preferences.Set(PREFERENCE_LAST_NOTIF_ID, nextId);
 
-            return lid;
+            return nextId;
         }
 
 
@@ -834,8 +830,8 @@ namespace Weather.General
         {
             try
             {
-                var ptime = Preferences.Get(lastRateAppMessage, DateTime.Now);
-                if (DateTime.Now.Date >= ptime.Date)
+                var nextRateTime = Preferences.Get(lastRateAppMessage, DateTime.Now);
+                if (DateTime.Now.Date >= nextRateTime.Date)
                 {
                     var first_use_time = Preferences.Get(FirstUsedTime, DateTime.Now);
                     var diff = DateTime.Now - first_use_time;
