@@ -125,7 +125,7 @@ namespace Weather
                     String mapstyle = "";
                     // A stored map style of 2 selects the satellite style. Any other value sends
                     // an empty style parameter.
-                    if (Xamarin.Essentials.Preferences.Get("mapstyle_key", 1) == 2)
+                    if (Xamarin.Essentials.Preferences.Get("mapstyle_key", (int)PreferenceUtils.MapGIFBackgroundStyle.DEFAULT) == (int)PreferenceUtils.MapGIFBackgroundStyle.SATTELITE)
                     {
                         mapstyle = "satellite";
                     }
@@ -598,20 +598,20 @@ namespace Weather
 
                         // The day length is the difference between sunset and sunset. For example,
                         // 06:10 to 20:45 shows "14 hour 35 minute".
-                        TimeSpan t = sunsetDateTime - sunriseDateTime;
-                        daylighttext.Text = t.Hours.ToString("D2") + " " + GetString(Resource.String.hour) + " " + t.Minutes.ToString("D2") + " " + GetString(Resource.String.minute);
+                        TimeSpan daylength = sunsetDateTime - sunriseDateTime;
+                        daylighttext.Text = daylength.Hours.ToString("D2") + " " + GetString(Resource.String.hour) + " " + daylength.Minutes.ToString("D2") + " " + GetString(Resource.String.minute);
                         // daylengthdiff is in seconds and is rounded to whole minutes. For
                         // example, 150 s gives 3 (the midpoint is rounded to even), and -40 s
                         // gives -1. Only positive values get a "+" sign.
-                        int d = (int)Math.Round(inWeather.daylengthdiff / 60.0);
+                        int diffminutes = (int)Math.Round(inWeather.daylengthdiff / 60.0);
                         String wording = "";
-                        if (d > 0)
+                        if (diffminutes > 0)
                         {
-                            wording = "+" + d.ToString() + " " + GetString(Resource.String.minute);
+                            wording = "+" + diffminutes.ToString() + " " + GetString(Resource.String.minute);
                         }
                         else
                         {
-                            wording = d.ToString() + " " + GetString(Resource.String.minute);
+                            wording = diffminutes.ToString() + " " + GetString(Resource.String.minute);
                         }
                         daylightdiff.Text = wording;
                     }catch(Exception z) { }

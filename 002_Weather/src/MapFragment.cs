@@ -359,44 +359,44 @@ namespace Weather
         }
         private void AddMenuEnties()
         {
-            int enableColor = (int)ThemeUtils.Instance.GetTitleColor();
+            int enableColor = ThemeUtils.Instance.GetTitleColor();
 
             for (int i = 0; i < boomMenu.ButtonPlaceEnum.ButtonNumber(); i++)
             {
                 TextOutsideCircleButton.Builder builder = new TextOutsideCircleButton.Builder();
 
-                if (i == 0)
+                if (i == (int)MapActions.StreetAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.maps);
 
                     builder.NormalText(GetString(Resource.String.map_street));
 
                 }
-                else if (i == 1)
+                else if (i == (int)MapActions.SatelliteAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.satelita);
 
                     builder.NormalText(GetString(Resource.String.map_satellite));
                 }
-                else if (i == 2)
+                else if (i == (int)MapActions.TerrainAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.terrain);
 
                     builder.NormalText(GetString(Resource.String.map_terrain));
                 }
-                else if (i == 4)
+                else if (i == (int)MapActions.CloudAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.cloudocast);
 
                     builder.NormalText(GetString(Resource.String.map_cloud));
                 }
-                else if (i == 3)
+                else if (i == (int)MapActions.RainAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.radar);
 
                     builder.NormalText(GetString(Resource.String.map_rain));
                 }
-                else if (i == 5)
+                else if (i == (int)MapActions.TempAction)
                 {
                     builder.NormalImageRes(Resource.Drawable.temperature);
 
@@ -428,26 +428,26 @@ namespace Weather
                 // The return value is ignored here; GetTemperatureGeoJson asks for the URL again.
                 Globals.Instance.MapTemperatureURL();
 
-                var currentloc = mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthWest;
+                var currentnw = mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthWest;
                 var currentse = mapboxMap.Projection.VisibleRegion.LatLngBounds.SouthEast;
 
-                // The distance to NorthEast spans the visible width, not the diagonal. A move of
+                // The distance to NorthEast spans the visible width. A move of
                 // the north-west corner smaller than 20% of that width is ignored. For example,
                 // with a 500 km wide view, a pan of less than 100 km does not start a fetch.
-                var totaldiag = currentloc.DistanceTo(mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthEast);
+                var totalwidth = currentnw.DistanceTo(mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthEast);
                 var percentage = 100.0;
 
                 if (prevnw != null)
                 {
-                    var diag = currentloc.DistanceTo(prevnw);
-                    percentage = diag / totaldiag * 100;
+                    var pandistance = currentnw.DistanceTo(prevnw);
+                    percentage = pandistance / totalwidth * 100;
                 }
                 if (percentage < 20)
                     return;
 
                 // The reference corner is updated only when a fetch goes ahead, so many small pans
                 // add up until together they pass the 20% threshold.
-                prevnw = currentloc;
+                prevnw = currentnw;
 
                 // The task is not awaited. Errors are handled inside GetTemperatureGeoJson.
                 GetTemperatureGeoJson();
@@ -848,13 +848,13 @@ namespace Weather
 
                 var url = Globals.Instance.MapTemperatureURL();
 
-                var currentloc = mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthWest;
+                var currentnw = mapboxMap.Projection.VisibleRegion.LatLngBounds.NorthWest;
                 var currentse = mapboxMap.Projection.VisibleRegion.LatLngBounds.SouthEast;
 
                 // F2 uses the current culture, so commas are turned into dots so that the URL
                 // always uses a dot as the decimal separator.
-                var nw_lat = currentloc.Latitude.ToString("F2").Replace(",", ".");
-                var nw_lon = currentloc.Longitude.ToString("F2").Replace(",", ".");
+                var nw_lat = currentnw.Latitude.ToString("F2").Replace(",", ".");
+                var nw_lon = currentnw.Longitude.ToString("F2").Replace(",", ".");
 
                 var se_lat = currentse.Latitude.ToString("F2").Replace(",", ".");
                 var se_lon = currentse.Longitude.ToString("F2").Replace(",", ".");
@@ -867,9 +867,7 @@ namespace Weather
 
                 try
                 {
-                    var resultGeoJson = await Utils.Instance.StringFromStreamCallAsync(currentbbox).ConfigureAwait(false);
-
-                    geojson = resultGeoJson;
+                    geojson = await Utils.Instance.StringFromStreamCallAsync(currentbbox).ConfigureAwait(false);
 
                     FeatureCollection collection = FeatureCollection.FromJson(geojson);
 

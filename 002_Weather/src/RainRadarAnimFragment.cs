@@ -160,15 +160,15 @@ namespace Weather
         {
             
             // Density converts dp to pixels. At density 2.0, 350 dp becomes 700 px.
-            float pixels = Resources.DisplayMetrics.Density;
+            float density = Resources.DisplayMetrics.Density;
             if (rainradartype == RainRadarType.FORECAST)
             {
                 chartView.Visibility = ViewStates.Gone;
-                rainradar.LayoutParameters.Height = (int)(450 * pixels);
+                rainradar.LayoutParameters.Height = (int)(450 * density);
             }
             else
             {
-                rainradar.LayoutParameters.Height = (int)(350 * pixels);
+                rainradar.LayoutParameters.Height = (int)(350 * density);
                 if (currWeather.liverain!=null && currWeather.liverain.Count >0)
                 {
                     chartView.Visibility = ViewStates.Visible;
@@ -176,8 +176,8 @@ namespace Weather
                     if (chartView != null)
                     {
                         List<Entry> values = new List<Entry>();
-                        NumberFormatInfo segment = new NumberFormatInfo();
-                        segment.NumberGroupSeparator = ".";
+                        NumberFormatInfo numberFormat = new NumberFormatInfo();
+                        numberFormat.NumberGroupSeparator = ".";
                         float val = 0f;
                         float maxVal = 0f;
 
@@ -212,8 +212,8 @@ namespace Weather
                             labels.Add(dt.ToString(timeFormat));
                             // The x value is the list index, and XAsFormatter maps it back to the
                             // matching label.
-                            Entry entClouds = new Entry((float)i, val, dt.ToString(timeFormat));
-                            values.Add(entClouds);
+                            Entry rainEntry = new Entry(i, val, dt.ToString(timeFormat));
+                            values.Add(rainEntry);
                         }
                         var color = ContextCompat.GetColor(Context, Resource.Color.expandbackground);
 
@@ -261,7 +261,7 @@ namespace Weather
                 }
                 else
                 {
-                    rainradar.LayoutParameters.Height = (int)(450 * pixels);
+                    rainradar.LayoutParameters.Height = (int)(450 * density);
                     chartView.Visibility = ViewStates.Gone;
                 }
                 
@@ -302,7 +302,7 @@ namespace Weather
                 loadingTimer.Enabled = false;
                 currCity = Weather.General.SingletonBase<Weather.General.PreferenceUtils>.Instance.GetCurrentCity();
                 string style = "";
-                var bkstyle = (Weather.General.PreferenceUtils.MapGIFBackgroundStyle)Xamarin.Essentials.Preferences.Get("mapstyle_key", 1);
+                var bkstyle = (Weather.General.PreferenceUtils.MapGIFBackgroundStyle)Xamarin.Essentials.Preferences.Get("mapstyle_key", (int)Weather.General.PreferenceUtils.MapGIFBackgroundStyle.DEFAULT);
                 if (bkstyle == PreferenceUtils.MapGIFBackgroundStyle.SATTELITE)
                     style = "satellite";
                 var currentWeather = Weather.General.SingletonBase<Weather.General.PreferenceUtils>.Instance.GetCurrentWeather();
@@ -375,7 +375,7 @@ namespace Weather
                             try
                             {
                                 currCity = Weather.General.SingletonBase<Weather.General.PreferenceUtils>.Instance.GetCurrentCity();
-                                var bkstyle = (Weather.General.PreferenceUtils.MapGIFBackgroundStyle)Xamarin.Essentials.Preferences.Get("mapstyle_key", 1);
+                                var bkstyle = (Weather.General.PreferenceUtils.MapGIFBackgroundStyle)Xamarin.Essentials.Preferences.Get("mapstyle_key", (int)Weather.General.PreferenceUtils.MapGIFBackgroundStyle.DEFAULT);
                                 var currentWeather = Weather.General.SingletonBase<Weather.General.PreferenceUtils>.Instance.GetCurrentWeather();
                                 RequestOptions requestOptions = new RequestOptions();
                                 var path = await Task.Run(() => Weather.General.SingletonBase<Weather.General.WeatherUtils>.Instance.DownloadLatestRainImage(Activity.ApplicationContext, currCity, currentWeather.timezone, bkstyle));

@@ -495,24 +495,23 @@ namespace Weather.General
                 DateTime localtime;
                 Utils.Instance.UnixUTCTimeToDate(timestamp,info.currentweather.timezone,out localtime);
                 var timeunit = PreferenceUtils.Instance.CurrentTimeUnit("");
-                string time = "HH:mm";
+                string timeformat = "HH:mm";
                 // A 12-hour time unit switches the clock format to hh:mm with AM/PM.
                 if (timeunit == WeatherUtils.TimeUnits.HOUR_12)
                 {
-                    time = "hh:mm tt";
+                    timeformat = "hh:mm tt";
                 }
                 string timestr = string.Format(context.Resources.GetString(Resource.String.willstartat),
-                    (" "+localtime.ToString(time)));
+                    (" "+localtime.ToString(timeformat)));
                 int bgimg = WeatherUtils.Instance.WeatherCodeToImageResourceId(iconid, true);
 
                 container.SetTextViewText(Resource.Id.rain_citytext, info.city.name);
                 container.SetTextViewText(Resource.Id.severewarning_text2, icondesc + " "+timestr);
                 if (timeunit == WeatherUtils.TimeUnits.HOUR_12)
                 {
-                    time = "hh:mm tt";
+                    timeformat = "hh:mm tt";
                 }
-                var sampleTime = DateTime.Now;
-                string currenttime = sampleTime.ToString(time);
+                string currenttime = DateTime.Now.ToString(timeformat);
                 container.SetTextViewText(Resource.Id.card_notification_timetext, currenttime);
 
                 NotificationCompat.Builder builder = new NotificationCompat.Builder(context, RainChannelIdStr)
@@ -613,22 +612,21 @@ namespace Weather.General
                 container.SetTextViewText(Resource.Id.weathernotification_weathertext,weatherdesc);
                 
                 var timeunit = PreferenceUtils.Instance.CurrentTimeUnit("");
-                string time = "HH:mm";
+                string timeformat = "HH:mm";
                 if (timeunit==WeatherUtils.TimeUnits.HOUR_12)
                 {
-                    time = "hh:mm tt";
+                    timeformat = "hh:mm tt";
                 }
 
-                var sampleTime = DateTime.Now;
-                string currenttime = sampleTime.ToString(time);
+                string currenttime = DateTime.Now.ToString(timeformat);
 
 
                 container.SetTextViewText(Resource.Id.card_notification_timetext,currenttime);
 
-                string windtext = WeatherUtils.Instance.GetWindUnitString(context);
+                string windunit = WeatherUtils.Instance.GetWindUnitString(context);
                 string winddirtrans = WeatherUtils.Instance.TranslateWindDirection(info.currentweather.winddirection,context);
                 string windtxt = winddirtrans + " "+ 
-                    WeatherUtils.Instance.GetDisplayWind(info.currentweather.windspeed,0) + " "+windtext;
+                    WeatherUtils.Instance.GetDisplayWind(info.currentweather.windspeed,0) + " "+windunit;
                 container.SetTextViewText(Resource.Id.notification_windtext,windtxt);
 
                 int notificationimage =
