@@ -126,21 +126,21 @@ namespace Weather
             // Both strings stay empty if the package lookup throws, so the version line still
             // renders, just without numbers.
             String version = "";
-            String versiondate = "";
+            String versioncode = "";
             
             try
             {
                 version = Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionName;
                 // Prefixed with "b" so that, for example, version code 42 shows as "b42" after the
                 // version name.
-                versiondate = "b"+ Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionCode;
+                versioncode = "b"+ Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionCode;
             }
             catch (System.Exception ignored)
             {
                 
             }
             TextView versiontxt = FindViewById<TextView>(Resource.Id.versiontext);
-            versiontxt.Text = GetString(Resource.String.about_version) + " " +version + " " +versiondate;
+            versiontxt.Text = GetString(Resource.String.about_version) + " " +version + " " +versioncode;
 
             progressBar = FindViewById<AVLoadingIndicatorView>(Resource.Id.progressBar);
            

@@ -102,7 +102,7 @@ namespace Weather
             ThemeItem currenttheme = PreferenceUtils.Instance.CurrentTheme();
             if (currenttheme != null)
             {
-                AppBarLayout appBarLayout = (AppBarLayout)FindViewById<AppBarLayout>(Resource.Id.appbar);
+                AppBarLayout appBarLayout = FindViewById<AppBarLayout>(Resource.Id.appbar);
                 appBarLayout.SetBackgroundColor(new Color(currenttheme.startColor));
                 // Background runs top to bottom from the theme start color to its end color,
                 // matching the app bar's start color.

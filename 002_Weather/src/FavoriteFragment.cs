@@ -169,7 +169,7 @@ namespace Weather
                             payedversion = "true";
                         }
                         var style = "";
-                        if (Preferences.Get("mapstyle_key", 1) == 2)
+                        if (Preferences.Get("mapstyle_key", (int)PreferenceUtils.MapGIFBackgroundStyle.DEFAULT) == (int)PreferenceUtils.MapGIFBackgroundStyle.SATTELITE)
                         {
                             style = "satellite";
                         }
@@ -211,9 +211,9 @@ namespace Weather
             }
         }
 
-        public void FireAction(int action)
+        public void FireAction(int position)
         {
-            var info = theAdapter.GetItem(action);
+            var info = theAdapter.GetItem(position);
 
             if(info == null || info.city == null)
             {

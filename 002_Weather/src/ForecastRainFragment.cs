@@ -88,7 +88,7 @@ namespace Weather
 
             if (chartView != null)
             {
-                List<BarEntry> entries5 = new List<BarEntry>();
+                List<BarEntry> entries = new List<BarEntry>();
 
                 // Only the group separator is set, so the decimal separator stays the invariant
                 // dot used in the stored rain and snow strings.
@@ -102,10 +102,10 @@ namespace Weather
                 bool hasSnow = false;
 
                 WeatherUtils.TimeUnits units = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit();
-                String HH = "HH:mm";
+                String timeFormat = "HH:mm";
                 if (units == WeatherUtils.TimeUnits.HOUR_12)
                 {
-                    HH = "hh:mm tt";
+                    timeFormat = "hh:mm tt";
                 }
 
                 // Exactly the first ten slots are charted, and only when at least ten exist; with
@@ -148,12 +148,12 @@ namespace Weather
                         // with both shows only the snow amount.
                         if (snow > 0)
                         {
-                            entry = new BarEntry(i, ((float)snow));
+                            entry = new BarEntry(i, snow);
                         }else { 
-                            entry = new BarEntry(i, ((float)rain));
+                            entry = new BarEntry(i, rain);
                         }
 
-                        entries5.Add(entry);
+                        entries.Add(entry);
 
                         if (snow > 0)
                         {
@@ -164,7 +164,7 @@ namespace Weather
                             hasRain = true;
                         }
 
-                        xValues.Add(forecast.localtime.ToString(HH));
+                        xValues.Add(forecast.localtime.ToString(timeFormat));
                     }
                 }
 
@@ -185,7 +185,7 @@ namespace Weather
 
                 int color = ContextCompat.GetColor(Context, Resource.Color.accent);
 
-                var set = new BarDataSet(entries5, "rain");
+                var set = new BarDataSet(entries, "rain");
                 set.SetColor(color, 255);
                 set.HighlightEnabled = (false);
                 set.SetColor(ContextCompat.GetColor(Context, Resource.Color.forecast_text100), 255);

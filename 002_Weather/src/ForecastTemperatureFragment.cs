@@ -88,7 +88,7 @@ namespace Weather
 
             if (chartView != null)
             {
-                List<Entry> entries5 = new List<Entry>();
+                List<Entry> entries = new List<Entry>();
 
                 var numberFormatInfo = new System.Globalization.NumberFormatInfo { NumberGroupSeparator = "." };
                 float temp = 0;
@@ -102,11 +102,11 @@ namespace Weather
 
                 List<string> xValues = new List<string>();
 
-                WeatherUtils.TimeUnits units1 = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit();
-                String HH = "HH:mm";
-                if (units1 == WeatherUtils.TimeUnits.HOUR_12)
+                WeatherUtils.TimeUnits timeUnits = SingletonBase<PreferenceUtils>.Instance.CurrentTimeUnit();
+                String timeFormat = "HH:mm";
+                if (timeUnits == WeatherUtils.TimeUnits.HOUR_12)
                 {
-                    HH = "hh:mm tt";
+                    timeFormat = "hh:mm tt";
                 }
 
                 if (currWeather.forecast.Count() >= 10)
@@ -122,7 +122,7 @@ namespace Weather
                         // below the point by the icon offset set further down.
                         int icon = SingletonBase<WeatherUtils>.Instance.WeatherCodeToSmallImageResourceId(forecast.weathercode, forecast.partofday.Equals("d"));
 
-                        var span = new Entry(i, temp, ContextCompat.GetDrawable(Context, icon));
+                        var entry = new Entry(i, temp, ContextCompat.GetDrawable(Context, icon));
 
                         if (maxTemp < temp)
                         {
@@ -134,15 +134,15 @@ namespace Weather
                             minTemp = temp;
                         }
 
-                        xValues.Add(forecast.localtime.ToString(HH));
+                        xValues.Add(forecast.localtime.ToString(timeFormat));
 
-                        entries5.Add(span);
+                        entries.Add(entry);
                     }
                 }
                 
                 int color = ContextCompat.GetColor(Context, Resource.Color.accent);
 
-                var set = new LineDataSet(entries5, "temp");
+                var set = new LineDataSet(entries, "temp");
                 set.SetColor(color, 255);
                 set.FillColor = (color);
                 set.SetCircleColor(color);

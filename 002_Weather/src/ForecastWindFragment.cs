@@ -200,11 +200,11 @@ namespace Weather
                 // the chart, e.g. Ymax 18 gives an axis top of 23.
                 chartView.AxisLeft.AxisMaximum = Ymaxval + 5f;
 
-                List<ILineDataSet> pWaterAndHumanDataSets = new List<ILineDataSet>();
-                pWaterAndHumanDataSets.Add(windLineSet);
-                pWaterAndHumanDataSets.Add(guestLineSet);
+                List<ILineDataSet> dataSets = new List<ILineDataSet>();
+                dataSets.Add(windLineSet);
+                dataSets.Add(guestLineSet);
 
-                LineData data = new LineData(pWaterAndHumanDataSets);
+                LineData data = new LineData(dataSets);
                 chartView.Data = data;
                 chartView.Description.SetPosition(chartView.Width / 2, 30f);
                 chartView.Invalidate();

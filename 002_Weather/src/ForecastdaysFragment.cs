@@ -171,10 +171,10 @@ namespace Weather
 
                 bool cleared = false;
 
-                String curWeatherJSon = Xamarin.Essentials.Preferences.Get("WEATHER_FORECAST", "");
+                String forecastJson = Xamarin.Essentials.Preferences.Get("WEATHER_FORECAST", "");
                 // An empty cache clears both lists first so stale rows from a previous city do not
                 // stay visible while the download runs.
-                if (curWeatherJSon.Length == 0)
+                if (forecastJson.Length == 0)
                 {
                     cleared = true;
                     Activity.RunOnUiThread(() =>
@@ -223,16 +223,16 @@ namespace Weather
                         // The timestamp and cache are written only on a non-null response, so a
                         // failed download leaves the next visit free to retry at once.
                         Xamarin.Essentials.Preferences.Set("FORECAST_16DAYSTIME", DateTime.Now);
-                        curWeatherJSon = JsonConvert.SerializeObject(forecast);
-                        Xamarin.Essentials.Preferences.Set("WEATHER_FORECAST", curWeatherJSon);
+                        forecastJson = JsonConvert.SerializeObject(forecast);
+                        Xamarin.Essentials.Preferences.Set("WEATHER_FORECAST", forecastJson);
 
                         update(forecast.forecast3hours, forecast.forecastdays);
                     }
                 }
                 else
                 {
-                    curWeatherJSon = Xamarin.Essentials.Preferences.Get("WEATHER_FORECAST", "");
-                    ForecastResponse forecast = JsonConvert.DeserializeObject<ForecastResponse>(curWeatherJSon);
+                    forecastJson = Xamarin.Essentials.Preferences.Get("WEATHER_FORECAST", "");
+                    ForecastResponse forecast = JsonConvert.DeserializeObject<ForecastResponse>(forecastJson);
                     update(forecast.forecast3hours, forecast.forecastdays);
                 }
             }

@@ -75,7 +75,7 @@ namespace Weather
             searchfragment = new SearchFragment(needcity, this);
 
             sv = FindViewById<EditText>(Resource.Id.sv);
-            (sv as EditText).TextChanged += Sv_TextChanged;
+            sv.TextChanged += Sv_TextChanged;
 
             viewPager = FindViewById<CustomViewPager>(Resource.Id.pager);
             // Paging by swipe is turned off, so moving between list and map goes through the tabs
@@ -166,9 +166,9 @@ namespace Weather
         {
             // Fewer than three characters never starts a search; earlier pending searches are not
             // cancelled by shorter text.
-            if ((sv as EditText).Text.Length >= 3)
+            if (sv.Text.Length >= 3)
             {
-                await DelayedQueryForKeyboardTypingSearches((sv as EditText).Text).ConfigureAwait(false);
+                await DelayedQueryForKeyboardTypingSearches(sv.Text).ConfigureAwait(false);
             }
         }
         /// <summary>
@@ -210,14 +210,12 @@ namespace Weather
                 });
                 var citylist = await SearchLocationService.Instance.searchCitiesByText(newText);
 
-                var cities = citylist;
-
                 // The same list goes to both fragments so the list and the map show matching
                 // results.
                 RunOnUiThread(() =>
                 {
-                    searchfragment.updateData(cities);
-                    search_mapfragment.updateData(cities);
+                    searchfragment.updateData(citylist);
+                    search_mapfragment.updateData(citylist);
                     progress.Hide();
                 });
 
@@ -286,7 +284,7 @@ namespace Weather
             {
                 // Only the first result is checked, which is fine-location access, the first
                 // permission in both requests.
-                if ((int)grantResults[0] == (int)Android.Content.PM.Permission.Granted)
+                if (grantResults[0] == Android.Content.PM.Permission.Granted)
                 {
                     {
                         // 123 comes from checkGPSPermissions for the track-my-location entry; the
@@ -350,8 +348,6 @@ namespace Weather
 
                     var citylist = await SearchLocationService.Instance.searchCitiesByLocation(location);
 
-                    var cities = citylist;
-
                     // A map tap also offers the tapped point itself as the first entry, cut to 5
                     // decimal places, so the user can choose the exact spot.
                     if (mapclick)
@@ -363,13 +359,13 @@ namespace Weather
                         // A new GUID keeps each tapped-point entry distinct from service results
                         // and from earlier taps.
                         city.Id = System.Guid.NewGuid().ToString();
-                        cities.Insert(0, city);
+                        citylist.Insert(0, city);
                     }
 
                     RunOnUiThread(() =>
                     {
-                        searchfragment.updateData(cities);
-                        search_mapfragment.updateData(cities);
+                        searchfragment.updateData(citylist);
+                        search_mapfragment.updateData(citylist);
                         progress.Hide();
                     });
 

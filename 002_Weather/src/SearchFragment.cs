@@ -102,14 +102,14 @@ namespace Weather
             List<City> cities = new List<City>(lastusedcities);
             cities.AddRange(defaultcities);
 
-            City city2 = new City();
-            city2.name = Context.GetString(Resource.String.random_city);
-            city2.flagUrl = "";
-            city2.tracklocation = true;
+            City randomCity = new City();
+            randomCity.name = Context.GetString(Resource.String.random_city);
+            randomCity.flagUrl = "";
+            randomCity.tracklocation = true;
             // Id "-1" marks the random-city entry; GetDefaultCity relies on it to skip this row.
-            city2.Id = "-1";
+            randomCity.Id = "-1";
 
-            cities.Insert(0, city2);
+            cities.Insert(0, randomCity);
 
             updateData(cities);
         }
@@ -126,7 +126,7 @@ namespace Weather
             RecyclerView recyclerView = theView.FindViewById<RecyclerView>(Resource.Id.cityrecycilerview);
             layoutManager = new LinearLayoutManager(Activity, (int)Orientation.Vertical, false);
             recyclerView.SetLayoutManager(layoutManager);
-            adapter = new Weather.Adapter.CityAdapter(Glide.With(((Context)this.Activity).ApplicationContext), cityList);
+            adapter = new Weather.Adapter.CityAdapter(Glide.With(Activity.ApplicationContext), cityList);
             adapter.ItemClick += Adapter_ItemClick;
             recyclerView.SetAdapter(adapter);
             progressBar = theView.FindViewById<AVLoadingIndicatorView>(Resource.Id.progressBar);

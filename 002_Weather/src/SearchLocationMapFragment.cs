@@ -219,18 +219,17 @@ namespace Weather
             IList<Com.Mapbox.Geojson.Point> latLngs = new List<Com.Mapbox.Geojson.Point>();
 
             // The longitude offset is the radius divided by km per degree of longitude at this
-            // latitude (111.32·cos lat). For example, 10 km at 60° gives 10/55.66 ≈ 0.18°. The
-            // variable names are swapped: latRadian is applied to longitude. Both values are in
-            // degrees.
-            double latRadian = radius / (111.32 * Math.Cos(center.Latitude * Math.PI / 180));
+            // latitude (111.32·cos lat). For example, 10 km at 60° gives 10/55.66 ≈ 0.18°. Both
+            // values are in degrees.
+            double lonOffset = radius / (111.32 * Math.Cos(center.Latitude * Math.PI / 180));
             // The latitude offset uses about 110.574 km per degree, so 10 km is about 0.09°.
-            double lonRadian = radius / 110.574;
+            double latOffset = radius / 110.574;
 
             for (int i = 0; i < points; i++)
             {
                 double circleVertex = ((double)i / points) * 2 * Math.PI;
-                double xPoint = latRadian * Math.Cos(circleVertex);
-                double yPoint = lonRadian * Math.Sin(circleVertex);
+                double xPoint = lonOffset * Math.Cos(circleVertex);
+                double yPoint = latOffset * Math.Sin(circleVertex);
                 var nearlatlng = Com.Mapbox.Geojson.Point.FromLngLat(center.Longitude + xPoint, center.Latitude + yPoint);
                 latLngs.Add(nearlatlng);
             }
@@ -401,10 +400,10 @@ namespace Weather
         {
             try
             {
-                double eastPoint = -1;
-                double westPoint = -1;
-                double northPoint = -1;
-                double southPoint = -1;
+                double minLng = -1;
+                double maxLng = -1;
+                double minLat = -1;
+                double maxLat = -1;
                 var style = mapboxMap.Style;
                 List<Com.Mapbox.Geojson.Feature> features = new List<GeoJson.Feature>();
                 if (style != null)
@@ -421,18 +420,15 @@ namespace Weather
 
                         // -1 stands for "unset", so a real coordinate of exactly -1 is taken to
                         // mean unset and gets reinitialised.
-                        if (eastPoint == -1) eastPoint = lng;
-                        if (westPoint == -1) westPoint = lng;
-                        if (northPoint == -1) northPoint = lat;
-                        if (southPoint == -1) southPoint = lat;
+                        if (minLng == -1) minLng = lng;
+                        if (maxLng == -1) maxLng = lng;
+                        if (minLat == -1) minLat = lat;
+                        if (maxLat == -1) maxLat = lat;
 
-                        // Despite the names, eastPoint and northPoint keep the minimum and
-                        // westPoint and southPoint keep the maximum. That is why the southwest
-                        // corner is built from northPoint and eastPoint.
-                        eastPoint = (eastPoint < lng) ? (eastPoint) : (lng);
-                        westPoint = (westPoint > lng) ? (westPoint) : (lng);
-                        northPoint = (northPoint < lat) ? (northPoint) : (lat);
-                        southPoint = (southPoint > lat) ? (southPoint) : (lat);
+                        minLng = (minLng < lng) ? (minLng) : (lng);
+                        maxLng = (maxLng > lng) ? (maxLng) : (lng);
+                        minLat = (minLat < lat) ? (minLat) : (lat);
+                        maxLat = (maxLat > lat) ? (maxLat) : (lat);
 
                         // The current-location entry gets no city marker, since the long-press
                         // marker already stands for it.
@@ -449,8 +445,8 @@ namespace Weather
                     source.SetGeoJson(collection);
 
                     var bounds = new LatLngBounds.Builder()
-                    .Include(new LatLng(northPoint - 0.001, eastPoint - 0.001)) // Southwest
-                    .Include(new LatLng(southPoint + 0.001, westPoint + 0.001))// Northeast
+                    .Include(new LatLng(minLat - 0.001, minLng - 0.001)) // Southwest
+                    .Include(new LatLng(maxLat + 0.001, maxLng + 0.001))// Northeast
                     .Build();
 
                     // Zoom to bounds.

@@ -112,8 +112,7 @@ namespace Weather
                 List<Webcam> webcamList = new List<Webcam>();
                 if (city != null)
                 {
-                    var items = await WeatherPortableLibrary.General.SingletonBase<WebcamService>.Instance.GetWebcamsByLocation(city.latitude, city.longitude);
-                    webcamList = items;
+                    webcamList = await WeatherPortableLibrary.General.SingletonBase<WebcamService>.Instance.GetWebcamsByLocation(city.latitude, city.longitude);
                     if (webcamList.Count == 0)
                     {
                         // Called outside RunOnUiThread, after the await.
