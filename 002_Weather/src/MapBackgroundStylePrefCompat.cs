@@ -39,7 +39,7 @@ namespace Weather
             if (positiveResult)
             {
                 
-                MapGIFBackgroundStyle style = adapter.GetSelectedIconStyle();
+                MapGIFBackgroundStyle style = adapter.GetSelectedMapStyle();
                 // Saved as the enum's integer value, so reordering MapGIFBackgroundStyle members
                 // changes what stored values mean.
                 Preferences.Set("mapstyle_key", (int)style); 
@@ -47,11 +47,11 @@ namespace Weather
         }
         public static MapbackgroundStylePrefCompat newInstance(string key)
         {
-            MapbackgroundStylePrefCompat iconStylePreferenceDialogFragment = new MapbackgroundStylePrefCompat();
+            MapbackgroundStylePrefCompat mapStylePreferenceDialogFragment = new MapbackgroundStylePrefCompat();
             Bundle bundle = new Bundle(1);
             bundle.PutString("key", key);
-            iconStylePreferenceDialogFragment.Arguments = (bundle);
-            return iconStylePreferenceDialogFragment;
+            mapStylePreferenceDialogFragment.Arguments = (bundle);
+            return mapStylePreferenceDialogFragment;
         }
 
         protected override void OnBindDialogView(View view)

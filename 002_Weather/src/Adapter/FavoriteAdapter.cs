@@ -83,8 +83,8 @@ namespace Weather.Adapter
             {
                 // Part of day "d" selects the daytime icon set; any other value selects the night
                 // set.
-                var wwloc = Weather.General.SingletonBase<Weather.General.WeatherUtils>.Instance.WeatherCodeToImageResourceId(tmpCity.currentWeather.weathercode, tmpCity.currentWeather.partofday.Equals("d"));
-                glide.Load(wwloc).Into(vh.weatherImage);
+                var weathericon = Weather.General.SingletonBase<Weather.General.WeatherUtils>.Instance.WeatherCodeToImageResourceId(tmpCity.currentWeather.weathercode, tmpCity.currentWeather.partofday.Equals("d"));
+                glide.Load(weathericon).Into(vh.weatherImage);
                 vh.temperature.Text = General.SingletonBase<General.WeatherUtils>.Instance.GetDisplayTemperature(tmpCity.currentWeather.temperature);
                 vh.weatherText.Text = General.SingletonBase<General.WeatherUtils>.Instance.WeatherCodeToDescription(context, tmpCity.currentWeather.weathercode);
                 WeatherUtils.TempUnits tu = Weather.General.SingletonBase<Weather.General.PreferenceUtils>.Instance.CurrentTempUnit("");

@@ -93,7 +93,7 @@ namespace Weather.Adapter
             var rainprob = ItemView.FindViewById<TextView>(Resource.Id.rainprob);
 
             var tempeenheid = ItemView.FindViewById<TextView>(Resource.Id.tempeenheid);
-            var uvVal = ItemView.FindViewById<TextView>(Resource.Id.uv);
+            var uvView = ItemView.FindViewById<TextView>(Resource.Id.uv);
             var weekendline = ItemView.FindViewById<View>(Resource.Id.weekendline);
             var expandimg = ItemView.FindViewById<ImageView>(Resource.Id.expandimg);
 
@@ -113,11 +113,11 @@ namespace Weather.Adapter
             {
                 timeString = "hh:mm tt";
             }
-            uvVal.Text = item.uv;
+            uvView.Text = item.uv;
             int uv = 0;
             // A uv value that can't be parsed counts as 0 when coloring.
             int.TryParse(item.uv, out uv);
-            Android.Graphics.Drawables.Drawable uvDrawable = uvVal.Background;
+            Android.Graphics.Drawables.Drawable uvDrawable = uvView.Background;
             WeatherUtils.Instance.SetUVColor(activity, uvDrawable, uv);
             string formattedDate = "";
 
@@ -125,7 +125,7 @@ namespace Weather.Adapter
             weatherdesc.SetTextSize(ComplexUnitType.Dip, 10);
             // Child rows follow their own day or night flag; group rows always use the day icon
             // set.
-            int ww = Weather.General.WeatherUtils.Instance.WeatherCodeToImageResourceId(item.weathercode, item.partofday.Equals("d"));
+            int weathericon = Weather.General.WeatherUtils.Instance.WeatherCodeToImageResourceId(item.weathercode, item.partofday.Equals("d"));
             if (isChild)
             {
                 formattedDate = item.localtime.ToString(timeString);
@@ -139,7 +139,7 @@ namespace Weather.Adapter
             }
             else
             {
-                ww = WeatherUtils.Instance.WeatherCodeToImageResourceId(item.weathercode, true);
+                weathericon = WeatherUtils.Instance.WeatherCodeToImageResourceId(item.weathercode, true);
                 weatherdesc.SetTextSize(ComplexUnitType.Dip, 14);
                 formattedDate = item.localtime.ToString("ddd, dd/MM");
                 expandimg.Visibility = ViewStates.Visible;
@@ -172,7 +172,7 @@ namespace Weather.Adapter
 
 
             }
-            glide.Load(ww).Into(weatherimage);
+            glide.Load(weathericon).Into(weatherimage);
             dagofuur.Text = formattedDate;
             temperature.Text = WeatherUtils.Instance.GetDisplayTemperature(item.temperature);
             winddirection.Text = WeatherUtils.Instance.TranslateWindDirection(item.winddirection, activity);
@@ -180,10 +180,10 @@ namespace Weather.Adapter
             snow.Text = WeatherUtils.Instance.GetDisplayRainSnow(item, activity);
             rainprob.Text = item.rainprobability + " " + activity.GetString(Resource.String.small_rainprob_text);
 
-            double d1 = 0.0;
-            // If parsing fails, d1 stays 0 and the row keeps the normal typeface.
-            double.TryParse(item.rain, NumberStyles.Float, nf, out d1);
-            if (d1 > 0.0)
+            double rain = 0.0;
+            // If parsing fails, rain stays 0 and the row keeps the normal typeface.
+            double.TryParse(item.rain, NumberStyles.Float, nf, out rain);
+            if (rain > 0.0)
             {
                 snow.SetTypeface(null, Android.Graphics.TypefaceStyle.Bold);
                 rainprob.SetTypeface(null, Android.Graphics.TypefaceStyle.Bold);

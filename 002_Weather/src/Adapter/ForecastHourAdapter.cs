@@ -132,12 +132,12 @@ namespace Weather.Adapter
 
             var windUnit = WeatherUtils.Instance.GetWindUnitString(activity);
             viewholder.uvview.Text = item.uv;
-            int val = 0;
+            int uv = 0;
             // A uv value that is not a whole number parses as 0 and gets the colour for 0, while
             // the raw text is still shown.
-            int.TryParse(item.uv,out val);
+            int.TryParse(item.uv,out uv);
             var drawable = viewholder.uvview.Background;
-            WeatherUtils.Instance.SetUVColor(activity,drawable,val);
+            WeatherUtils.Instance.SetUVColor(activity,drawable,uv);
             viewholder.tempunit.Text = tUnit;
             viewholder.mintempunit.Text = tUnit;
             viewholder.winddir.Text = WeatherUtils.Instance.TranslateWindDirection(item.winddirection,activity);
@@ -164,11 +164,11 @@ namespace Weather.Adapter
             }
 
             //the value is a 2 number,should be regardless the region format
-            double val2 = 0.0;
-            Double.TryParse(item.rain, NumberStyles.Float, nf, out val2);
+            double rain = 0.0;
+            Double.TryParse(item.rain, NumberStyles.Float, nf, out rain);
             // A row with rain above zero is bolded. A missing or unparsable value counts as 0, so
             // it shows normal.
-            if(val2 > 0.00)
+            if(rain > 0.00)
             {
                 viewholder.rain.SetTypeface(null, TypefaceStyle.Bold);
                 viewholder.rainprop.SetTypeface(null, TypefaceStyle.Bold);

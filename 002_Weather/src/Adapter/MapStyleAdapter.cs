@@ -116,7 +116,7 @@ namespace Weather.Adapter
         /// <summary>
         /// Out-of-range selection falls back to DEFAULT.
         /// </summary>
-        public PreferenceUtils.MapGIFBackgroundStyle GetSelectedIconStyle()
+        public PreferenceUtils.MapGIFBackgroundStyle GetSelectedMapStyle()
         {
             try
             {

@@ -41,7 +41,7 @@ namespace Weather.Adapter
             yellowcolor = new Android.Graphics.Color(ContextCompat.GetColor(theActivity, Resource.Color.normalyellow));
             // Transparent is set explicitly, because recycled views can otherwise keep the yellow
             // border of an earlier weekend row.
-            transparentcolor = new Android.Graphics.Color((int) Color.Transparent);
+            transparentcolor = new Android.Graphics.Color(Color.Transparent);
 
             nf = new System.Globalization.NumberFormatInfo
             {

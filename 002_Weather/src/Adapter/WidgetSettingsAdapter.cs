@@ -44,10 +44,10 @@ namespace Weather.Adapter
             {
                 for (int i = 0; i < items.Count; i++)
                 {
-                    BaseItem b = items[i];
-                    if (b.Id == id)
+                    BaseItem item = items[i];
+                    if (item.Id == id)
                     {
-                        b.SubTitle = txt;
+                        item.SubTitle = txt;
                         NotifyItemChanged(i);
                         break;
                     }

@@ -13,9 +13,9 @@ namespace Weather.Listeners
         private DialogActionListener callback;
         private int action;
 
-        public OKClosure(DialogActionListener list, int action)
+        public OKClosure(DialogActionListener listener, int action)
         {
-            this.callback = list;
+            this.callback = listener;
             this.action = action;
         }
 
