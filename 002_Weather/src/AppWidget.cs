@@ -38,21 +38,19 @@ namespace Weather
         private PendingIntent createClockTickIntent(Context context)
         {
             Intent intent = new Intent("nl.norrenex.weather.UpdateAndCheckServer", null, context, typeof(AppWidget));
-            // 134217728 is the value of PendingIntentFlags.UpdateCurrent, so repeated calls reuse
-            // the same PendingIntent for this request code and only refresh its extras.
-            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, requestCode, intent, (PendingIntentFlags)134217728);
+            // With UpdateCurrent, repeated calls reuse the same PendingIntent for this request code
+            // and only refresh its extras.
+            PendingIntent pendingIntent = PendingIntent.GetBroadcast(context, requestCode, intent, PendingIntentFlags.UpdateCurrent);
             return pendingIntent;
         }
 
         public override void OnReceive(Context context, Intent intent)
         {
             Log.Debug("Rentaro", "From: " + intent.Action);
-            // Despite the variable name, this is five minutes after now in milliseconds, not an
-            // hour before.
-            long anHourBeforeNow = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + (5 * (1000L * 60));
+            long triggerAtMillis = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + (5 * (1000L * 60));
             // Re-arming on every broadcast, including the alarm's own UpdateAndCheckServer, keeps
             // the five-minute refresh cycle going.
-            registerOneTimeAlarm(context, createClockTickIntent(context), anHourBeforeNow, false);
+            registerOneTimeAlarm(context, createClockTickIntent(context), triggerAtMillis, false);
             base.OnReceive(context, intent);
         }
 

@@ -24,7 +24,7 @@ namespace Weather
             // The notification follows the device ("-1"), the current city or a favourite.
             var names = new List<string> { GetString(Resource.String.Trackbyuser) };
             var ids = new List<string> { "-1" };
-            var cities = FavoUtils.Instance.GetFavoCityIDList().ConvertAll(obj => obj.city);
+            var cities = FavoUtils.Instance.GetFavoCityIDList().ConvertAll(favorite => favorite.city);
             cities.Insert(0, PreferenceUtils.Instance.GetCurrentCity());
             foreach (var city in cities)
             {

@@ -42,9 +42,9 @@ namespace Weather
         public static ThemePrefCompat newInstance(string key)
         {
             ThemePrefCompat fragment = new ThemePrefCompat();
-            Bundle b = new Bundle(1);
-            b.PutString("key", key);
-            fragment.Arguments = b;
+            Bundle bundle = new Bundle(1);
+            bundle.PutString("key", key);
+            fragment.Arguments = bundle;
 
             return fragment;
         }

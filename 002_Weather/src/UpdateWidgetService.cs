@@ -37,11 +37,11 @@ namespace Weather
         /// </summary>
         public static void EnqueueWork(Context context,  Intent work)
         { 
-            var componentName = Java.Lang.Class.FromType(typeof(UpdateWidgetService));
+            var intentClass = Java.Lang.Class.FromType(typeof(UpdateWidgetService));
 
             try
             {
-                EnqueueWork(context, componentName, WEATHER_JOBID, work);
+                EnqueueWork(context, intentClass, WEATHER_JOBID, work);
             }
             catch (System.Exception ex)
             {
@@ -60,12 +60,10 @@ namespace Weather
 
                 info = SingletonBase<WidgetUtils>.Instance.GetWidgetByID(info.Id);
 
-                // Despite the variable name, the difference is in minutes; e.g. updated 12 minutes
-                // ago with updateMinutes 15 means 12 < 15 and returns.
-                TimeSpan t = DateTime.Now - info.updateTime;
-                double secondsdif = t.TotalMinutes;
+                // E.g. updated 12 minutes ago with updateMinutes 15 means 12 < 15 and returns.
+                double minutesdif = (DateTime.Now - info.updateTime).TotalMinutes;
 
-                if (secondsdif < (int)info.updateMinutes)
+                if (minutesdif < (int)info.updateMinutes)
                 {
                     return;
                 }
@@ -116,40 +114,40 @@ namespace Weather
                 // Low accuracy with a 20 second timeout; if no fix arrives, the last known
                 // location is used instead.
                 GeolocationRequest request = new GeolocationRequest(GeolocationAccuracy.Low, TimeSpan.FromSeconds(20));
-                Location cll = Geolocation.GetLocationAsync(request).GetAwaiter().GetResult();
+                Location location = Geolocation.GetLocationAsync(request).GetAwaiter().GetResult();
                 
-                if (cll == null)
+                if (location == null)
                 {
-                    cll = Geolocation.GetLastKnownLocationAsync().GetAwaiter().GetResult();
+                    location = Geolocation.GetLastKnownLocationAsync().GetAwaiter().GetResult();
                 }
 
                 double distance = -1;
 
-                if (cll != null)
+                if (location != null)
                 {
 
                     // -9999 marks a widget with no stored position; distance then stays -1, which
                     // forces a city lookup below.
                     if (info.latitude != -9999)
                     {
-                        distance = Location.CalculateDistance(info.latitude, info.longitude, cll.Latitude, cll.Longitude, DistanceUnits.Kilometers);
+                        distance = Location.CalculateDistance(info.latitude, info.longitude, location.Latitude, location.Longitude, DistanceUnits.Kilometers);
                     }
                     
                     // The stored position is updated on every fix, so distance is measured from
                     // the last fix rather than from the last city lookup.
-                    info.latitude = cll.Latitude;
-                    info.longitude = cll.Longitude;
+                    info.latitude = location.Latitude;
+                    info.longitude = location.Longitude;
                     // The city is looked up again only after moving at least 1 km, or when there
                     // was no earlier position.
                     if (distance >= 1 || distance == -1)
                     {
-                        var lat = cll.Latitude.ToString();
+                        var lat = location.Latitude.ToString();
                         lat = lat.Replace(",", ".");
-                        var lon = cll.Longitude.ToString();
+                        var lon = location.Longitude.ToString();
                         lon = lon.Replace(",", ".");
 
-                        info.favorite.city.latitude = cll.Latitude;
-                        info.favorite.city.longitude = cll.Longitude;
+                        info.favorite.city.latitude = location.Latitude;
+                        info.favorite.city.longitude = location.Longitude;
 
                         string language = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
                         string url = SingletonBase<Globals>.Instance.CityByLocationURL() + lat + "/" + lon + "?lang=" + language;
@@ -187,13 +185,13 @@ namespace Weather
 
             // The "class" extra names the widget provider type that receives the refresh
             // broadcast.
-            Type prClass = Type.GetType(work.GetStringExtra("class"));
+            Type providerClass = Type.GetType(work.GetStringExtra("class"));
 
 
 
             int[] ids = work.GetIntArrayExtra("AppWidgetManager.ExtraAppwidgetIds");
 
-            Intent updateintent = new Intent("nl.norrenex.weather.UpdateWidget", null, this, prClass);
+            Intent updateintent = new Intent("nl.norrenex.weather.UpdateWidget", null, this, providerClass);
 
             List<int> updatedwidgets = new List<int>();
             try
@@ -210,10 +208,9 @@ namespace Weather
 
                             // Widgets still inside their interval are skipped and not fetched
                             // here.
-                            TimeSpan t = DateTime.Now - info.updateTime;
-                            double secondsdif = t.TotalMinutes;
+                            double minutesdif = (DateTime.Now - info.updateTime).TotalMinutes;
 
-                            if (secondsdif < (int)info.updateMinutes)
+                            if (minutesdif < (int)info.updateMinutes)
                             {
                                 continue;
                             }

@@ -135,11 +135,11 @@ namespace Weather
                 var layoutManager = new LinearLayoutManager(this, LinearLayoutManager.Vertical, false);
                 recycler.SetLayoutManager(layoutManager);
                 
-                minuteslist.Add( new BaseItem(10, GetString(Resource.String.tenminutes)));
-                minuteslist.Add(new BaseItem(15, GetString(Resource.String.fifteenminutes)));
-                minuteslist.Add(new BaseItem(30, GetString(Resource.String.thirtyminutes)));
-                minuteslist.Add( new BaseItem(60, GetString(Resource.String.onehour)));
-                minuteslist.Add(new BaseItem(120, GetString(Resource.String.twohour)));
+                minuteslist.Add( new BaseItem((int)WidgetUtils.WidgetUpdateTime.MINUTES_10, GetString(Resource.String.tenminutes)));
+                minuteslist.Add(new BaseItem((int)WidgetUtils.WidgetUpdateTime.MINUTES_15, GetString(Resource.String.fifteenminutes)));
+                minuteslist.Add(new BaseItem((int)WidgetUtils.WidgetUpdateTime.MINUTES_30, GetString(Resource.String.thirtyminutes)));
+                minuteslist.Add( new BaseItem((int)WidgetUtils.WidgetUpdateTime.MINUTES_60, GetString(Resource.String.onehour)));
+                minuteslist.Add(new BaseItem((int)WidgetUtils.WidgetUpdateTime.MINUTES_120, GetString(Resource.String.twohour)));
                
                 var baseadapter = new WidgetSettingsAdapter(this,  minuteslist);
                 baseadapter.ItemClick += Adapter_ItemClick;

@@ -34,15 +34,15 @@ namespace Weather.Firebase
                 var datas = message.Data;
                 // Messages without "alarmtype" are ignored. A value that isn't a number parses as
                 // 0 and falls to the default case, doing nothing.
-                if (datas.TryGetValue("alarmtype", out string tt))
+                if (datas.TryGetValue("alarmtype", out string alarmTypeText))
                 {
                     int alarmType = 0;
-                    int.TryParse(tt, out alarmType);
+                    int.TryParse(alarmTypeText, out alarmType);
                     Intent intent = new Intent();
                     intent.PutExtra("alarmtype", alarmType);
                     switch (alarmType)
                     {
-                        case 1:
+                        case (int)Alarm.AlarmType.DEFAULT_WEATHERALARM:
                             //normal alert
                             var notificationinfo = SingletonBase<NotificationUtils>.Instance.GetCurrentNotificationInfo();
                             // Queues background work first when it is due. Otherwise it shows the
@@ -56,7 +56,7 @@ namespace Weather.Firebase
                                 SingletonBase<NotificationUtils>.Instance.ShowWeatherNotification(this);
                             }
                             break;
-                        case 2:
+                        case (int)Alarm.AlarmType.RAIN_ALARM:
                             //Rain alert
                             string message_rain = "";
                             string icon_rain = "";
@@ -74,12 +74,11 @@ namespace Weather.Firebase
                             // as well.
                             Xamarin.Essentials.Preferences.Set("lastrainalert", lastreceived_rain);
                             break;
-                        case 5:
+                        case (int)Alarm.AlarmType.GPSUPATE_ALARM:
                             //GPS UPdate
                             Notifications.NotificationService.EnqueueWork(ApplicationContext, intent);
                             break;
-                        // Type 4 matches SEVEREWEATHER_ALARM in Alarm.AlarmType.
-                        case 4:
+                        case (int)Alarm.AlarmType.SEVEREWEATHER_ALARM:
                             Notifications.NotificationService.EnqueueWork(ApplicationContext, intent);
                             break;
                         default:

@@ -49,8 +49,7 @@ namespace Weather.General
 
                 if (info!=null)
                 {
-                    string s = "Add shown: " + info.adsshown + "    time:" + info.afterminutes;
-                    AnalyticsUtils.Instance.sendEvent(context, AnalyticsUtils.Instance.EVENT_ADS, AnalyticsUtils.Instance.KEY_ADS_SHOWN, s);
+                    AnalyticsUtils.Instance.sendEvent(context, AnalyticsUtils.Instance.EVENT_ADS, AnalyticsUtils.Instance.KEY_ADS_SHOWN, "Add shown: " + info.adsshown + "    time:" + info.afterminutes);
                 }
             }
             catch (Exception ex)
@@ -60,20 +59,20 @@ namespace Weather.General
 
         /// <summary>
         /// Works out an anchored adaptive banner size for the current orientation. Returns null
-        /// when the context, resources, metrics or configuration are missing. var3 of 0 means use
-        /// the current orientation, and var2 is not read.
+        /// when the context, resources, metrics or configuration are missing. requestedOrientation
+        /// of 0 means use the current orientation, and var2 is not read.
         /// </summary>
         public AdSize GetCurrentOrientationAnchoredAdaptiveBannerAdSize(
-           Context var0,
-           int adWidth, int var2 =50, int var3 = 0)
+           Context context,
+           int adWidth, int var2 =50, int requestedOrientation = 0)
         {
 
-            if (var0 == null)
+            if (context == null)
             {
                 return null;
             }
 
-            Android.Content.Res.Resources resources = (var0.ApplicationContext != null ? var0.ApplicationContext : var0).Resources;
+            Android.Content.Res.Resources resources = (context.ApplicationContext != null ? context.ApplicationContext : context).Resources;
             if (resources == null) {
                 return null;
             }
@@ -90,8 +89,8 @@ namespace Weather.General
 
 
 
-            // Maps the platform orientation onto 0 to 3 so it can be compared with var3. Any value
-            // not listed keeps the landscape default of 2.
+            // Maps the platform orientation onto 0 to 3 so it can be compared with
+            // requestedOrientation. Any value not listed keeps the landscape default of 2.
             int orientation = 2;
             switch (configuration.Orientation) {
                 case Android.Content.Res.Orientation.Undefined:
@@ -108,31 +107,31 @@ namespace Weather.General
                     break;
             }
 
-            if (var3 == 0) {
-                var3 = orientation;
+            if (requestedOrientation == 0) {
+                requestedOrientation = orientation;
             }
 
-            // When var3 matches the current orientation the screen height in dp is used, otherwise
-            // the width. For example, 1920 px at density 3 gives 640 dp.
-            int screenSize = var3 == orientation ? (int) Math.Round((double) ((float) displayMetrics.HeightPixels / displayMetrics.Density)) : (int) Math.Round((double) ((float) displayMetrics.WidthPixels / displayMetrics.Density));
+            // When requestedOrientation matches the current orientation the screen height in dp is
+            // used, otherwise the width. For example, 1920 px at density 3 gives 640 dp.
+            int screenSize = requestedOrientation == orientation ? (int) Math.Round(displayMetrics.HeightPixels / displayMetrics.Density) : (int) Math.Round(displayMetrics.WidthPixels / displayMetrics.Density);
             // The ad may use at most 15% of that size and never more than 90 dp. For example, 640
             // dp gives round(96) = 96, which is capped to 90.
-            int maxAdHeight = (int) Math.Min(90d, Math.Round((double) (screenSize * 0.15F)));
+            int maxAdHeight = (int) Math.Min(90d, Math.Round(screenSize * 0.15F));
 
             // Heights scale from standard banner shapes: 728x90 above 655 dp, 468x60 above 526 dp
             // and 320x50 otherwise, with fixed 81 and 68 in the gaps between. For example, a width
             // of 360 gives round(360/320*50) = 56.
             int adHeight;
             if (adWidth > 655) {
-                adHeight = (int) Math.Round((double) ((float) adWidth / 728.0F * 90.0F));
+                adHeight = (int) Math.Round(adWidth / 728.0F * 90.0F);
             } else if (adWidth > 632) {
                 adHeight = 81;
             } else if (adWidth > 526) {
-                adHeight = (int) Math.Round((double) ((float) adWidth / 468.0F * 60.0F));
+                adHeight = (int) Math.Round(adWidth / 468.0F * 60.0F);
             } else if (adWidth > 432) {
                 adHeight = 68;
             } else {
-                adHeight = (int) Math.Round((double) ((float) adWidth / 320.0F * 50.0F));
+                adHeight = (int) Math.Round(adWidth / 320.0F * 50.0F);
             }
             // Clamps the height into the range from 50 up to maxAdHeight. The 50 floor wins even
             // when maxAdHeight is lower.

@@ -53,14 +53,14 @@ namespace Weather.General
             {
                 // Once startpos passes the last tooltip, the indexer throws, the catch swallows it
                 // and the timer is not re-enabled, so the sequence ends.
-                var theobj = tooltips[startpos];
+                var tip = tooltips[startpos];
                 startpos++;
                 // Showing a tooltip touches views, so it must be posted to the UI thread.
                 activity.RunOnUiThread(() =>
                 {
                     try
                     {
-                        manager.Show(theobj.Build());
+                        manager.Show(tip.Build());
                     }
                     catch (Exception ex)
                     {

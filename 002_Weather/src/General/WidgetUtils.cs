@@ -47,7 +47,7 @@ namespace Weather.General
             try
             {
                 // Returns null when no widget has this id, or when reading the list throws.
-                return GetWidgetsList().Find(obj => obj.Id == widgetId);
+                return GetWidgetsList().Find(widget => widget.Id == widgetId);
             }
             catch (Exception){}
             return null;
@@ -83,8 +83,8 @@ namespace Weather.General
                 }
                 // Exceptions are swallowed, so a failed save leaves the stored list as it was,
                 // without any sign.
-                var jsonbreeds = JsonConvert.SerializeObject(widgetlist);
-                Preferences.Set("WIDGET_LIST", jsonbreeds);
+                var json = JsonConvert.SerializeObject(widgetlist);
+                Preferences.Set("WIDGET_LIST", json);
             }
             catch (Exception){}
         }
@@ -105,8 +105,8 @@ namespace Weather.General
                         info.updateTime = DateTime.Now;
                     }
                 }
-                var jsonbreeds = JsonConvert.SerializeObject(widgetlist);
-                Preferences.Set("WIDGET_LIST", jsonbreeds);
+                var json = JsonConvert.SerializeObject(widgetlist);
+                Preferences.Set("WIDGET_LIST", json);
             }
             catch (Exception){}
         }
@@ -180,7 +180,7 @@ namespace Weather.General
         {
             try
             {
-                return GetWidgetsList().FindAll(obj => obj.favorite.city.Id == cityid);
+                return GetWidgetsList().FindAll(widget => widget.favorite.city.Id == cityid);
             }
             catch {}
             // Returns an empty list, never null, when reading fails.
@@ -194,7 +194,7 @@ namespace Weather.General
                 if (WidgetExists(widgetId))
                 {
                     var list = GetWidgetsList();
-                    list.RemoveAll(obj => obj.Id == widgetId);
+                    list.RemoveAll(widget => widget.Id == widgetId);
                     var jsons = JsonConvert.SerializeObject(list);
                     Preferences.Set("WIDGET_LIST", jsons);
                 }
@@ -206,7 +206,7 @@ namespace Weather.General
         {
             try
             {
-                if (GetWidgetsList().Find(obj => obj.Id == widgetId) != null)
+                if (GetWidgetsList().Find(widget => widget.Id == widgetId) != null)
                 {
                     return true;
                 }
@@ -241,8 +241,8 @@ namespace Weather.General
                         info.updateTime = DateTime.Now;
                     }
                 }
-                var jsonbreeds = JsonConvert.SerializeObject(widgetlist);
-                Preferences.Set("WIDGET_LIST", jsonbreeds);
+                var json = JsonConvert.SerializeObject(widgetlist);
+                Preferences.Set("WIDGET_LIST", json);
             }
             catch (Exception){}
         }
@@ -280,8 +280,8 @@ namespace Weather.General
                 //save to list.....
                 var widgetlist = GetWidgetsList();
                 widgetlist.Add(widget);
-                var jsonbreeds = JsonConvert.SerializeObject(widgetlist);
-                Preferences.Set("WIDGET_LIST", jsonbreeds);
+                var json = JsonConvert.SerializeObject(widgetlist);
+                Preferences.Set("WIDGET_LIST", json);
             }
             catch (Exception e)
             {

@@ -119,8 +119,8 @@ namespace Weather.Notifications
                         string lonstring = currentLocation.Longitude + "";
                         lonstring = lonstring.Replace(",", ".");
 
-                        string local = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-                        var url = Globals.Instance.CityByLocationURL() + latstring + "/" + lonstring + "?lang=" + local;
+                        string language = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+                        var url = Globals.Instance.CityByLocationURL() + latstring + "/" + lonstring + "?lang=" + language;
                         CityResponse response = Utils.Instance.DeserializeOptimizedFromStreamCallAsync<CityResponse>(url, CancellationToken.None).GetAwaiter().GetResult();
                         if (response.cities.Count > 0)
                         {
@@ -203,12 +203,12 @@ namespace Weather.Notifications
         {
             try
             {
-                int intExtra = work.GetIntExtra("alarmtype", UPDATE_WEATHER);
-                if (UPDATE_WEATHER == intExtra)
+                int alarmType = work.GetIntExtra("alarmtype", UPDATE_WEATHER);
+                if (UPDATE_WEATHER == alarmType)
                 {
                     UpdateWeatherInfo();
                 }
-                else if (UPDATE_GPS == intExtra)
+                else if (UPDATE_GPS == alarmType)
                 {
                     // After a successful city change, the weather is refreshed only if the first
                     // alarm is enabled.
@@ -226,7 +226,7 @@ namespace Weather.Notifications
                         }
                     }
                 }
-                else if (SEVERE_WEATHER == intExtra)
+                else if (SEVERE_WEATHER == alarmType)
                 {
                     CheckSevereWeather();
                 }

@@ -66,10 +66,10 @@ namespace Weather.Widgets
         {
             // This is an absolute wall-clock time five minutes from now, not a delay. Every
             // broadcast re-arms it, and UpdateCurrent keeps a single pending tick.
-            long interval = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + ((5) * 60000);
+            long triggerAtMillis = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + ((5) * 60000);
 
-            // Set the alarm for the next 'interval'
-            registerOneTimeAlarm(context, createClockTickIntent(context), interval, false);
+            // Set the alarm for 'triggerAtMillis'
+            registerOneTimeAlarm(context, createClockTickIntent(context), triggerAtMillis, false);
             AppWidgetManager appWidgetManager = AppWidgetManager.GetInstance(context);
 
             try

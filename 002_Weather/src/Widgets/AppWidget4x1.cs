@@ -69,14 +69,14 @@ namespace Weather.Widgets
 
         public override void OnReceive(Context context, Intent intent)
         {
-            long interval = 0;
+            long triggerAtMillis = 0;
             var calendar = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default);
             // Zeroing the seconds lines the next tick up with the minute boundary. Example: at
             // 10:15:42 the alarm is set for 10:16:00.
             calendar.Set(Java.Util.CalendarField.Second, 0);
-            interval = calendar.TimeInMillis + ((1) * 60000);
-            // Set the alarm for the next 'interval'
-            registerOneTimeAlarm(context, createClockTickIntent(context), interval, false);
+            triggerAtMillis = calendar.TimeInMillis + ((1) * 60000);
+            // Set the alarm for 'triggerAtMillis'
+            registerOneTimeAlarm(context, createClockTickIntent(context), triggerAtMillis, false);
 
             base.OnReceive(context, intent);
         }

@@ -60,10 +60,10 @@ namespace Weather.Widgets
 
             // This is an absolute wall-clock time five minutes ahead. It is re-armed on every
             // broadcast, and UpdateCurrent keeps only one pending tick.
-            long interval = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + ((5) * 60000);
+            long triggerAtMillis = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default).TimeInMillis + ((5) * 60000);
 
-            // Set the alarm for the next 'interval'
-            registerOneTimeAlarm(context, createClockTickIntent(context), interval, false);
+            // Set the alarm for 'triggerAtMillis'
+            registerOneTimeAlarm(context, createClockTickIntent(context), triggerAtMillis, false);
 
             base.OnReceive(context, intent);
         }

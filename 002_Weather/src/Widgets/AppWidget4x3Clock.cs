@@ -62,14 +62,14 @@ namespace Weather.Widgets
 
         public override void OnReceive(Context context, Intent intent)
         {
-            long interval = 0;
+            long triggerAtMillis = 0;
             var calendar = Java.Util.Calendar.GetInstance(Java.Util.TimeZone.Default);
             // Seconds are zeroed so the clock redraws on the minute. Example: at 10:15:42 the next
             // tick is 10:16:00.
             calendar.Set(Java.Util.CalendarField.Second, 0);
-            interval = calendar.TimeInMillis + ((1) * 60000);
-            // Set the alarm for the next 'interval'
-            registerOneTimeAlarm(context, createClockTickIntent(context), interval, false);
+            triggerAtMillis = calendar.TimeInMillis + ((1) * 60000);
+            // Set the alarm for 'triggerAtMillis'
+            registerOneTimeAlarm(context, createClockTickIntent(context), triggerAtMillis, false);
 
             base.OnReceive(context, intent);
         }

@@ -39,11 +39,11 @@ namespace Weather.Widgets
         }
 
         /// <summary>
-        /// delayMillis is an absolute RTC time in milliseconds, not a delay. The API chosen depends
+        /// triggerAtMillis is an absolute RTC time in milliseconds. The API chosen depends
         /// on the OS level: exact from KitKat on, and also firing in Doze from M on. triggerNow is
         /// ignored.
         /// </summary>
-        public void registerOneTimeAlarm(Context context, PendingIntent pendingintent, long delayMillis, bool triggerNow)
+        public void registerOneTimeAlarm(Context context, PendingIntent pendingintent, long triggerAtMillis, bool triggerNow)
         {
             try
             {
@@ -54,15 +54,15 @@ namespace Weather.Widgets
                 if (currentapiVersion < BuildVersionCodes.Kitkat)
                 {
                     // Before KitKat, Set was already exact.
-                    alarmMgr.Set(AlarmType.Rtc, delayMillis, pendingintent);
+                    alarmMgr.Set(AlarmType.Rtc, triggerAtMillis, pendingintent);
                 }
                 else if (BuildVersionCodes.Kitkat <= currentapiVersion && currentapiVersion < BuildVersionCodes.M)
                 {
-                    alarmMgr.SetExact(AlarmType.Rtc, delayMillis, pendingintent);
+                    alarmMgr.SetExact(AlarmType.Rtc, triggerAtMillis, pendingintent);
                 }
                 else if (currentapiVersion >= BuildVersionCodes.M)
                 {
-                    alarmMgr.SetExactAndAllowWhileIdle(AlarmType.Rtc, delayMillis, pendingintent);
+                    alarmMgr.SetExactAndAllowWhileIdle(AlarmType.Rtc, triggerAtMillis, pendingintent);
                 }
             }
             catch (Exception e)
@@ -110,9 +110,9 @@ namespace Weather.Widgets
                     // refresh.
                     onUpdate(context, appWidgetIds);
 
-                    var serviceClassName = GetType().FullName;
+                    var widgetClassName = GetType().FullName;
                     Intent updateIntent = new Intent(context.ApplicationContext, typeof(UpdateWidgetService));
-                    updateIntent.PutExtra("class", serviceClassName);
+                    updateIntent.PutExtra("class", widgetClassName);
                     updateIntent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", appWidgetIds);
                 
                     UpdateWidgetService.EnqueueWork(context.ApplicationContext, updateIntent);
@@ -124,10 +124,10 @@ namespace Weather.Widgets
                     || intent.Action == WidgetUtils.APPWIDGET_UPDATE || intent.Action == WidgetUtils.UPDATE_FORECE_WIDGETACTION)
                 {
 
-                    var serviceClassName = GetType().FullName;
+                    var widgetClassName = GetType().FullName;
                     Intent updateIntent = new Intent(context.ApplicationContext, typeof(UpdateWidgetService));
                     updateIntent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", appWidgetIds);
-                    updateIntent.PutExtra("class", serviceClassName);
+                    updateIntent.PutExtra("class", widgetClassName);
 
                     if (intent.Action == WidgetUtils.UPDATE_FORECE_WIDGETACTION && appWidgetIds.Length != 0)
                     {
@@ -223,14 +223,14 @@ namespace Weather.Widgets
                             // By default a tap anywhere on the top layout opens the app; clock and
                             // rain widgets narrow this to an inner layout and use refresharea for
                             // refreshing.
-                            int refreshimage = Resource.Id.topLayout;
+                            int openAppAreaId = Resource.Id.topLayout;
 
 
                             PendingIntent pendingintent = null;
                             if (widget.widgetStyle == BaseWidget.WidgetStyle.Widget_4x3_ClockBig || widget.widgetStyle == BaseWidget.WidgetStyle.Widget_4x3_ClockBig_24Hours ||
                                 widget.widgetStyle == BaseWidget.WidgetStyle.Widget_4x3_ClockBig_HourByHour)
                             {
-                                refreshimage = Resource.Id.refreshlayout;
+                                openAppAreaId = Resource.Id.refreshlayout;
                                 Intent intent = new Intent(WidgetUtils.UPDATE_FORECE_WIDGETACTION, null, context, typeof(AppWidget4x3Clock));
                                 // The tapped widget's id goes along, so that one is forced. It is
                                 // also the request code, so each instance gets its own
@@ -242,7 +242,7 @@ namespace Weather.Widgets
                             }
                             else if (widget.widgetStyle == BaseWidget.WidgetStyle.Widget_2x2_Rain)
                             {
-                                refreshimage = Resource.Id.rainlayout;
+                                openAppAreaId = Resource.Id.rainlayout;
                                 Intent intent = new Intent(WidgetUtils.UPDATE_FORCE_RAIN_IMAGE, null, context, typeof(AppWidget2x2Rain));
                                 intent.PutExtra("AppWidgetManager.ExtraAppwidgetIds", new int[] { appWidgetIds[x] });
                                 pendingintent = PendingIntent.GetBroadcast(context, appWidgetIds[x], intent, PendingIntentFlags.UpdateCurrent);
@@ -254,7 +254,7 @@ namespace Weather.Widgets
                             appIntent.PutExtra("WIDGETACTION_ID", appWidgetIds[x]);
                             pendingintent = PendingIntent.GetActivity(context, appWidgetIds[x], appIntent, PendingIntentFlags.UpdateCurrent);
 
-                            WidgetView.SetOnClickPendingIntent(refreshimage, pendingintent);
+                            WidgetView.SetOnClickPendingIntent(openAppAreaId, pendingintent);
 
                             SmallWidget smallwidget = new SmallWidget(widget, WidgetView, appwidgetmanager, context);
                             // SmallWidget fills in the views before the single UpdateAppWidget

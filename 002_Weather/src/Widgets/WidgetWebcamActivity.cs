@@ -54,7 +54,7 @@ namespace Weather.Widgets
             if (currentTheme != null)
             {
                 var layout = FindViewById<Android.Support.Design.Widget.AppBarLayout>(Resource.Id.app_bar_layout_widget);
-                ((View)layout).SetBackgroundColor(new Android.Graphics.Color(currentTheme.startColor));
+                layout.SetBackgroundColor(new Android.Graphics.Color(currentTheme.startColor));
 
                 // Vertical gradient from the theme's start color to its end color, behind the
                 // whole page.

@@ -54,10 +54,10 @@ namespace Weather.Wizzard
             // The shared wizard layout also carries the app icon and welcome text, so they are
             // hidden or blanked here to leave room for the list.
             view.FindViewById<ImageView>(Resource.Id.app_icon).Visibility = ViewStates.Gone;
-            RecyclerView themesview = (RecyclerView)view.FindViewById<RecyclerView>(Resource.Id.color_recycler);
+            RecyclerView themesview = view.FindViewById<RecyclerView>(Resource.Id.color_recycler);
             themesview.Visibility = ViewStates.Visible;
             LinearLayoutManager layoutmanager = new LinearLayoutManager(base.Context, LinearLayoutManager.Vertical, false);
-            themesview.SetLayoutManager((Android.Support.V7.Widget.RecyclerView.LayoutManager)layoutmanager);
+            themesview.SetLayoutManager(layoutmanager);
 
             view.FindViewById<TextView>(Resource.Id.welcome_text).Text = "";
             TextView titleview = view.FindViewById<TextView>(Resource.Id.next_dialog_title);
@@ -69,7 +69,7 @@ namespace Weather.Wizzard
                 // than five are available.
                 themes = themes.GetRange(0, 5);
                 themeadapter = new ThemePrefAdapter(Activity, themes, true, false);
-                themesview.SetAdapter((Android.Support.V7.Widget.RecyclerView.Adapter)themeadapter);
+                themesview.SetAdapter(themeadapter);
                 titleview.Text = GetString(Resource.String.color_theme);
             }
             else
@@ -85,7 +85,7 @@ namespace Weather.Wizzard
                 // Glide is bound to the application context, so image loads are not tied to this
                 // fragment's lifecycle.
                 iconadapter = new IconStyleThemePrefAdapter(Glide.With(Activity.ApplicationContext), icons, false);
-                themesview.SetAdapter((Android.Support.V7.Widget.RecyclerView.Adapter)iconadapter);
+                themesview.SetAdapter(iconadapter);
                 titleview.Text = GetString(Resource.String.icon_set);
             }
 
